@@ -138,6 +138,18 @@ namespace LORVAVEX.PROCNASA.DataAccess
             }
         }
 
+        /// <summary>The import's additional books query on their own SQL Server connection: this needs SQL Server.</summary>
+        public static DataTable ExecuteDatatable(string sql, SqlConnection connection)
+        {
+            using (var cmd = new SqlCommand(sql, connection))
+            using (var adapter = new SqlDataAdapter(cmd))
+            {
+                var table = new DataTable();
+                adapter.Fill(table);
+                return table;
+            }
+        }
+
         private static NpgsqlCommand Command(string sql, Hashtable parameters, NpgsqlConnection conn, int timeoutSeconds)
         {
             var cmd = new NpgsqlCommand(sql, conn) { CommandTimeout = timeoutSeconds };

@@ -450,8 +450,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         {
             try
             {
-                // Runs a single step for one request. Unlike engine, it also handles Detener, and
-                // it has no ValidarImportacion case.
+                // Runs a single step for one request. Unlike engine, it also handles Detener.
                 CLS_AccionInfo.Acciones accionSolicitud = rutasolicitudesBAL.getNextStep(this.ConvertToEstatusAuditaNet(SolicitudSat.EstatusAuditaNET));
                 switch (accionSolicitud)
                 {
@@ -542,6 +541,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                     // La accion MarcarExtraido.
                     case CLS_AccionInfo.Acciones.MarcarExtraido:
                         this.ExecuteMarcarExtraido(SolicitudSat);
+                        break;
+                    // La accion ValidarImportacion.
+                    case CLS_AccionInfo.Acciones.ValidarImportacion:
+                        this.ExecuteValidarImportancion(SolicitudSat);
                         break;
                     // La accion MarcarImportado.
                     case CLS_AccionInfo.Acciones.MarcarImportado:
@@ -812,7 +815,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 // Definición del registro en bitácora de control de proceso.
                 CLS_controlsolicitudInfo control = new CLS_controlsolicitudInfo()
                 {
-                    idsolicitud = idSolicitud,
+                    idsolicitud = solicitudInfoSAT.IdSolicitud,
                     idSolicitudUsuario = solicitudInfoSAT.IdSolicitudUsuario,
                     accion = CLS_AccionInfo.Acciones.Dividir,
                     estatusA = statusA,
@@ -1121,13 +1124,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             {
                 statusA = ConvertToEstatusAuditaNet(solicitudInfoSAT.EstatusAuditaNET);
                 System.Boolean connect = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
-                // Free space is checked on drive C only.
-                System.IO.DriveInfo space = new System.IO.DriveInfo("C");
+                // Free space is checked on the drive of the program's folder only.
+                System.IO.DriveInfo space = new System.IO.DriveInfo(Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory));
 
                 if (connect)
                 {
 
-                    // AvailableFreeSpace is in bytes, so this threshold is 1000 bytes on drive C,
+                    // AvailableFreeSpace is in bytes, so this threshold is 1000 bytes on that drive,
                     // whatever drive DownloadZipPath points to.
                     if (space.AvailableFreeSpace > 1000)
                     {
@@ -1579,7 +1582,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 {
                     idsolicitud = solicitudInfoSAT.IdSolicitud,
                     idSolicitudUsuario = solicitudInfoSAT.IdSolicitudUsuario,
-                    accion = CLS_AccionInfo.Acciones.MarcarDescargada,
+                    accion = CLS_AccionInfo.Acciones.Extraer,
                     estatusA = statusA,
                     estatusN = statusN,
                     resultado = solicitudInfoSAT.CodEstatus,
@@ -2005,7 +2008,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 {
                     idsolicitud = solicitudInfoSAT.IdSolicitud,
                     idSolicitudUsuario = solicitudInfoSAT.IdSolicitudUsuario,
-                    accion = CLS_AccionInfo.Acciones.DeterminarFallaExtraccion,
+                    accion = CLS_AccionInfo.Acciones.DeterminarFallaImportacion,
                     estatusA = statusA,
                     estatusN = statusN,
                     resultado = solicitudInfoSAT.CodEstatus,
@@ -2089,7 +2092,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 {
                     idsolicitud = solicitudInfoSAT.IdSolicitud,
                     idSolicitudUsuario = solicitudInfoSAT.IdSolicitudUsuario,
-                    accion = CLS_AccionInfo.Acciones.Importar,
+                    accion = CLS_AccionInfo.Acciones.MarcarImportado,
                     estatusA = statusA,
                     estatusN = statusN,
                     resultado = solicitudInfoSAT.CodEstatus,
@@ -2549,10 +2552,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         /// <returns></returns>
         private bool VerificarConeccionInternet()
         {
-            // Two checks: a local interface must be up, and an HTTP request to the fixed site must
-            // get a response. Any exception, including timeouts, counts as offline.
+            // Two checks: a local interface must be up, and an HTTP request to the site of the
+            // ConnectivityProbeUrl setting must get a response. Any exception, including timeouts,
+            // counts as offline.
             bool connect = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
-            Uri someSite = new Uri("http://www.provider.example/");
+            Uri someSite = new Uri(LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties.Settings.Default.ConnectivityProbeUrl);
 
             if (!connect)
             {

@@ -52,7 +52,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
                 if (!Global.Funciones.EsMultiEmpresa())
                 {
                     var Login = new CLS_Execute();
-                    var Params = new string[] { CLS_RequestManager.UserLogin, CLS_RequestManager.UserPassword, "." };
+                    var Params = new string[] { CLS_Service_BAL.UserLogin, CLS_Service_BAL.UserPassword, "." };
                     var Errors = Login.Login(Params, AppDomain.CurrentDomain.BaseDirectory);
                     if (!string.IsNullOrWhiteSpace(Errors))
                     {
@@ -243,7 +243,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 
                 if (Global.Funciones.EsMultiEmpresa())
                 {
-                    var ListIdProjectsAssigned = CLS_Solicitud_DAL.GetProjectsIdPermitByUserInitials(CLS_RequestManager.UserLogin);
+                    var ListIdProjectsAssigned = CLS_Solicitud_DAL.GetProjectsIdPermitByUserInitials(CLS_Service_BAL.UserLogin);
                     foreach (var ProjectId in ListIdProjectsAssigned)
                     {
                         var ProjectConnectionString = CLS_Solicitud_DAL.getProject(ProjectId);
@@ -382,7 +382,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
                     {
                         // The snapshot entry may have been removed by an earlier step in this
                         // pass; if so it is skipped.
-                        var solicitudSat = _SolicitudesPendientes.Find(SolicitudSAT.IdSolicitud);
+                        var solicitudSat = _SolicitudesPendientes.FindByIdAndIdProject(SolicitudSAT.Id, SolicitudSAT.ProjectId);
                         if (solicitudSat == null)
                             continue;
 
@@ -454,10 +454,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
                     if (_solicitudBAL != null)
                     {
                         // For an already queued download, the stored status is read again; once it
-                        // is no longer EnColaDescarga, the entry is dropped from the download
-                        // list.
+                        // is no longer Descargando, the entry is dropped from the download list.
                         var newSolicitud = _solicitudBAL.GetEntityObjectId(solicitud.IdSolicitud);
-                        if (newSolicitud != null && newSolicitud.EstatusAuditaNET != CLS_SolicitudInfo.Estatus.EnColaDescarga)
+                        if (newSolicitud != null && newSolicitud.EstatusAuditaNET != CLS_SolicitudInfo.Estatus.Descargando)
                         {
                             _DescargasPendientes.Remove(solicitud);
                         }

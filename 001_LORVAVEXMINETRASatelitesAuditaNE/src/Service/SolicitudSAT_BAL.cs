@@ -22,7 +22,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
             Solicitud_DAL = new CLS_Solicitud_DAL("");
         }
 
-        public SolicitudSAT_BAL(string ConnectionString) : base("")
+        public SolicitudSAT_BAL(string ConnectionString) : base(ConnectionString)
         {
             Solicitud_DAL = new CLS_Solicitud_DAL("") { ConnectionString = ConnectionString };
         }

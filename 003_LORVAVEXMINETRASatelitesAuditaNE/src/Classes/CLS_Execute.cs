@@ -387,10 +387,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 string ConnParam = paramList.Find(delegate (string s) { return s.Contains("-MinetraLicense_"); });
                 if (!string.IsNullOrEmpty(ConnParam))
                 {
-                    // The pattern takes the last run of word characters in the parameter. For
-                    // "-MinetraLicense_42" that is "42". If the part after the underscore is not
-                    // numeric, Convert.ToInt32 throws.
-                    string idProyecto = System.Text.RegularExpressions.Regex.Match(ConnParam, @"(\w+)(?!.*\w+)").Value;
+                    // The pattern takes the last run of digits in the parameter. For
+                    // "-MinetraLicense_42" that is "42". If the parameter has no digits,
+                    // Convert.ToInt32 throws.
+                    string idProyecto = System.Text.RegularExpressions.Regex.Match(ConnParam, @"(\d+)(?!.*\d+)").Value;
                     LORVAVEX.MINETRA.CoreFoundation.CHK_NET.EntityObjects.CLS_ProjectInfo ProjectInfoSys = new CoreFoundation.Chk_Net.BusinessLayer.CLS_Project().GetProjectFromSys(System.Convert.ToInt32(idProyecto));
                     // The local project catalogue is tried first, and the licence web service only
                     // when it returns nothing. A project built from the service data always gets

@@ -16,7 +16,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 		public static string ServerZeroHostName { get; set; }
 		public static int ServerZeroPort { get; set; }
 		private CancellationTokenSource MonitoringTokenSource = null;
-		private CLS_MonitorSolicitudesCFDI_BAL MonitorSolicitudesBal = new CLS_MonitorSolicitudesCFDI_BAL();
+		private CLS_MonitorSolicitudesSat_BAL MonitorSolicitudesBal = new CLS_MonitorSolicitudesSat_BAL();
 		private CLS_ServerZeroClient SZClient = null;
 
 		/// <summary>
@@ -52,7 +52,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 			//-------------------------------- SERVER ZERO ---------------------------------------
 			if (MonitoringTokenSource != null) MonitoringTokenSource.Dispose();
 			MonitoringTokenSource = new CancellationTokenSource();
-			MonitorSolicitudesBal.StartMonitor();
+			MonitorSolicitudesBal.Start();
 		}
 
 		public void Stop()
@@ -65,9 +65,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 				MonitoringTokenSource.Dispose();
 				MonitoringTokenSource = null;
 			}
-			// The token is cancelled and cleared before StopMonitor runs, so a later Start creates
+			// The token is cancelled and cleared before the monitor is stopped, so a later Start creates
 			// a fresh one.
-			MonitorSolicitudesBal.StopMonitor();
+			MonitorSolicitudesBal.Stop();
 		}
 
 		private void ServerZeroConnect()

@@ -1,4 +1,5 @@
 using LORVAVEX.MINETRA.CoreFoundation.eBOOK.DataLayer;
+using LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.DataLayer.SATProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATProcess;

@@ -55,6 +55,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         public string MssgGral { get => _MssgGral; set => _MssgGral = value; }
         public static string PasswordPfx { get => _PasswordPFX; set => _PasswordPFX = value; }
         public static string FileNamePfX { get => _FileNamePfX; set => _FileNamePfX = value; }
+        /// <summary>
+        /// Base de datos de la empresa en curso: de ella se leen la e.firma (CLS_FIEL_BAL) y las verificaciones
+        /// (CLS_Verificacion_BAL). Vacía, se usa la del sistema.
+        /// </summary>
+        public static string ConnectionString { get; set; }
 
         #endregion
 
@@ -183,9 +188,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 _SolicitudDescargaMasivaTercero.FechaInicialSpecified = true;
                 _SolicitudDescargaMasivaTercero.Signature = SignatureSolicitaDescargaService(FileNamePfX, PasswordPfx);
                 
-                // The endpoint is hard-coded here and again in GetWsRequestInfo, where it is
-                // actually used. Both must change together.
-                var soap = new SOAP("https://cfdidescargamasiva.clouda.sat.gob.mx/SolicitaDescargaService.svc");
+                // The endpoint comes from the SolicitaDescargaServiceUrl setting, here and in
+                // GetWsRequestInfo, where it is actually used.
+                var soap = new SOAP(Properties.Settings.Default.SolicitaDescargaServiceUrl);
                 var info = GetWsRequestInfo(_SolicitudDescargaMasivaTercero, strToken);
                 var response = new SOAP.WsResponseInfo();
                 // The request goes through the SOAP helper rather than a WCF client. The reply is
@@ -228,7 +233,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         private static SolicitaDescargaService.RespuestaSolicitudDescMasTercero GetRespuestaSolicitud(SOAP.WsResponseInfo response)
         {
             SolicitaDescargaService.RespuestaSolicitudDescMasTercero _RespuestaSolicitudDescMasTercero = null;            
-            if (response != null && response.RequestXml != null)
+            if (response != null && response.ResponseXml != null)
             {
                 var @string = GetValue(response.ResponseXml, new string[] { "Envelope", "Body", "SolicitaDescargaRecibidosResponse", "SolicitaDescargaRecibidosResult", "IdSolicitud" });
                 var codEstatus = GetValue(response.ResponseXml, new string[] { "Envelope", "Body", "SolicitaDescargaRecibidosResponse", "SolicitaDescargaRecibidosResult", "CodEstatus" });
@@ -295,7 +300,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         private static SOAP.WsRequestInfo GetWsRequestInfo(SolicitaDescargaService.SolicitudDescargaMasivaTercero solicitud, string token)
         {
             SOAP.WsRequestInfo _request = new SOAP.WsRequestInfo();
-            string requestUrl = "https://cfdidescargamasiva.clouda.sat.gob.mx/SolicitaDescargaService.svc";
+            string requestUrl = Properties.Settings.Default.SolicitaDescargaServiceUrl;
             _request.SoapAction = "http://DescargaMasivaTerceros.sat.gob.mx/ISolicitaDescargaService/SolicitaDescargaRecibidos";
             _request.MethodName = "SolicitaDescargaRecibidos";
             _request.CustomHttpRequest = (HttpWebRequest)WebRequest.Create(requestUrl);
@@ -687,10 +692,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 SignedInfo = new VerificaSolicitudDescargaService.SignedInfoType
                 {
                     CanonicalizationMethod = new VerificaSolicitudDescargaService.CanonicalizationMethodType() { Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315" },
-                    SignatureMethod = new VerificaSolicitudDescargaService.SignatureMethodType() { Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315" },
+                    SignatureMethod = new VerificaSolicitudDescargaService.SignatureMethodType() { Algorithm = "http://www.w3.org/2000/09/xmldsig#rsa-sha1" },
                     Reference = new VerificaSolicitudDescargaService.ReferenceType
                     {
-                        DigestMethod = new VerificaSolicitudDescargaService.DigestMethodType() { Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315" },
+                        DigestMethod = new VerificaSolicitudDescargaService.DigestMethodType() { Algorithm = "http://www.w3.org/2000/09/xmldsig#sha1" },
                         DigestValue = cert.GetCertHash()
                     }
                 },
@@ -803,9 +808,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                             // Path.Combine, so it assumes Windows paths. File.Create overwrites a
                             // zip left by an earlier run of the same package.
                             string _ZipPath = string.Format(@"{0}\{1}", _PathPaquete, _ZipName);
-                            FileStream _FileStream = File.Create(_ZipPath);
-                            stream.CopyTo(_FileStream);
-                            _FileStream.Close();
+                            using (FileStream _FileStream = File.Create(_ZipPath))
+                            {
+                                stream.CopyTo(_FileStream);
+                            }
 
 
                             _Descargas.Add(new CLS_DescargaInfo()
@@ -907,9 +913,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                         string _ZipName = string.Format("{0}.zip", iPaquete.IdPaquete);
                         string _ZipPath = string.Format(@"{0}\{1}", _PathPaquete, _ZipName);
-                        FileStream _FileStream = File.Create(_ZipPath);
-                        stream.CopyTo(_FileStream);
-                        _FileStream.Close();
+                        using (FileStream _FileStream = File.Create(_ZipPath))
+                        {
+                            stream.CopyTo(_FileStream);
+                        }
 
                         _Descargas = new CLS_DescargaInfo()
                         {
@@ -954,10 +961,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 SignedInfo = new DownloaderWS.SignedInfoType
                 {
                     CanonicalizationMethod = new DownloaderWS.CanonicalizationMethodType() { Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315" },
-                    SignatureMethod = new DownloaderWS.SignatureMethodType() { Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315" },
+                    SignatureMethod = new DownloaderWS.SignatureMethodType() { Algorithm = "http://www.w3.org/2000/09/xmldsig#rsa-sha1" },
                     Reference = new DownloaderWS.ReferenceType
                     {
-                        DigestMethod = new DownloaderWS.DigestMethodType() { Algorithm = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315" },
+                        DigestMethod = new DownloaderWS.DigestMethodType() { Algorithm = "http://www.w3.org/2000/09/xmldsig#sha1" },
                         DigestValue = cert.GetCertHash()
                     }
                 },

@@ -1,7 +1,4 @@
 using CFDLib.Entities.Complementos.Nomina12;
-using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.FontAwesome;
-using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Globals;
-using SpreadsheetGear;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.Data;
 using LORVAVEX.PROCNASA;
-using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Dominio;
-using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.CFDlibSerializer;
-using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.CFDlibSerializer.Entities;
 using CFDlibSerializer.Entities.Cfd40;
 
 namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Importacion
@@ -26,7 +23,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                     // The element name match is case-sensitive, unlike the attribute matches
                     // below.
-                    if (Child.Name == "ImpuestosLocales")
+                    if (Child.LocalName == "ImpuestosLocales")
                     {
                         
                         // The header position is fixed here, before the attribute check. Every
@@ -63,10 +60,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                 // their defaults.
                                 switch (atr.Name.ToLower())
                                 {
-                                    case "totalimpuestosretenidos":
+                                    case "totalderetenciones":
                                         drNodoPadre["_TotImpret"] = atr.Value;
                                         break;
-                                    case "totalimpuestostrasladados":
+                                    case "totaldetraslados":
                                         drNodoPadre["_TotImptras"] = atr.Value;
                                         break;
                                     case "version":
@@ -86,7 +83,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                 // prefixes, and text or comment nodes, are skipped.
                                 if (Hijo.Prefix.Equals("implocal"))
                                 {
-                                    if (Hijo.Name == "RetencionesLocales")
+                                    if (Hijo.LocalName == "RetencionesLocales")
                                     {
                                         // This reads the count before the add, so it is one less
                                         // than the stored position. With 4 existing rows, the new
@@ -114,7 +111,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                         {
                                             switch (atr.Name.ToLower())
                                             {
-                                                case "impuestolocalretenido":
+                                                case "implocretenido":
                                                     // Only ISH is normalised in _ImpLocal. For example,
                                                     // "ish" is stored as "ISH" in _ImpLocal, while
                                                     // _ImpLocalReten keeps the raw "ish". Any other
@@ -142,7 +139,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                         #endregion
 
                                     }
-                                    if (Hijo.Name == "TrasladosLocales")
+                                    if (Hijo.LocalName == "TrasladosLocales")
                                     {
                                         Int32 iPosTraslado = _dDataBase.Tables["tblTrasImpLocales"].Rows.Count;
 
@@ -167,7 +164,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                         {
                                             switch (atr.Name.ToLower())
                                             {
-                                                case "impuestolocaltrasladado":
+                                                case "imploctrasladado":
 
                                                     // Same normalisation as for withheld taxes: "ish"
                                                     // becomes "ISH" in _ImpLocal, and _ImpLocalTraslad

@@ -430,7 +430,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
         {
             try
             {
-                string logname = string.Format(@"{0}\{1}_{2}_{3}.txt", System.DateTime.Now.ToString("dd-MM-yyyy"), LORVAVEX.PROCNASA.GLOBAL.CONFIG.Username, LORVAVEX.PROCNASA.GLOBAL.CONFIG.ProjectCode);
+                string logname = string.Format(@"{0}\{1}_{2}_{3}.txt", @"../log", System.DateTime.Now.ToString("dd-MM-yyyy"), LORVAVEX.PROCNASA.GLOBAL.CONFIG.Username, LORVAVEX.PROCNASA.GLOBAL.CONFIG.ProjectCode);
 
                 if (!Directory.Exists(@"../log/"))
                 {
@@ -565,7 +565,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                 //El XML que se usa para la consulta es xmlDoc pues XmlElement es un fragmento de XML y
                 //no permite realizar algunos métodos a partir de este.
-                xmlDoc = xmlDoc.Replace(@"<tfd:TimbreFiscalDigital", @"<tfd:TimbreFiscalDigital xmlns:tfd=""http://www.sat.gob.mx/TimbreFiscalDigital""");
+                if (!xmlDoc.Contains("xmlns:tfd="))
+                    xmlDoc = xmlDoc.Replace(@"<tfd:TimbreFiscalDigital", @"<tfd:TimbreFiscalDigital xmlns:tfd=""http://www.sat.gob.mx/TimbreFiscalDigital""");
 
                 XmlDocument doc = new XmlDocument();
                 try
@@ -577,8 +578,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                     throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrConvertirXml + dal.Message);
                 }
 
-                // The loop below returns the root itself whenever its name contains
-                // SufixComprobante and it has children. A root without child nodes throws
+                // The loop below returns the first child of the root whose name contains
+                // SufixComprobante and that has content. A root without child nodes throws
                 // MsgErrSinNodos.
                 if (doc != null && doc.DocumentElement != null)
                 {
@@ -586,10 +587,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                     if (xmlRoot != null && xmlRoot.ChildNodes != null && xmlRoot.ChildNodes.Count > 0)
                     {
-                        foreach (XmlNode currentNode in doc.ChildNodes)
+                        foreach (XmlNode currentNode in xmlRoot.ChildNodes)
                         {
-                            if (xmlRoot.Name.Contains(global::AuditaNETCore.v4._0._1._6.Resources.SufixComprobante) && xmlRoot.HasChildNodes)
-                                return xmlRoot;
+                            if (currentNode.Name.Contains(global::AuditaNETCore.v4._0._1._6.Resources.SufixComprobante) && currentNode.HasChildNodes)
+                                return currentNode;
                         }
                     }
                     else
@@ -747,40 +748,25 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
         }
 
         /// <summary>
-        /// The first match wins, so the order of these checks decides the version. A later check
-        /// that repeats an earlier string can never be reached, and none of these can return
-        /// VersionLogader40 before an earlier line matches the same text.
+        /// The version comes from the Version (3.3, 4.0) or version (3.2) attribute of the root. Any other value gives an
+        /// empty string, which the caller rejects as unsupported.
         /// </summary>
         private string GetVersionXML(string xml)
         {
             string version = string.Empty;
 
             #region Validar version
-            if (xml.Contains("http://www.sat.gob.mx/cfd/3"))
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            string _atributo = doc.DocumentElement.HasAttribute("Version") ? doc.DocumentElement.GetAttribute("Version") : doc.DocumentElement.GetAttribute("version");
+
+            if (_atributo == global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32)
                 return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32;
 
-            if (xml.Contains("http://www.diverza.com/cfdi"))
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32;
-
-            if (xml.Contains("http://www.sat.gob.mx/cfd/3"))
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32;
-
-            if (xml.Contains("http://www.sat.gob.mx/cfd/4"))
+            if (_atributo == global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33)
                 return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33;
 
-            if (xml.Contains("http://www.sat.gob.mx/TimbreFiscalDigital"))
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33;
-
-            if (xml.Contains("http://www.sat.gob.mx/sitio_internet/cfd/3"))
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33;
-
-            if (xml.Contains("http://www.sat.gob.mx/cfd/3http://www.sat.gob.mx/sitio_internet/cfd/3/cfdv3.xsd"))
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40;
-
-            if (xml.Contains("http://www.sat.gob.mx/cfd/4"))
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40;
-
-            if (xml.Contains("http://www.sat.gob.mx/TimbreFiscalDigital"))
+            if (_atributo == global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40)
                 return global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40;
             #endregion
 

@@ -1,0 +1,287 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AuditaNETCore.Tests.SatWs;
+using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess;
+using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service;
+using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.MonitorSAT;
+using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATWSProcess;
+using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties;
+using LORVAVEX.PROCNASA;
+using LORVAVEX.PROCNASA.BusinessLayer;
+using LORVAVEX.PROCNASA.DataAccess;
+using ServerZeroStandIn;
+using Xunit;
+using Accion = LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATWSProcess.CLS_AccionInfo.Acciones;
+using Estatus = LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATWSProcess.CLS_SolicitudInfo.Estatus;
+
+namespace AuditaNETCore.Tests.Service
+{
+    /// <summary>
+    /// The monitoring service (CLS_Service_BAL and its monitor CLS_MonitorSolicitudesSat_BAL) against the SAT stand-in, the
+    /// monitoring-server stand-in and the database, with the download folder in a temporary folder.
+    /// </summary>
+    public class ServiceTests : IDisposable
+    {
+        private const string Conn = SatStandInFixture.ConnectionString;
+        private readonly string carpeta = Path.Combine(Path.GetTempPath(), "service_" + Guid.NewGuid().ToString("N"));
+        private readonly string archivoMonitor = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Resources.ConfigMonitorSatFileName);
+        private readonly CLS_Config99 configAnterior = GLOBAL.CONFIG;
+        private readonly DataRow generalAnterior;
+
+        public ServiceTests()
+        {
+            SatStandInFixture.Start();
+            SatStandInFixture.StoreFiel();
+            GLOBAL.CONFIG = new CLS_Config99(string.Empty, AppDomain.CurrentDomain.BaseDirectory)
+            {
+                SystemConnectionString = Conn,
+                PassConnectionString = Conn,
+                CONN_STRING_BOOK = Conn,
+                ProjectCode = "1"
+            };
+            generalAnterior = SqlHelper.ExecuteDatatable("SELECT DownloadZipPath, EsDemo FROM ConfiguracionGeneral", Conn).Rows[0];
+            General(carpeta, false);
+            foreach (string tabla in new[] { "SATWSSolicitud", "SATWSSolicitudUsuario", "SATWSControlSolicitud" })
+            {
+                SqlHelper.ExecuteNonQuery("DELETE FROM " + tabla, Conn);
+            }
+            Colas().ForEach(c => c.Clear());
+        }
+
+        public void Dispose()
+        {
+            General(generalAnterior["DownloadZipPath"], generalAnterior["EsDemo"]);
+            GLOBAL.CONFIG = configAnterior;
+            Colas().ForEach(c => c.Clear());
+            if (Directory.Exists(carpeta)) Directory.Delete(carpeta, true);
+        }
+
+        private static void General(object downloadZipPath, object esDemo)
+        {
+            SqlHelper.ExecuteNonQuery("UPDATE ConfiguracionGeneral SET DownloadZipPath = @Ruta, EsDemo = @EsDemo",
+                new Hashtable { { "@Ruta", downloadZipPath }, { "@EsDemo", esDemo } }, Conn);
+        }
+
+        private static List<List<CLS_SolicitudInfo>> Colas()
+        {
+            return new List<List<CLS_SolicitudInfo>>
+            {
+                CLS_DescargasPendientes_BAL._SolicitudesSat, CLS_ExtraccionesPendientes_BAL._SolicitudesSat, CLS_ImportacionesPendientes_BAL._SolicitudesSat
+            };
+        }
+
+        /// <summary>A user request for the company's issued CFDI of January 2024, stored with its first SAT request (Nueva).</summary>
+        private static CLS_SolicitudInfo Nueva()
+        {
+            int idUsuario = new CLS_EnvioSolicitudUsuario { ConnectionString = Conn }.Start(new CLS_SolicitudUsuario_Info
+            {
+                FechaInicial = new DateTime(2024, 1, 1),
+                FechaFinal = new DateTime(2024, 1, 31, 23, 59, 59),
+                TipoComprobante = CLS_SolicitudUsuario_Info.Tipo_Comprobante.Emitidos,
+                ModoEnvio = CLS_SolicitudUsuario_Info.Modo_Envio.Usuario
+            });
+            return new CLS_Solicitud_BAL(Conn).GetSolicitudInfo().Single(s => s.IdSolicitudUsuario == idUsuario);
+        }
+
+        private static CLS_SolicitudInfo Leer(int id)
+        {
+            return new CLS_Solicitud_BAL(Conn).GetSolicitudById(id);
+        }
+
+        private static List<Accion> Acciones(int idUsuario)
+        {
+            return SqlHelper.ExecuteDatatable("SELECT Accion FROM SATWSControlSolicitud WHERE IdSolicitudUsuario = @U ORDER BY Id",
+                    new Hashtable { { "@U", idUsuario } }, Conn).Rows.Cast<DataRow>()
+                .Select(r => (Accion)Convert.ToInt32(r["Accion"])).ToList();
+        }
+
+        private static bool Esperar(Func<bool> condicion, int segundos)
+        {
+            var reloj = Stopwatch.StartNew();
+            while (reloj.Elapsed.TotalSeconds < segundos)
+            {
+                if (condicion()) return true;
+                Thread.Sleep(200);
+            }
+            return condicion();
+        }
+
+        private static void Campo(object objeto, string nombre, object valor)
+        {
+            objeto.GetType().GetField(nombre, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(objeto, valor);
+        }
+
+        private static T Campo<T>(object objeto, string nombre)
+        {
+            return (T)objeto.GetType().GetField(nombre, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(objeto);
+        }
+
+        /// <summary>The program's configuration file and project store beside the program, as the service ships them.</summary>
+        private static void ArchivosDelPrograma()
+        {
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CLS_Config99.FileName);
+            if (!File.Exists(config))
+            {
+                File.WriteAllText(config, "<Config99><Server>127.0.0.1</Server><Username>auditanet</Username><Password>auditanet</Password>" +
+                    "<DbSystem>auditanet</DbSystem><DbPass>auditanet</DbPass><DbEstuder>auditanet</DbEstuder><ProjectCode>1</ProjectCode>" +
+                    "<ProjectName>AuditaNET local</ProjectName></Config99>");
+            }
+            string proyectos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Projects.sys");
+            if (!File.Exists(proyectos))
+            {
+                File.WriteAllText(proyectos, "<Projects><Project><Id>1</Id><ConfigurationName>AuditaNET local</ConfigurationName></Project></Projects>");
+            }
+        }
+
+        [Fact]
+        public void Service_LlevaSolicitudNuevaHastaLaImportacionYRespondeAlServidorDeMonitoreo()
+        {
+            ArchivosDelPrograma();
+            File.Delete(archivoMonitor);
+            CLS_SolicitudInfo solicitud = Nueva();
+            GLOBAL.CONFIG = null;
+            var servidor = new ServidorServerZero(0);
+            servidor.Start();
+            CLS_Service_BAL.UserLogin = "admin";
+            CLS_Service_BAL.UserPassword = "admin";
+            CLS_Service_BAL.ServiceAlias = "Pruebas";
+            CLS_Service_BAL.ServerZeroHostName = "127.0.0.1";
+            CLS_Service_BAL.ServerZeroPort = servidor.Port;
+            var servicio = new CLS_Service_BAL();
+            try
+            {
+                servicio.Start();
+
+                // Logged in (the configuration file beside the program) and wrote its monitor file.
+                Assert.Equal("1", GLOBAL.CONFIG.ProjectCode);
+                Assert.True(File.Exists(archivoMonitor));
+                ClienteRegistrado cliente = servidor.Clientes.Single();
+                Assert.Equal("AuditaNetService", cliente.Name);
+                Respuesta estado = servidor.Preguntar(cliente.Id, (int)CLS_ServerZeroClient.eRequestType.Ping, "", 5000);
+                Assert.True(estado.OK);
+                Assert.Equal("Servicio en ejecución", estado.Description);
+
+                // By itself, the monitor takes the request along its route up to the import, whose save needs SQL Server
+                // (the control rows are read as soon as the import shows, since finishing a request deletes them).
+                List<Accion> acciones = null;
+                Assert.True(Esperar(() => (acciones = Acciones(solicitud.IdSolicitudUsuario)).Contains(Accion.ValidarImportacion), 120),
+                    "Acciones: " + string.Join(", ", acciones));
+                // (A pass that read the status just before a queued step saved it may repeat that step: the route is kept in order.)
+                var ruta = new List<Accion>
+                {
+                    Accion.Enviar, Accion.Verificar, Accion.PrepararDescarga, Accion.Esperar, Accion.Descargar, Accion.ValidarAvance,
+                    Accion.MarcarDescargada, Accion.Extraer, Accion.ValidarAvanceExtraccion, Accion.MarcarExtraido, Accion.Importar,
+                    Accion.ValidarImportacion
+                };
+                int siguiente = 0;
+                acciones.ForEach(a => { if (siguiente < ruta.Count && a == ruta[siguiente]) siguiente++; });
+                Assert.True(siguiente == ruta.Count, "Acciones: " + string.Join(", ", acciones));
+                // The stand-in packs the three CFDI of the company two to a package.
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(carpeta, Leer(solicitud.Id).IdSolicitud), "*.zip").Length);
+            }
+            finally
+            {
+                servicio.Stop();
+            }
+
+            // Stopped: the service leaves the monitoring server and the monitor takes no new request.
+            Assert.True(Esperar(() => servidor.Clientes.Count == 0, 5));
+            Thread.Sleep(2000);
+            CLS_SolicitudInfo otra = Nueva();
+            Thread.Sleep(7000);
+            Assert.Equal(Estatus.Nueva, Leer(otra.Id).EstatusAuditaNET);
+            servidor.Stop();
+        }
+
+        [Fact]
+        public void Monitor_ColaDeDescargas_LimiteYEstatusGuardado()
+        {
+            var monitor = new CLS_MonitorSolicitudesSat_BAL();
+            var config = new MonitorSAT();
+            config.Configuracion.DescargasSimultaneas = 1;
+            Campo(monitor, "_ConfigMonitor", config);
+            Campo<List<SolicitudSAT_BAL>>(monitor, "_SolicitudesBAL").Add(new SolicitudSAT_BAL(Conn) { ProjectId = 1 });
+            var solicitudBAL = new CLS_Solicitud_BAL(Conn);
+            var descargas = new List<CLS_SolicitudInfo>();
+            for (int i = 0; i < 3; i++)
+            {
+                CLS_SolicitudInfo s = Nueva();
+                s.EstatusAuditaNET = Estatus.Descargando;
+                s.IdSolicitud = Guid.NewGuid().ToString();
+                solicitudBAL.Save(s);
+                s.ProjectId = 1;
+                descargas.Add(s);
+            }
+            var cola = CLS_DescargasPendientes_BAL._SolicitudesSat;
+            // The project's request BAL re-reads the stored status from the project's database, whatever the system one is.
+            GLOBAL.CONFIG = new CLS_Config99(string.Empty, AppDomain.CurrentDomain.BaseDirectory)
+            {
+                SystemConnectionString = "Data Source=127.0.0.1;Initial Catalog=sin_base;User ID=auditanet;Password=auditanet",
+                ProjectCode = "1"
+            };
+
+            monitor.AddDescarga(descargas[0]);
+            monitor.AddDescarga(descargas[0]);
+            Assert.Equal(new[] { descargas[0] }, cola);
+
+            // The limit admits one more than DescargasSimultaneas, then no other.
+            monitor.AddDescarga(descargas[1]);
+            monitor.AddDescarga(descargas[2]);
+            Assert.Equal(new[] { descargas[0], descargas[1] }, cola);
+
+            // A queued download stays while it is stored as Descargando and leaves once its stored status moves on.
+            new CLS_DescargasPendientes_BAL().Remove(descargas[1]);
+            CLS_SolicitudInfo guardada = Leer(descargas[0].Id);
+            guardada.EstatusAuditaNET = Estatus.Descargada;
+            solicitudBAL.Save(guardada);
+            monitor.AddDescarga(descargas[0]);
+            Assert.Empty(cola);
+        }
+
+        [Fact]
+        public void Monitor_PasoDeUnaCola_LiberaLaSolicitudYLaSacaDeSuLista()
+        {
+            if (!File.Exists(archivoMonitor)) new MonitorSAT().SaveToFile(archivoMonitor);
+            CLS_SolicitudInfo solicitud = Nueva();
+            solicitud.EstatusAuditaNET = Estatus.Extrayendo;
+            solicitud.IdSolicitud = Guid.NewGuid().ToString();
+            new CLS_Solicitud_BAL(Conn).Save(solicitud);
+            solicitud.ProjectId = 1;
+            solicitud.Procesando = true;
+            new CLS_ExtraccionesPendientes_BAL().Add(solicitud);
+
+            // No package was downloaded: the extraction fails, and the request leaves the extraction list.
+            new CLS_PerformAction().ExecuteSmart(new CLS_smartEngineBAL(Conn) { ProjectId = 1 }, solicitud);
+
+            Assert.Equal(Estatus.ExtraccionFallida, Leer(solicitud.Id).EstatusAuditaNET);
+            Assert.False(solicitud.Procesando);
+            Assert.Empty(CLS_ExtraccionesPendientes_BAL._SolicitudesSat);
+        }
+
+        [Fact]
+        public void Monitor_SolicitudesNuevasSinIdDelSat_CadaUnaDaUnPaso()
+        {
+            // Without the company's e.firma the send fails and leaves each request without a SAT id.
+            SatStandInFixture.DeleteFiel();
+            if (!File.Exists(archivoMonitor)) new MonitorSAT().SaveToFile(archivoMonitor);
+            CLS_SolicitudInfo primera = Nueva();
+            CLS_SolicitudInfo segunda = Nueva();
+            var monitor = new CLS_MonitorSolicitudesSat_BAL();
+            Campo(monitor, "_ConfigMonitor", MonitorSAT.LoadFromFile(archivoMonitor));
+
+            monitor.CheckingRequests(MonitorSAT.LoadFromFile(archivoMonitor), GLOBAL.CONFIG);
+
+            Assert.Equal(new List<Accion> { Accion.Enviar }, Acciones(primera.IdSolicitudUsuario));
+            Assert.Equal(new List<Accion> { Accion.Enviar }, Acciones(segunda.IdSolicitudUsuario));
+            Assert.Null(Leer(primera.Id).IdSolicitud);
+            Assert.Equal(Leer(primera.Id).EstatusAuditaNET, Leer(segunda.Id).EstatusAuditaNET);
+        }
+    }
+}
