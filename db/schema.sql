@@ -1,2 +1,0 @@
--- Tables of the program's database (plain SQL that SQL Server and PostgreSQL both accept, apart from the identity
--- columns, written here for PostgreSQL). Applied by db/setup.sh; safe to apply again.
