@@ -15,8 +15,14 @@ namespace LORVAVEX.PROCNASA.Classes
         /// <summary>The user with this login, or null when there is none.</summary>
         public static CLS_USUARIO GetUsuaurioByLogin_(string login)
         {
-            DataTable dt = SqlHelper.ExecuteDatatable("SELECT cLOGIN, cNOMBRE, cINICIALES FROM CNF_USUARIO WHERE cLOGIN = @login",
-                new Hashtable { { "@login", login } }, GLOBAL.CONFIG.PassConnectionString);
+            return GetBy("cLOGIN", login);
+        }
+
+        /// <summary>The first user whose column (cLOGIN or cINICIALES) holds the value, or null when there is none.</summary>
+        internal static CLS_USUARIO GetBy(string column, string value)
+        {
+            DataTable dt = SqlHelper.ExecuteDatatable("SELECT cLOGIN, cNOMBRE, cINICIALES FROM CNF_USUARIO WHERE " + column + " = @value",
+                new Hashtable { { "@value", value } }, GLOBAL.CONFIG.PassConnectionString);
             if (dt.Rows.Count == 0)
             {
                 return null;

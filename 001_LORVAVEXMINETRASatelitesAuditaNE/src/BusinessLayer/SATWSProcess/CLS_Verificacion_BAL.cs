@@ -50,7 +50,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         /// </summary>
         public int SaveVerificacionInfo(CLS_VerificacionInfo VerificacionInfo)
         {
-            string connection = GetConnectionString();
+            string connection = CLS_SATWSProcess.GetConnectionString(ConnectionString);
             Hashtable parameters = new Hashtable
             {
                 { "@IdSolicitud", VerificacionInfo.IdSolicitud ?? string.Empty },
@@ -86,7 +86,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         public CLS_VerificacionInfo GetEntityObjectByFilter(string Filter)
         {
             string sql = sqlSelect + (string.IsNullOrWhiteSpace(Filter) ? string.Empty : " WHERE " + Filter) + " ORDER BY Id DESC";
-            DataTable dt = SqlHelper.ExecuteDatatable(sql, GetConnectionString());
+            DataTable dt = SqlHelper.ExecuteDatatable(sql, CLS_SATWSProcess.GetConnectionString(ConnectionString));
             if (dt.Rows.Count == 0)
             {
                 return null;
@@ -109,15 +109,6 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                     .Select(p => new CLS_PaqueteInfo { IdPaquete = p.Trim() }).ToList(),
                 EstatusAuditaNET = dr["EstatusAuditaNET"] == DBNull.Value ? 0 : Convert.ToInt32(dr["EstatusAuditaNET"])
             };
-        }
-
-        private string GetConnectionString()
-        {
-            if (!string.IsNullOrEmpty(ConnectionString))
-                return ConnectionString;
-            if (!string.IsNullOrEmpty(CLS_SATWSProcess.ConnectionString))
-                return CLS_SATWSProcess.ConnectionString;
-            return LORVAVEX.PROCNASA.GLOBAL.CONFIG.SystemConnectionString;
         }
     }
 }

@@ -32,7 +32,20 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
         /// </summary>
         public void StartProcess(int idSolicitud)
         {
-            CLS_SolicitudInfo solicitud = new CLS_Solicitud_BAL(Conexion).GetSolicitudById(idSolicitud);
+            CLS_SolicitudInfo solicitud = GetSolicitudEnviada(idSolicitud, Conexion);
+            if (StartProcessDowloadAutomatic(solicitud, Conexion) != CLS_EstatusInfo.valEstatus.Descargada)
+            {
+                throw new Exception(solicitud.Mensaje);
+            }
+        }
+
+        /// <summary>
+        /// La solicitud guardada con ese Id, ya enviada al SAT (-x, -pi). Lanza una excepción con el motivo si no existe o
+        /// no ha sido enviada.
+        /// </summary>
+        internal static CLS_SolicitudInfo GetSolicitudEnviada(int idSolicitud, string conexion)
+        {
+            CLS_SolicitudInfo solicitud = new CLS_Solicitud_BAL(conexion).GetSolicitudById(idSolicitud);
             if (solicitud == null)
             {
                 throw new Exception(string.Format("No existe la solicitud {0}.", idSolicitud));
@@ -41,10 +54,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
             {
                 throw new Exception(string.Format("La solicitud {0} no ha sido enviada al SAT.", idSolicitud));
             }
-            if (StartProcessDowloadAutomatic(solicitud, Conexion) != CLS_EstatusInfo.valEstatus.Descargada)
-            {
-                throw new Exception(solicitud.Mensaje);
-            }
+            return solicitud;
         }
 
         /// <summary>

@@ -32,15 +32,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
         /// </summary>
         public void StartProcess(int idSolicitud)
         {
-            CLS_SolicitudInfo solicitud = new CLS_Solicitud_BAL(Conexion).GetSolicitudById(idSolicitud);
-            if (solicitud == null)
-            {
-                throw new Exception(string.Format("No existe la solicitud {0}.", idSolicitud));
-            }
-            if (string.IsNullOrWhiteSpace(solicitud.IdSolicitud))
-            {
-                throw new Exception(string.Format("La solicitud {0} no ha sido enviada al SAT.", idSolicitud));
-            }
+            CLS_SolicitudInfo solicitud = CLS_DescargaCFDI_BAL.GetSolicitudEnviada(idSolicitud, Conexion);
             ExtractionStartProcess(solicitud, Conexion);
             CLS_GeneralConfig_Info config = new CLS_GeneralConfig_BAL().GetGeneralConfigInfo(Conexion);
             string ruta = FixPath(Path.Combine(config.DownloadZipPath, solicitud.IdSolicitud));

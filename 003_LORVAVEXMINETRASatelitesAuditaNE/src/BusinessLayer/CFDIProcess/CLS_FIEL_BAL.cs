@@ -35,7 +35,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.CFDIProcess
         /// </summary>
         public CLS_PfxInfo GetPfx()
         {
-            DataTable dt = SqlHelper.ExecuteDatatable(sqlGetFiel, GetConnectionString());
+            DataTable dt = SqlHelper.ExecuteDatatable(sqlGetFiel, CLS_SATWSProcess.GetConnectionString(ConnectionString));
             if (dt.Rows.Count == 0)
             {
                 return null;
@@ -58,15 +58,6 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.CFDIProcess
                 Password = password,
                 PfxFilePath = Path.Combine(Path.GetTempPath(), "AuditaNET", string.Format("FIEL_{0}.pfx", rfc))
             };
-        }
-
-        private string GetConnectionString()
-        {
-            if (!string.IsNullOrEmpty(ConnectionString))
-                return ConnectionString;
-            if (!string.IsNullOrEmpty(CLS_SATWSProcess.ConnectionString))
-                return CLS_SATWSProcess.ConnectionString;
-            return LORVAVEX.PROCNASA.GLOBAL.CONFIG.SystemConnectionString;
         }
     }
 }

@@ -61,6 +61,19 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         /// </summary>
         public static string ConnectionString { get; set; }
 
+        /// <summary>
+        /// La base de datos de la e.firma y las verificaciones: la propia del BAL; si no tiene, ConnectionString; si está
+        /// vacía, la del sistema (GLOBAL.CONFIG.SystemConnectionString).
+        /// </summary>
+        internal static string GetConnectionString(string own)
+        {
+            if (!string.IsNullOrEmpty(own))
+                return own;
+            if (!string.IsNullOrEmpty(ConnectionString))
+                return ConnectionString;
+            return LORVAVEX.PROCNASA.GLOBAL.CONFIG.SystemConnectionString;
+        }
+
         #endregion
 
         #region Métodos Públicos
