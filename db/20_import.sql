@@ -63,7 +63,8 @@ INSERT INTO ebPlantillaCampos (TemplateId, FieldName, FieldType, Length, Section
 
 -- Field mapping of the import (CLS_FieldsImport_BAL), in the order the save processes the tables: each table the loader
 -- fills goes to a book (folios) and a destination table, column by column (the loader columns, then the control
--- columns the importer adds).
+-- columns the importer adds). SqlBulkCopy matches the destination names case-sensitively with the names the database
+-- reports, which PostgreSQL gives in lower case: ColumnDestino is stored that way.
 DROP TABLE IF EXISTS impCamposImportacionDetalle;
 DROP TABLE IF EXISTS impCamposImportacion;
 CREATE TABLE impCamposImportacion (Id SERIAL PRIMARY KEY, Producto varchar(50) NOT NULL, Orden int NOT NULL, BookOrigen varchar(100) NOT NULL,
@@ -81,7 +82,7 @@ INSERT INTO impCamposImportacion (Producto, Orden, BookOrigen, BookDestino, Book
     ('Contabilidad', 8, 'catProductosVenta', 'GDPRODUCTOS', 'gdProductos'),
     ('Contabilidad', 9, 'catProductosCompra', 'GDPRODUCTOSCOMPRADOS', 'gdProductosComprados'),
     ('Contabilidad', 10, 'catConceptosNomina', 'GDPRODUCTOSUSADOS', 'gdProductosUsados');
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('_pos'), ('_stt'), ('id'), ('UUID'), ('Version'), ('Serie'), ('Folio'), ('Fecha'), ('FechaTimbrado'),
         ('FechaRegistro'), ('TipoDeComprobante'), ('FormaPago'), ('MetodoPago'), ('Moneda'), ('TipoCambio'),
         ('SubTotal'), ('Descuento'), ('Total'), ('LugarExpedicion'), ('Exportacion'), ('RfcEmisor'), ('NombreEmisor'),
@@ -90,35 +91,35 @@ INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) S
         ('IEPSTrasladado'), ('IVARetenido'), ('ISRRetenido'), ('TotalTrasladosLocales'), ('TotalRetencionesLocales'),
         ('NoCertificadoSAT'), ('RfcProvCertif'), ('Complementos'), ('Emitido'), ('IdSolicitud'), ('SolicitudId'),
         ('RutaXML'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'cfdiMaestra';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('_pos'), ('_stt'), ('id'), ('idMaestra'), ('ClaveProdServ'), ('NoIdentificacion'), ('Cantidad'),
         ('ClaveUnidad'), ('Unidad'), ('Descripcion'), ('ValorUnitario'), ('Importe'), ('Descuento'), ('ObjetoImp'),
         ('IVATrasladado'), ('IEPSTrasladado'), ('IVARetenido'), ('ISRRetenido'), ('NumeroPedimento'),
         ('ComplementoConcepto'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'cfdiMaestraDetalle';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('_pos'), ('_stt'), ('id'), ('Numero'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'cfdiMaestraCuentaPredial';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('_pos'), ('_stt'), ('id'), ('idMaestra'), ('UUID'), ('TipoRelacion'), ('UUIDRelacionado'), ('_ETbBookID'),
         ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'cfdiMaestraRelacionados';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('ClaveRegistro'), ('Rfc'), ('Nombre'), ('UsoCFDI'), ('RegimenFiscal'), ('DomicilioFiscal'), ('_ETbBookID'),
         ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'catClientes';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('ClaveRegistro'), ('Rfc'), ('Nombre'), ('RegimenFiscal'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'catProveedores';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('ClaveRegistro'), ('NumEmpleado'), ('Rfc'), ('Nombre'), ('Curp'), ('NumSeguridadSocial'), ('Puesto'),
         ('Departamento'), ('FechaInicioRelLaboral'), ('PeriodicidadPago'), ('SalarioDiarioIntegrado'), ('_ETbBookID'),
         ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'catEmpleados';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('ClaveRegistro'), ('ClaveProdServ'), ('NoIdentificacion'), ('Descripcion'), ('ClaveUnidad'), ('Unidad'),
         ('ValorUnitario'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'catProductosVenta';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('ClaveRegistro'), ('ClaveProdServ'), ('NoIdentificacion'), ('Descripcion'), ('ClaveUnidad'), ('Unidad'),
         ('ValorUnitario'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'catProductosCompra';
-INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, v.o FROM impCamposImportacion c,
+INSERT INTO impCamposImportacionDetalle (IdCampo, ColumnOrigen, ColumnDestino) SELECT c.Id, v.o, lower(v.o) FROM impCamposImportacion c,
     (VALUES ('ClaveRegistro'), ('Tipo'), ('TipoSAT'), ('Clave'), ('Concepto'), ('Importe'), ('_ETbBookID'), ('_EFechaReg')) AS v (o) WHERE c.BookOrigen = 'catConceptosNomina';
 
--- Destination tables of the save (SQL Server only: SqlBulkCopy). Id is the folio the save gives each row; impCfdiMaestra
+-- Destination tables of the save (SqlBulkCopy, through the SQL Server stand-in). Id is the folio the save gives each row; impCfdiMaestra
 -- is also where the loader looks a UUID up (already stored or not), and where cancellations are marked.
 DROP TABLE IF EXISTS impCfdiMaestra;
 CREATE TABLE impCfdiMaestra (

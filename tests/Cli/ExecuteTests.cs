@@ -3,6 +3,7 @@ using System.Collections;
 using System.Data;
 using System.IO;
 using System.Linq;
+using AuditaNETCore.Tests.Import;
 using AuditaNETCore.Tests.SatWs;
 using Ionic.Zip;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess;
@@ -19,7 +20,7 @@ namespace AuditaNETCore.Tests.Cli
     /// <summary>
     /// The command line as its start program runs it: CLS_Execute.ExecuteOption with the typed arguments and a base
     /// folder holding the program's configuration file (Config99.xml as AuditaNETCli ships it), with the seed user
-    /// admin/admin of db/40_cli.sql, the SAT stand-in and the download folder in a temporary folder.
+    /// admin/admin of db/40_cli.sql, the SAT and SQL Server stand-ins and the download folder in a temporary folder.
     /// </summary>
     public class ExecuteTests : IDisposable
     {
@@ -40,6 +41,7 @@ namespace AuditaNETCore.Tests.Cli
             {
                 SqlHelper.ExecuteNonQuery("DELETE FROM " + tabla, Conn);
             }
+            SqlServerStandInFixture.Start(Conn);
         }
 
         public void Dispose()
@@ -145,7 +147,7 @@ namespace AuditaNETCore.Tests.Cli
         }
 
         [Fact]
-        public void Pi_ExtraeLosPaquetesEImportaHastaElGuardado()
+        public void Pi_ExtraeLosPaquetesYLosImporta()
         {
             CLS_SolicitudInfo solicitud = Guardada();
             solicitud.IdSolicitud = Guid.NewGuid().ToString().ToUpperInvariant();
@@ -162,15 +164,13 @@ namespace AuditaNETCore.Tests.Cli
 
             Response r = Ejecutar("admin admin -pi " + solicitud.Id);
 
+            Assert.True(r.OK, r.Description);
             Assert.Equal(3, Directory.GetFiles(paquetes, "*.xml").Length);
-            // The import runs up to its save, which needs SQL Server (error 40: no server to connect to).
-            Assert.False(r.OK);
-            Assert.StartsWith("Ocurrió un error al ejecutar el proceso de importación de los CFDIs :", r.Description);
-            Assert.Contains("error: 40", r.Description);
+            Assert.Equal(3L, SqlHelper.ExecuteScalar("SELECT count(*) FROM impCfdiMaestra WHERE IdSolicitud = @Id", new Hashtable { { "@Id", solicitud.IdSolicitud } }, Conn));
         }
 
         [Fact]
-        public void Pxm_ImportaUnaCarpetaHastaElGuardado()
+        public void Pxm_ImportaUnaCarpeta()
         {
             string xml = Path.Combine(carpeta, "xml");
             Directory.CreateDirectory(xml);
@@ -178,10 +178,9 @@ namespace AuditaNETCore.Tests.Cli
 
             Response r = Ejecutar("admin admin -pxm " + xml + " 1 1 0 0 0 0 0 0");
 
-            // The import runs up to its save, which needs SQL Server (error 40), and keeps the files (third parameter).
-            Assert.False(r.OK);
-            Assert.StartsWith("Ocurrió un error al ejecutar el proceso de importación de los CFDIs :", r.Description);
-            Assert.Contains("error: 40", r.Description);
+            // Saved, and the files kept (third parameter).
+            Assert.True(r.OK, r.Description);
+            Assert.Equal(5L, SqlHelper.ExecuteScalar("SELECT count(*) FROM impCfdiMaestra", null, Conn));
             Assert.Equal(5, Directory.GetFiles(xml, "*.xml").Length);
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using AuditaNETCore.Tests.Import;
 using AuditaNETCore.Tests.SatWs;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.MonitorSAT;
@@ -33,6 +34,7 @@ namespace AuditaNETCore.Tests.Engine
         {
             SatStandInFixture.Start();
             SatStandInFixture.StoreFiel();
+            SqlServerStandInFixture.Start(Conn);
             GLOBAL.CONFIG = new CLS_Config99(string.Empty, AppDomain.CurrentDomain.BaseDirectory)
             {
                 SystemConnectionString = Conn,
@@ -132,7 +134,7 @@ namespace AuditaNETCore.Tests.Engine
         }
 
         [Fact]
-        public void Processing_LlevaUnaSolicitudNuevaHastaLaImportacionYLaTermina()
+        public void Processing_LlevaUnaSolicitudNuevaHastaFinalizado()
         {
             CLS_SolicitudInfo solicitud = Nueva(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31, 23, 59, 59));
             CLS_smartEngineBAL motor = Motor();
@@ -143,19 +145,15 @@ namespace AuditaNETCore.Tests.Engine
             string idSolicitud = Leer(solicitud.Id).IdSolicitud;
             Assert.Equal(3, Directory.GetFiles(Path.Combine(carpeta, idSolicitud), "*.xml").Length);
 
-            // The import loads them and fails at its save, which needs SQL Server: its error becomes the request's message.
-            string mensajeAntes = Leer(solicitud.Id).Mensaje;
-            Assert.Equal(Lista(Estatus.ImportacionFallida), Pasos(motor, solicitud.Id, 1));
-            Assert.NotEqual(mensajeAntes, Leer(solicitud.Id).Mensaje);
+            // The import saves them (SQL Server stand-in) in the import tables.
+            Assert.Equal(Lista(Estatus.Importada), Pasos(motor, solicitud.Id, 1));
+            Assert.Equal(3L, SqlHelper.ExecuteScalar("SELECT count(*) FROM impCfdiMaestra WHERE IdSolicitud = @Id", new Hashtable { { "@Id", idSolicitud } }, Conn));
             Assert.Equal(new List<Accion>
             {
                 Accion.Enviar, Accion.Verificar, Accion.PrepararDescarga, Accion.Esperar, Accion.Descargar, Accion.ValidarAvance,
                 Accion.MarcarDescargada, Accion.Extraer, Accion.ValidarAvanceExtraccion, Accion.MarcarExtraido, Accion.Importar,
                 Accion.ValidarImportacion
             }, Acciones(solicitud.IdSolicitudUsuario));
-
-            // As a save on SQL Server leaves it: Importada.
-            Poner(Leer(solicitud.Id), Estatus.Importada);
             Assert.Equal(Lista(Estatus.aFinalizar), Pasos(motor, solicitud.Id, 1));
             Assert.Equal(Accion.MarcarImportado, Acciones(solicitud.IdSolicitudUsuario).Last());
             Assert.Equal(Lista(Estatus.Finalizado), Pasos(motor, solicitud.Id, 1));

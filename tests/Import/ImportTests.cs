@@ -18,13 +18,11 @@ using Xunit;
 namespace AuditaNETCore.Tests.Import
 {
     /// <summary>
-    /// The CFDI import: CLS_ImportarCFDISATv2 over a folder (the save needs SQL Server, so the run ends there and the test
-    /// checks the import tables the loader filled), then the loader's rules: version detection, a UUID already stored, a
-    /// file that cannot be loaded.
+    /// The CFDI import: CLS_ImportarCFDISATv2 over a folder, saved through the SQL Server stand-in into the import tables,
+    /// then the loader's rules: version detection, a UUID already stored, a file that cannot be loaded.
     /// </summary>
     public class ImportTests : IDisposable
     {
-        // A short connect timeout: the save's SQL Server connection (there is none here) fails after it.
         private const string Conn = "Data Source=127.0.0.1;Initial Catalog=auditanet;User ID=auditanet;Password=auditanet;Connect Timeout=3";
         private const string UuidFactura = "6F1A2B3C-4D5E-4F60-8A9B-0C1D2E3F4A5B";
         private const string UuidNomina = "A1B2C3D4-E5F6-4A7B-8C9D-0E1F2A3B4C5D";
@@ -50,7 +48,7 @@ namespace AuditaNETCore.Tests.Import
             GLOBAL.gUsuario = new CLS_USUARIO { Login = "admin", Iniciales = "ADM" };
             carpetaAnterior = SqlHelper.ExecuteScalar("SELECT FolderFacturasEmitidas FROM ConfiguracionGeneral", null, Conn);
             CarpetaEmitidas(carpeta);
-            SqlHelper.ExecuteNonQuery("DELETE FROM impCfdiMaestra", Conn);
+            SqlServerStandInFixture.Start(Conn);
         }
 
         public void Dispose()
@@ -74,96 +72,100 @@ namespace AuditaNETCore.Tests.Import
             return destino;
         }
 
-        private static DataRow Renglon(DataSet ds, string tabla, string uuid)
+        private static DataTable Tabla(string sql, Hashtable parametros = null)
         {
-            return ds.Tables[tabla].Rows.Cast<DataRow>().Single(r => r["UUID"].ToString() == uuid);
+            return SqlHelper.ExecuteDatatable(sql, parametros, Conn);
+        }
+
+        private static DataRow Guardado(string uuid)
+        {
+            return Tabla("SELECT * FROM impCfdiMaestra WHERE UUID = @UUID", new Hashtable { { "@UUID", uuid } }).Rows.Cast<DataRow>().Single();
+        }
+
+        private static List<DataRow> Conceptos(object idMaestra)
+        {
+            return Tabla("SELECT * FROM impCfdiMaestraDetalle WHERE idMaestra = @Id ORDER BY Id", new Hashtable { { "@Id", idMaestra } }).Rows.Cast<DataRow>().ToList();
         }
 
         [Fact]
-        public void ImportaUnaCarpetaDeCfdiHastaElGuardadoEnSqlServer()
+        public void ImportaUnaCarpetaDeCfdiEnLasTablasDeImportacion()
         {
             foreach (string archivo in new[] { "factura40.xml", "nomina33.xml", "implocal33.xml", "pedido.xml" })
             {
                 Copiar(archivo);
             }
+            int folio = SqlServerStandInFixture.Folio("CFDIMAESTRA", Conn);
             var solicitud = new CLS_SolicitudInfo { Id = 7, IdSolicitud = "REQ-7", ImportEmployes = true, ImportEmployesProduct = true };
             var importador = new CLS_ImportarCFDISATv2(Conn);
-            DataSet ds = null;
-            Action<DataSet> registrar = d => ds = d;
-            CLS_LoaderDataSet.ResultadoRegistrado += registrar;
-            string mensaje;
-            try
-            {
-                mensaje = importador.StartImport(solicitud, carpeta);
-            }
-            finally
-            {
-                CLS_LoaderDataSet.ResultadoRegistrado -= registrar;
-            }
 
-            // The run reaches the save, whose SQL Server connection fails (no SQL Server here: SQL network error 40), and
-            // nothing failed earlier.
-            Assert.False(string.IsNullOrEmpty(mensaje));
-            Assert.DoesNotContain(Strings.Errors.processAbortedDueToError, mensaje);
-            Assert.Contains("error: 40", mensaje);
-            Assert.Equal(Resources.MsgImporting, importador.Message.Title);
+            string mensaje = importador.StartImport(solicitud, carpeta);
 
-            // One result row per file: the three CFDI loaded, the order is no CFDI and went to the errors folder.
-            DataTable resultados = ds.Tables[Resources.TableResultados];
-            Assert.Equal(4, resultados.Rows.Count);
-            Assert.Equal(3, resultados.Rows.Cast<DataRow>().Count(r => (int)r[Resources.COLSuccesufl] == 1));
-            DataRow fallo = resultados.Rows.Cast<DataRow>().Single(r => (int)r[Resources.COLFallos] == 1);
-            Assert.Contains(Resources.MsgErrXmlMinErp, fallo[Resources.COLAddenda].ToString());
+            // Saved with no error; the order is no CFDI and went to the errors folder, the rest of the files are gone.
+            Assert.Equal(string.Empty, mensaje);
             Assert.True(File.Exists(Path.Combine(errores, "pedido.xml")));
             Assert.Empty(Directory.GetFiles(carpeta, "*.xml"));
 
+            // The three CFDI, numbered from the book's folio, which advanced past them.
+            Assert.Equal(new[] { folio, folio + 1, folio + 2 }, Tabla("SELECT Id FROM impCfdiMaestra ORDER BY Id").Rows.Cast<DataRow>().Select(r => (int)r[0]));
+            Assert.Equal(folio + 3, SqlServerStandInFixture.Folio("CFDIMAESTRA", Conn));
+
             // CFDI 4.0 invoice: header, concepts and their taxes.
-            Assert.Equal(3, ds.Tables["cfdiMaestra"].Rows.Count);
-            DataRow factura = Renglon(ds, "cfdiMaestra", UuidFactura);
-            Assert.Equal("4.0", factura["Version"]);
-            Assert.Equal(1500.00m, factura["SubTotal"]);
-            Assert.Equal(1640.00m, factura["Total"]);
-            Assert.Equal(240.00m, factura["IVATrasladado"]);
-            Assert.Equal(100.00m, factura["ISRRetenido"]);
-            Assert.Equal("EKU9003173C9", factura["RfcEmisor"]);
-            Assert.Equal("86991", factura["DomicilioFiscalReceptor"]);
-            Assert.Equal(new DateTime(2024, 3, 5, 10, 16, 2), factura["FechaTimbrado"]);
-            Assert.Equal("REQ-7", factura["IdSolicitud"]);
-            var conceptos = ds.Tables["cfdiMaestraDetalle"].Rows.Cast<DataRow>().Where(r => Equals(r["idMaestra"], factura["id"])).ToList();
-            Assert.Equal(new[] { 1000.00m, 500.00m }, conceptos.Select(r => (decimal)r["Importe"]));
-            Assert.Equal(new[] { 160.00m, 80.00m }, conceptos.Select(r => (decimal)r["IVATrasladado"]));
-            Assert.Equal(new[] { 100.00m, 0m }, conceptos.Select(r => (decimal)r["ISRRetenido"]));
+            DataRow factura = Guardado(UuidFactura);
+            Assert.Equal("4.0", factura["version"]);
+            Assert.Equal(1500.00m, factura["subtotal"]);
+            Assert.Equal(1640.00m, factura["total"]);
+            Assert.Equal(240.00m, factura["ivatrasladado"]);
+            Assert.Equal(100.00m, factura["isrretenido"]);
+            Assert.Equal("EKU9003173C9", factura["rfcemisor"]);
+            Assert.Equal("86991", factura["domiciliofiscalreceptor"]);
+            Assert.Equal(new DateTime(2024, 3, 5, 10, 16, 2), factura["fechatimbrado"]);
+            Assert.Equal("REQ-7", factura["idsolicitud"]);
+            object libro = SqlHelper.ExecuteScalar("SELECT Id FROM ebLibros WHERE Clave = 'CFDIMAESTRA'", null, Conn);
+            Assert.Equal(libro, factura["_etbbookid"]);
+            List<DataRow> conceptos = Conceptos(factura["id"]);
+            Assert.Equal(new[] { 1000.00m, 500.00m }, conceptos.Select(r => (decimal)r["importe"]));
+            Assert.Equal(new[] { 160.00m, 80.00m }, conceptos.Select(r => (decimal)r["ivatrasladado"]));
+            Assert.Equal(new[] { 100.00m, 0m }, conceptos.Select(r => (decimal)r["isrretenido"]));
 
             // CFDI 3.3 payroll receipt: header, the employee and the payroll concepts with their amounts.
-            DataRow nomina = Renglon(ds, "cfdiMaestra", UuidNomina);
-            Assert.Equal("N", nomina["TipoDeComprobante"]);
-            Assert.Equal(2100.00m, nomina["Descuento"]);
-            Assert.Equal(9900.00m, nomina["Total"]);
-            DataRow empleado = ds.Tables["catEmpleados"].Rows.Cast<DataRow>().Single();
-            Assert.Equal("0001", empleado["NumEmpleado"]);
-            Assert.Equal("XOJI740919MDFDMN09", empleado["Curp"]);
-            Assert.Equal(750.00m, empleado["SalarioDiarioIntegrado"]);
-            var conceptosNomina = ds.Tables["catConceptosNomina"].Rows.Cast<DataRow>().Select(r => Tuple.Create(r["Tipo"] + r["Clave"].ToString(), (decimal)r["Importe"]));
+            DataRow nomina = Guardado(UuidNomina);
+            Assert.Equal("N", nomina["tipodecomprobante"]);
+            Assert.Equal(2100.00m, nomina["descuento"]);
+            Assert.Equal(9900.00m, nomina["total"]);
+            DataRow empleado = Tabla("SELECT * FROM gdEmpleados").Rows.Cast<DataRow>().Single();
+            Assert.Equal("0001", empleado["numempleado"]);
+            Assert.Equal("XOJI740919MDFDMN09", empleado["curp"]);
+            Assert.Equal(750.00m, empleado["salariodiariointegrado"]);
+            var conceptosNomina = Tabla("SELECT Tipo, Clave, Importe FROM gdProductosUsados ORDER BY Id").Rows.Cast<DataRow>()
+                .Select(r => Tuple.Create(r["tipo"] + r["clave"].ToString(), (decimal)r["importe"]));
             Assert.Equal(new[] { Tuple.Create("P001", 11000m), Tuple.Create("P010", 500m), Tuple.Create("D002", 1500m), Tuple.Create("D001", 600m),
                 Tuple.Create("O002", 500m) }, conceptosNomina);
 
-            // CFDI 3.3 with local taxes: the complement's rows and the totals in the header.
-            DataRow locales = Renglon(ds, "cfdiMaestra", UuidLocales);
-            Assert.Equal(60.00m, locales["TotalTrasladosLocales"]);
-            Assert.Equal(40.00m, locales["TotalRetencionesLocales"]);
-            Assert.Equal(2340.00m, locales["Total"]);
-            DataRow traslado = ds.Tables["tblTrasImpLocales"].Rows.Cast<DataRow>().Single();
-            Assert.Equal("ISH", traslado["_ImpLocal"]);
-            Assert.Equal(60.00m, traslado["_ImporteTraslad"]);
-            Assert.Equal(locales["id"], traslado["id"]);
-            DataRow retencion = ds.Tables["tblRetImpLocales"].Rows.Cast<DataRow>().Single();
-            Assert.Equal("Cedular", retencion["_ImpLocalReten"]);
-            Assert.Equal(40.00m, retencion["_Importeret"]);
-            Assert.Equal(60.00m, ds.Tables["tblEncImpLocales"].Rows[0]["_TotImptras"]);
+            // CFDI 3.3 with local taxes: the complement's totals in the header.
+            DataRow locales = Guardado(UuidLocales);
+            Assert.Equal(60.00m, locales["totaltrasladoslocales"]);
+            Assert.Equal(40.00m, locales["totalretencioneslocales"]);
+            Assert.Equal(2340.00m, locales["total"]);
+        }
 
-            // Before the save the importer stamps each mapped table with its book (ebLibros).
-            object libro = SqlHelper.ExecuteScalar("SELECT Id FROM ebLibros WHERE Clave = 'CFDIMAESTRA'", null, Conn);
-            Assert.All(ds.Tables["cfdiMaestra"].Rows.Cast<DataRow>(), r => Assert.Equal(Convert.ToInt32(libro), r["_ETbBookID"]));
+        /// <summary>Imported again with overwrite, a saved CFDI is deleted with its concepts and saved anew: not doubled.</summary>
+        [Fact]
+        public void ConSobrescrituraUnCfdiGuardadoSeReemplaza()
+        {
+            Copiar("factura40.xml");
+            Assert.Equal(string.Empty, new CLS_ImportarCFDISATv2(Conn).StartImport(new CLS_SolicitudInfo { Id = 1 }, carpeta));
+            object idAnterior = Guardado(UuidFactura)["id"];
+            Copiar("factura40.xml");
+
+            string mensaje = new CLS_ImportarCFDISATv2(Conn).StartImport(new CLS_SolicitudInfo { Id = 2, Overwrite = true }, carpeta);
+
+            Assert.Equal(string.Empty, mensaje);
+            DataRow factura = Guardado(UuidFactura);
+            Assert.NotEqual(idAnterior, factura["id"]);
+            Assert.Equal(2, factura["solicitudid"]);
+            Assert.Empty(Conceptos(idAnterior));
+            Assert.Equal(2, Conceptos(factura["id"]).Count);
+            Assert.Equal(0L, SqlHelper.ExecuteScalar("SELECT count(*) FROM pg_tables WHERE tablename = 'uuids_tmp'", null, Conn));
         }
 
         private CLS_LoaderDataSet Cargador(bool sobrescribir)

@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using AuditaNETCore.Tests.Import;
 using AuditaNETCore.Tests.SatWs;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service;
@@ -25,7 +26,7 @@ namespace AuditaNETCore.Tests.Service
 {
     /// <summary>
     /// The monitoring service (CLS_Service_BAL and its monitor CLS_MonitorSolicitudesSat_BAL) against the SAT stand-in, the
-    /// monitoring-server stand-in and the database, with the download folder in a temporary folder.
+    /// monitoring-server stand-in, the SQL Server stand-in and the database, with the download folder in a temporary folder.
     /// </summary>
     public class ServiceTests : IDisposable
     {
@@ -39,6 +40,7 @@ namespace AuditaNETCore.Tests.Service
         {
             SatStandInFixture.Start();
             SatStandInFixture.StoreFiel();
+            SqlServerStandInFixture.Start(Conn);
             GLOBAL.CONFIG = new CLS_Config99(string.Empty, AppDomain.CurrentDomain.BaseDirectory)
             {
                 SystemConnectionString = Conn,
@@ -141,7 +143,7 @@ namespace AuditaNETCore.Tests.Service
         }
 
         [Fact]
-        public void Service_LlevaSolicitudNuevaHastaLaImportacionYRespondeAlServidorDeMonitoreo()
+        public void Service_LlevaSolicitudNuevaHastaFinalizadoYRespondeAlServidorDeMonitoreo()
         {
             ArchivosDelPrograma();
             File.Delete(archivoMonitor);
@@ -168,23 +170,12 @@ namespace AuditaNETCore.Tests.Service
                 Assert.True(estado.OK);
                 Assert.Equal("Servicio en ejecución", estado.Description);
 
-                // By itself, the monitor takes the request along its route up to the import, whose save needs SQL Server
-                // (the control rows are read as soon as the import shows, since finishing a request deletes them).
-                List<Accion> acciones = null;
-                Assert.True(Esperar(() => (acciones = Acciones(solicitud.IdSolicitudUsuario)).Contains(Accion.ValidarImportacion), 120),
-                    "Acciones: " + string.Join(", ", acciones));
-                // (A pass that read the status just before a queued step saved it may repeat that step: the route is kept in order.)
-                var ruta = new List<Accion>
-                {
-                    Accion.Enviar, Accion.Verificar, Accion.PrepararDescarga, Accion.Esperar, Accion.Descargar, Accion.ValidarAvance,
-                    Accion.MarcarDescargada, Accion.Extraer, Accion.ValidarAvanceExtraccion, Accion.MarcarExtraido, Accion.Importar,
-                    Accion.ValidarImportacion
-                };
-                int siguiente = 0;
-                acciones.ForEach(a => { if (siguiente < ruta.Count && a == ruta[siguiente]) siguiente++; });
-                Assert.True(siguiente == ruta.Count, "Acciones: " + string.Join(", ", acciones));
+                // By itself, the monitor takes the request along its route to the end: its CFDI saved (SQL Server stand-in).
+                Assert.True(Esperar(() => Leer(solicitud.Id).EstatusAuditaNET == Estatus.Finalizado, 180), "Estatus: " + Leer(solicitud.Id).EstatusAuditaNET);
+                string idSolicitud = Leer(solicitud.Id).IdSolicitud;
+                Assert.Equal(3L, SqlHelper.ExecuteScalar("SELECT count(*) FROM impCfdiMaestra WHERE IdSolicitud = @Id", new Hashtable { { "@Id", idSolicitud } }, Conn));
                 // The stand-in packs the three CFDI of the company two to a package.
-                Assert.Equal(2, Directory.GetFiles(Path.Combine(carpeta, Leer(solicitud.Id).IdSolicitud), "*.zip").Length);
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(carpeta, idSolicitud), "*.zip").Length);
             }
             finally
             {

@@ -44,12 +44,6 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
         /// <summary>Separador entre el mensaje y la traza de un error.</summary>
         private const string BusinessTrace = " | Traza: ";
 
-        /// <summary>
-        /// Se avisa con las tablas de importación al registrar el resultado de cada archivo. Las tablas son las que el
-        /// importador completa y guarda después; el guardado necesita SQL Server, así que las pruebas las revisan aquí.
-        /// </summary>
-        internal static event Action<DataSet> ResultadoRegistrado;
-
         /// <summary>Renglones de cada tabla al empezar el comprobante en curso: lo que se quita si su mapeo falla.</summary>
         private Dictionary<DataTable, int> renglonesAlIniciar = new Dictionary<DataTable, int>();
 
@@ -78,7 +72,6 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             // El siguiente archivo empieza su propia cuenta: si falla, nunca quita renglones de este.
             renglonesAlIniciar = new Dictionary<DataTable, int>();
-            ResultadoRegistrado?.Invoke(dsData);
         }
 
         /// <summary>Quita los renglones que el comprobante en curso alcanzó a agregar.</summary>
