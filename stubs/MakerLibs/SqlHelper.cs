@@ -129,7 +129,7 @@ namespace LORVAVEX.PROCNASA.DataAccess
             }
         }
 
-        /// <summary>The import's save step runs on its own SQL Server connection and transaction: this needs SQL Server.</summary>
+        /// <summary>The import's save step runs on its own SQL Server connection and transaction (the SQL Server stand-in here).</summary>
         public static int ExecuteNonQuery(string sql, SqlConnection connection, SqlTransaction transaction)
         {
             using (var cmd = new SqlCommand(sql, connection, transaction))
@@ -138,7 +138,7 @@ namespace LORVAVEX.PROCNASA.DataAccess
             }
         }
 
-        /// <summary>The import's additional books query on their own SQL Server connection: this needs SQL Server.</summary>
+        /// <summary>The import's additional books query on their own SQL Server connection (the SQL Server stand-in here).</summary>
         public static DataTable ExecuteDatatable(string sql, SqlConnection connection)
         {
             using (var cmd = new SqlCommand(sql, connection))

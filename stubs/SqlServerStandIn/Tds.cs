@@ -264,7 +264,6 @@ namespace SqlServerStandIn
         public TdsWriter() { _w = new BinaryWriter(_stream, Encoding.Unicode); }
 
         public byte[] ToArray() { _w.Flush(); return _stream.ToArray(); }
-        public bool IsEmpty { get { return _stream.Length == 0; } }
 
         private void BVarChar(string s) { _w.Write((byte)s.Length); _w.Write(Encoding.Unicode.GetBytes(s)); }
         private void BVarByte(byte[] b) { _w.Write((byte)b.Length); _w.Write(b); }
