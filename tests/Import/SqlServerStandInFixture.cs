@@ -21,7 +21,7 @@ namespace AuditaNETCore.Tests.Import
         /// <summary>Starts the stand-in if needed and empties the tables the save writes.</summary>
         public static void Start(string connectionString)
         {
-            server.Value.ToString();
+            _ = server.Value;
             foreach (string tabla in new[] { "impCfdiMaestra", "impCfdiMaestraDetalle", "impCfdiMaestraCuentaPredial", "impCfdiMaestraRelacionados",
                 "gdClientes", "gdProveedores", "gdEmpleados", "gdProductos", "gdProductosComprados", "gdProductosUsados" })
             {
