@@ -12,6 +12,7 @@ using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATWSProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties;
 using LORVAVEX.PROCNASA;
 using LORVAVEX.PROCNASA.BusinessLayer;
+using LORVAVEX.PROCNASA.Classes;
 using LORVAVEX.PROCNASA.DataAccess;
 using Xunit;
 using Accion = LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATWSProcess.CLS_AccionInfo.Acciones;
@@ -28,6 +29,7 @@ namespace AuditaNETCore.Tests.Engine
         private const string Conn = SatStandInFixture.ConnectionString;
         private readonly string carpeta = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("N"));
         private readonly CLS_Config99 configAnterior = GLOBAL.CONFIG;
+        private readonly CLS_USUARIO usuarioAnterior = GLOBAL.gUsuario;
         private readonly DataRow generalAnterior;
 
         public SmartEngineTests()
@@ -41,6 +43,8 @@ namespace AuditaNETCore.Tests.Engine
                 CONN_STRING_BOOK = Conn,
                 ProjectCode = "1"
             };
+            // The executing user, as CLS_PerformAction sets it before it calls the engine.
+            GLOBAL.gUsuario = new CLS_USUARIO { Login = "admin", Iniciales = "ADM" };
             generalAnterior = SqlHelper.ExecuteDatatable("SELECT DownloadZipPath, EsDemo FROM ConfiguracionGeneral", Conn).Rows[0];
             General(carpeta, false);
             foreach (string tabla in new[] { "SATWSSolicitud", "SATWSSolicitudUsuario", "SATWSControlSolicitud" })
@@ -58,6 +62,7 @@ namespace AuditaNETCore.Tests.Engine
         {
             General(generalAnterior["DownloadZipPath"], generalAnterior["EsDemo"]);
             GLOBAL.CONFIG = configAnterior;
+            GLOBAL.gUsuario = usuarioAnterior;
             CLS_SATWSProcess.ConnectionString = null;
             if (Directory.Exists(carpeta)) Directory.Delete(carpeta, true);
         }
