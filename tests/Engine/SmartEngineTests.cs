@@ -1,17 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
-using AuditaNETCore.Tests.Import;
 using AuditaNETCore.Tests.SatWs;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.MonitorSAT;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.EntityObjects.SATWSProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties;
 using LORVAVEX.PROCNASA;
-using LORVAVEX.PROCNASA.BusinessLayer;
 using LORVAVEX.PROCNASA.Classes;
 using LORVAVEX.PROCNASA.DataAccess;
 using Xunit;
@@ -22,35 +19,16 @@ namespace AuditaNETCore.Tests.Engine
 {
     /// <summary>
     /// The request engine (CLS_smartEngineBAL.Processing, one step per call, as the monitor calls it) on a request stored
-    /// by CLS_EnvioSolicitudUsuario.Start, against the SAT stand-in, with the download folder in a temporary folder.
+    /// by CLS_EnvioSolicitudUsuario.Start, in the environment of SolicitudesTestBase.
     /// </summary>
-    public class SmartEngineTests : IDisposable
+    public class SmartEngineTests : SolicitudesTestBase
     {
-        private const string Conn = SatStandInFixture.ConnectionString;
-        private readonly string carpeta = Path.Combine(Path.GetTempPath(), "engine_" + Guid.NewGuid().ToString("N"));
-        private readonly CLS_Config99 configAnterior = GLOBAL.CONFIG;
         private readonly CLS_USUARIO usuarioAnterior = GLOBAL.gUsuario;
-        private readonly DataRow generalAnterior;
 
-        public SmartEngineTests()
+        public SmartEngineTests() : base("engine_")
         {
-            SatStandInFixture.Start();
-            SatStandInFixture.StoreFiel();
-            SqlServerStandInFixture.Start(Conn);
-            GLOBAL.CONFIG = new CLS_Config99(string.Empty, AppDomain.CurrentDomain.BaseDirectory)
-            {
-                SystemConnectionString = Conn,
-                CONN_STRING_BOOK = Conn,
-                ProjectCode = "1"
-            };
             // The executing user, as CLS_PerformAction sets it before it calls the engine.
             GLOBAL.gUsuario = new CLS_USUARIO { Login = "admin", Iniciales = "ADM" };
-            generalAnterior = SqlHelper.ExecuteDatatable("SELECT DownloadZipPath, EsDemo FROM ConfiguracionGeneral", Conn).Rows[0];
-            General(carpeta, false);
-            foreach (string tabla in new[] { "SATWSSolicitud", "SATWSSolicitudUsuario", "SATWSControlSolicitud" })
-            {
-                SqlHelper.ExecuteNonQuery("DELETE FROM " + tabla, Conn);
-            }
             string monitor = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Resources.ConfigMonitorSatFileName);
             if (!File.Exists(monitor))
             {
@@ -58,47 +36,15 @@ namespace AuditaNETCore.Tests.Engine
             }
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            General(generalAnterior["DownloadZipPath"], generalAnterior["EsDemo"]);
-            GLOBAL.CONFIG = configAnterior;
             GLOBAL.gUsuario = usuarioAnterior;
-            CLS_SATWSProcess.ConnectionString = null;
-            if (Directory.Exists(carpeta)) Directory.Delete(carpeta, true);
-        }
-
-        private static void General(object downloadZipPath, object esDemo)
-        {
-            SqlHelper.ExecuteNonQuery("UPDATE ConfiguracionGeneral SET DownloadZipPath = @Ruta, EsDemo = @EsDemo",
-                new Hashtable { { "@Ruta", downloadZipPath }, { "@EsDemo", esDemo } }, Conn);
+            base.Dispose();
         }
 
         private CLS_smartEngineBAL Motor()
         {
             return new CLS_smartEngineBAL(Conn) { ProjectId = 1, ExecutionPath = carpeta };
-        }
-
-        /// <summary>A user request for the company's issued CFDI of the range, stored with its first SAT request (Nueva).</summary>
-        private static CLS_SolicitudInfo Nueva(DateTime inicial, DateTime final)
-        {
-            int idUsuario = new CLS_EnvioSolicitudUsuario { ConnectionString = Conn }.Start(new CLS_SolicitudUsuario_Info
-            {
-                FechaInicial = inicial,
-                FechaFinal = final,
-                TipoComprobante = CLS_SolicitudUsuario_Info.Tipo_Comprobante.Emitidos,
-                ModoEnvio = CLS_SolicitudUsuario_Info.Modo_Envio.Usuario
-            });
-            return Solicitudes(idUsuario).Single();
-        }
-
-        private static List<CLS_SolicitudInfo> Solicitudes(int idUsuario)
-        {
-            return new CLS_Solicitud_BAL(Conn).GetSolicitudInfo().Where(s => s.IdSolicitudUsuario == idUsuario).ToList();
-        }
-
-        private static CLS_SolicitudInfo Leer(int id)
-        {
-            return new CLS_Solicitud_BAL(Conn).GetSolicitudById(id);
         }
 
         /// <summary>Puts the stored request in a status (and SAT id), as an earlier step would have left it.</summary>
@@ -124,13 +70,6 @@ namespace AuditaNETCore.Tests.Engine
         private static List<Estatus> Lista(params Estatus[] estatus)
         {
             return estatus.ToList();
-        }
-
-        private static List<Accion> Acciones(int idUsuario)
-        {
-            return SqlHelper.ExecuteDatatable("SELECT Accion FROM SATWSControlSolicitud WHERE IdSolicitudUsuario = @U ORDER BY Id",
-                    new Hashtable { { "@U", idUsuario } }, Conn).Rows.Cast<DataRow>()
-                .Select(r => (Accion)Convert.ToInt32(r["Accion"])).ToList();
         }
 
         private static CLS_SolicitudUsuario_Info.Estatus_Solicitud EstatusUsuario(int idUsuario)

@@ -1,13 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using AuditaNETCore.Tests.Import;
+using AuditaNETCore.Tests.Engine;
 using AuditaNETCore.Tests.SatWs;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service;
@@ -26,49 +25,21 @@ namespace AuditaNETCore.Tests.Service
 {
     /// <summary>
     /// The monitoring service (CLS_Service_BAL and its monitor CLS_MonitorSolicitudesSat_BAL) against the SAT stand-in, the
-    /// monitoring-server stand-in, the SQL Server stand-in and the database, with the download folder in a temporary folder.
+    /// monitoring-server stand-in, the SQL Server stand-in and the database, in the environment of SolicitudesTestBase.
     /// </summary>
-    public class ServiceTests : IDisposable
+    public class ServiceTests : SolicitudesTestBase
     {
-        private const string Conn = SatStandInFixture.ConnectionString;
-        private readonly string carpeta = Path.Combine(Path.GetTempPath(), "service_" + Guid.NewGuid().ToString("N"));
         private readonly string archivoMonitor = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Resources.ConfigMonitorSatFileName);
-        private readonly CLS_Config99 configAnterior = GLOBAL.CONFIG;
-        private readonly DataRow generalAnterior;
 
-        public ServiceTests()
+        public ServiceTests() : base("service_")
         {
-            SatStandInFixture.Start();
-            SatStandInFixture.StoreFiel();
-            SqlServerStandInFixture.Start(Conn);
-            GLOBAL.CONFIG = new CLS_Config99(string.Empty, AppDomain.CurrentDomain.BaseDirectory)
-            {
-                SystemConnectionString = Conn,
-                PassConnectionString = Conn,
-                CONN_STRING_BOOK = Conn,
-                ProjectCode = "1"
-            };
-            generalAnterior = SqlHelper.ExecuteDatatable("SELECT DownloadZipPath, EsDemo FROM ConfiguracionGeneral", Conn).Rows[0];
-            General(carpeta, false);
-            foreach (string tabla in new[] { "SATWSSolicitud", "SATWSSolicitudUsuario", "SATWSControlSolicitud" })
-            {
-                SqlHelper.ExecuteNonQuery("DELETE FROM " + tabla, Conn);
-            }
             Colas().ForEach(c => c.Clear());
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            General(generalAnterior["DownloadZipPath"], generalAnterior["EsDemo"]);
-            GLOBAL.CONFIG = configAnterior;
+            base.Dispose();
             Colas().ForEach(c => c.Clear());
-            if (Directory.Exists(carpeta)) Directory.Delete(carpeta, true);
-        }
-
-        private static void General(object downloadZipPath, object esDemo)
-        {
-            SqlHelper.ExecuteNonQuery("UPDATE ConfiguracionGeneral SET DownloadZipPath = @Ruta, EsDemo = @EsDemo",
-                new Hashtable { { "@Ruta", downloadZipPath }, { "@EsDemo", esDemo } }, Conn);
         }
 
         private static List<List<CLS_SolicitudInfo>> Colas()
@@ -82,26 +53,7 @@ namespace AuditaNETCore.Tests.Service
         /// <summary>A user request for the company's issued CFDI of January 2024, stored with its first SAT request (Nueva).</summary>
         private static CLS_SolicitudInfo Nueva()
         {
-            int idUsuario = new CLS_EnvioSolicitudUsuario { ConnectionString = Conn }.Start(new CLS_SolicitudUsuario_Info
-            {
-                FechaInicial = new DateTime(2024, 1, 1),
-                FechaFinal = new DateTime(2024, 1, 31, 23, 59, 59),
-                TipoComprobante = CLS_SolicitudUsuario_Info.Tipo_Comprobante.Emitidos,
-                ModoEnvio = CLS_SolicitudUsuario_Info.Modo_Envio.Usuario
-            });
-            return new CLS_Solicitud_BAL(Conn).GetSolicitudInfo().Single(s => s.IdSolicitudUsuario == idUsuario);
-        }
-
-        private static CLS_SolicitudInfo Leer(int id)
-        {
-            return new CLS_Solicitud_BAL(Conn).GetSolicitudById(id);
-        }
-
-        private static List<Accion> Acciones(int idUsuario)
-        {
-            return SqlHelper.ExecuteDatatable("SELECT Accion FROM SATWSControlSolicitud WHERE IdSolicitudUsuario = @U ORDER BY Id",
-                    new Hashtable { { "@U", idUsuario } }, Conn).Rows.Cast<DataRow>()
-                .Select(r => (Accion)Convert.ToInt32(r["Accion"])).ToList();
+            return Nueva(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31, 23, 59, 59));
         }
 
         private static bool Esperar(Func<bool> condicion, int segundos)
