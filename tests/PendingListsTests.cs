@@ -35,6 +35,22 @@ namespace AuditaNETCore.Tests
         }
 
         [Fact]
+        public void GetAll_CanBeEnumeratedWhileTheListChanges()
+        {
+            var pending = new CLS_SolicitudesPendientes_BAL();
+            pending.Add(Request(1, 10, "a"));
+            pending.Add(Request(2, 10, "b"));
+            foreach (var request in pending.GetAll()) pending.Remove(request);
+            Assert.Equal(0, pending.Count());
+
+            var imports = new CLS_ImportacionesPendientes_BAL();
+            var queued = Request(8, 3, null);
+            imports.Add(queued);
+            foreach (var request in imports.GetAll()) imports.Remove(request);
+            Assert.Null(imports.FindByIdAndIdProject(8, 3));
+        }
+
+        [Fact]
         public void QueueLists_AreSharedAndRemoveByIdAndProject()
         {
             var first = new CLS_DescargasPendientes_BAL();

@@ -160,6 +160,44 @@ namespace AuditaNETCore.Tests.Engine
             Assert.Equal("1006", Leer(importacion.Id).CodEstatus);
         }
 
+        [Fact]
+        public void Processing_SinConexion_NoEnviaNiVerificaYLaDescargaSeReintenta()
+        {
+            CLS_smartEngineBAL motor = Motor();
+            CLS_SolicitudInfo anterior = Nueva(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31, 23, 59, 59));
+            CLS_SolicitudInfo solicitud = Nueva(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31, 23, 59, 59));
+            object sonda = Settings.Default["ConnectivityProbeUrl"];
+            try
+            {
+                // Each time, the engine's step before was on another request that got on.
+                Assert.Equal(Lista(Estatus.Aceptada), Pasos(motor, anterior.Id, 1));
+                Settings.Default["ConnectivityProbeUrl"] = "http://127.0.0.1:1/";
+                Assert.Equal(Lista(Estatus.Nueva), Pasos(motor, solicitud.Id, 1));
+
+                Settings.Default["ConnectivityProbeUrl"] = sonda;
+                Assert.Equal(Lista(Estatus.Terminada), Pasos(motor, anterior.Id, 1));
+                Settings.Default["ConnectivityProbeUrl"] = "http://127.0.0.1:1/";
+                Poner(Leer(solicitud.Id), Estatus.Aceptada, Guid.NewGuid().ToString().ToUpperInvariant());
+                Assert.Equal(Lista(Estatus.Aceptada), Pasos(motor, solicitud.Id, 1));
+
+                // The download fails for lack of connection (1001) and is queued again.
+                Poner(Leer(solicitud.Id), Estatus.Descargando);
+                Assert.Equal(Lista(Estatus.DescargaFallida, Estatus.EnColaDescarga), Pasos(motor, solicitud.Id, 2));
+            }
+            finally
+            {
+                Settings.Default["ConnectivityProbeUrl"] = sonda;
+            }
+        }
+
+        [Fact]
+        public void Processing_MotorSinCadenaDeConexion_GuardaLaVerificacion()
+        {
+            CLS_SolicitudInfo solicitud = Nueva(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31, 23, 59, 59));
+            Assert.Equal(Lista(Estatus.Aceptada), Pasos(Motor(), solicitud.Id, 1));
+            Assert.Equal(Lista(Estatus.Terminada), Pasos(new CLS_smartEngineBAL { ExecutionPath = carpeta }, solicitud.Id, 1));
+        }
+
         [Theory]
         [InlineData("2024-01-01T00:00:00", "2024-01-31T23:59:59", "2024-01-16T23:59:59", "2024-01-17T00:00:00")]
         [InlineData("2024-01-05T00:00:00", "2024-01-05T12:00:00", "2024-01-05T06:00:00", "2024-01-05T06:00:01")]

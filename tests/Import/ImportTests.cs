@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using CFDLib.Entities.Complementos.Nomina12;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess;
 using LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Importacion;
@@ -168,6 +170,21 @@ namespace AuditaNETCore.Tests.Import
             Assert.Equal(0L, SqlHelper.ExecuteScalar("SELECT count(*) FROM pg_tables WHERE tablename = 'uuids_tmp'", null, Conn));
         }
 
+        /// <summary>A failure in the additional books (here PostgreSQL rejects their SQL Server statements) comes back in the
+        /// import's message; the CFDI itself is saved.</summary>
+        [Fact]
+        public void UnaFallaEnLosLibrosAdicionalesSeDevuelveEnElMensaje()
+        {
+            string archivo = Copiar("factura40.xml");
+            string xml = File.ReadAllText(archivo);
+            File.WriteAllText(archivo, xml.Insert(xml.LastIndexOf("</cfdi:Concepto>"), "<cfdi:CuentaPredial Numero=\"123456\"/>"));
+
+            string mensaje = new CLS_ImportarCFDISATv2(Conn).StartImport(new CLS_SolicitudInfo { Id = 1 }, carpeta);
+
+            Assert.StartsWith("Error al importar los datos adicionales", mensaje);
+            Assert.Equal("F", Guardado(UuidFactura)["serie"]);
+        }
+
         private CLS_LoaderDataSet Cargador(bool sobrescribir)
         {
             var cargador = new CLS_LoaderDataSet();
@@ -252,6 +269,27 @@ namespace AuditaNETCore.Tests.Import
                 Assert.Empty(cargador.dtUUIDsExistentes.Rows);
                 Assert.Equal(Resources.MsgErrComple, ds.Tables[Resources.TableResultados].Rows[0][Resources.COLAddenda]);
             }
+        }
+
+        /// <summary>Each payroll other-payment gets only the employment subsidy or the balance compensation nested in it.</summary>
+        [Fact]
+        public void CadaOtroPagoDeNominaTomaSoloSuSubsidioOCompensacion()
+        {
+            string xml = File.ReadAllText(Copiar("nomina33.xml")).Replace("</nomina12:OtrosPagos>",
+                "<nomina12:OtroPago TipoOtroPago=\"004\" Clave=\"004\" Concepto=\"Compensacion\" Importe=\"0.00\">" +
+                "<nomina12:CompensacionSaldosAFavor SaldoAFavor=\"300.00\" Año=\"2023\" RemanenteSalFav=\"100.00\"/></nomina12:OtroPago></nomina12:OtrosPagos>");
+            var ds = new DataSet();
+            ds.ReadXml(new StringReader(xml));
+
+            NominaEntity nomina = new CLS_LoaderDataSet().CreateNomina12Object3_3(ds, new CFDlibSerializer.Entities.Cfd33.Comprobante
+            {
+                Complemento = new CFDlibSerializer.Entities.Cfd33.ComprobanteComplemento { Any = new List<XmlElement>() }
+            });
+
+            Assert.Equal(500m, nomina.OtrosPagos[0].SubsidioAlEmpleo.SubsidioCausado);
+            Assert.Null(nomina.OtrosPagos[0].CompensacionSaldosAFavor);
+            Assert.Null(nomina.OtrosPagos[1].SubsidioAlEmpleo);
+            Assert.Equal(300m, nomina.OtrosPagos[1].CompensacionSaldosAFavor.SaldoAFavor);
         }
 
         /// <summary>A file that cannot be loaded goes to the errors folder with its message; one that fails half-way through

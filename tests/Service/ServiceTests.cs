@@ -209,6 +209,33 @@ namespace AuditaNETCore.Tests.Service
         }
 
         [Fact]
+        public void Monitor_MultiEmpresa_UnProyectoQueFallaDejaLaCadenaDelSistema()
+        {
+            if (!File.Exists(archivoMonitor)) new MonitorSAT().SaveToFile(archivoMonitor);
+            object proyecto = SqlHelper.ExecuteScalar("INSERT INTO CNF_PROYECTO (Nombre, EbookServer, EbookUser, EbookPassword, " +
+                "EbookDatabase, EstuderPassword, Activo) VALUES ('SIN BASE', '127.0.0.1', 'auditanet', 'auditanet', 'sin_base', 'auditanet', @Activo) RETURNING Id",
+                new Hashtable { { "@Activo", true } }, Conn);
+            SqlHelper.ExecuteNonQuery("INSERT INTO CNF_PROYECTO_USUARIO (IdProyecto, cINICIALES) VALUES (@Id, 'ADM')", new Hashtable { { "@Id", proyecto } }, Conn);
+            string usuario = CLS_Service_BAL.UserLogin;
+            object multiEmpresa = Settings.Default["MultiEmpresa"];
+            Settings.Default["MultiEmpresa"] = true;
+            CLS_Service_BAL.UserLogin = "ADM";
+            try
+            {
+                new CLS_MonitorSolicitudesSat_BAL().CheckingRequests(MonitorSAT.LoadFromFile(archivoMonitor), GLOBAL.CONFIG);
+
+                Assert.Equal(Conn, GLOBAL.CONFIG.SystemConnectionString);
+            }
+            finally
+            {
+                Settings.Default["MultiEmpresa"] = multiEmpresa;
+                CLS_Service_BAL.UserLogin = usuario;
+                SqlHelper.ExecuteNonQuery("DELETE FROM CNF_PROYECTO_USUARIO WHERE IdProyecto = @Id", new Hashtable { { "@Id", proyecto } }, Conn);
+                SqlHelper.ExecuteNonQuery("DELETE FROM CNF_PROYECTO WHERE Id = @Id", new Hashtable { { "@Id", proyecto } }, Conn);
+            }
+        }
+
+        [Fact]
         public void Monitor_SolicitudesNuevasSinIdDelSat_CadaUnaDaUnPaso()
         {
             // Without the company's e.firma the send fails and leaves each request without a SAT id.

@@ -71,7 +71,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         /// <summary>
         /// Verificar la comunicacion del verificar
         /// </summary>
-        CLS_Verificacion_BAL VerificacionBAL;
+        CLS_Verificacion_BAL VerificacionBAL = new CLS_Verificacion_BAL("");
         /// <summary>
         /// El objeto de la BAL utilizado para trabajar con la importación de CFDI.
         /// </summary>
@@ -327,123 +327,132 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 // Se recorren todas las solicitudes.
                 foreach (CLS_SolicitudInfo solicitud in listasolicitud)
                 {
-                    // Se define la accion que le corresponde a la solicitud en turno
-                    this.accion = rutasolicitudesBAL.getNextStep(this.ConvertToEstatusAuditaNet(solicitud.EstatusAuditaNET));
-                    // Durante el ciclo se clasifica la accion a realizar.
-                    switch (this.accion)
+                    try
                     {
-                        // Preparar corresponde al punto neurálgico para acomodar la fecha inicial y final.
-                        case CLS_AccionInfo.Acciones.Preparar:
-                            this.ExecutePreparar(solicitud);
-                            break;
-                        // Enviar es el simple hecho de ejecutar la consulta en la WS del SAT
-                        case CLS_AccionInfo.Acciones.Enviar:
-                            this.ExecuteEnviar(solicitud);
-                            break;
-                        // Division le corresponde a la accion que acomodará de forma automática, la division de una solicitud en dos partes.
-                        case CLS_AccionInfo.Acciones.Dividir:
-                            this.ExecuteDividir(solicitud);
-                            break;
-                        // El proceso es detenido por falla en el servidor de SAT.
-                        case CLS_AccionInfo.Acciones.MarcarDetenido:
-                            this.ExecuteMarcarDetenido(solicitud);
-                            break;
-                        // La accion reintentar simplemente es la que probará si ya es momento de volver a solicitar de nuevo al servidor una misma solicitud con respuesta tipo Aceptada.
-                        // Esto es probado con la verificación del número de erroes que ya haya previamente y que no representa ningún error fatal.
-                        case CLS_AccionInfo.Acciones.Reintentar:
-                            this.ExecuteReintentar(solicitud);
-                            break;
-                        // La accion verificar, le corresponde la labor de consumir la página con los parámetros de búsqueda acercade una solicitud que esta en proceso o aceptada.
-                        case CLS_AccionInfo.Acciones.Verificar:
-                            this.ExecuteVerificar(solicitud);
-                            break;
-                        // La accion a realizar cuando una solicitud vence del lado del cliente.
-                        case CLS_AccionInfo.Acciones.IntentarNuevo:
-                            this.ExecuteIntentarNuevo(solicitud);
-                            break;
-                        // La accion determinar error inteta identificar de acuerdo al codigo de error si se debe dividir la solicitud o quedarse en infinito reintentando cada 60 segundos.
-                        case CLS_AccionInfo.Acciones.DeterminarError:
-                            this.ExecuteDeterminarError(solicitud);
-                            break;
-                        // La accion PrepararDescarga.
-                        case CLS_AccionInfo.Acciones.PrepararDescarga:
-                            this.ExecutePrepararDescarga(solicitud);
-                            break;
-                        // La accion Esperar.
-                        case CLS_AccionInfo.Acciones.Esperar:
-                            this.ExecuteEsperar(solicitud);
-                            break;
-                        // La accion Descargar.
-                        case CLS_AccionInfo.Acciones.Descargar:
-                            this.ExecuteDescargar(solicitud);
-                            break;
-                        // La accion ValidarAvance.
-                        case CLS_AccionInfo.Acciones.ValidarAvance:
-                            this.ExecuteValidarAvance(solicitud);
-                            break;
-                        // La accion DeterminarFalla.
-                        case CLS_AccionInfo.Acciones.DeterminarFalla:
-                            this.ExecuteDeterminarFalla(solicitud);
-                            break;
-                        // La accion MarcarDescargada.
-                        case CLS_AccionInfo.Acciones.MarcarDescargada:
-                            this.ExecuteMarcarDescargada(solicitud);
-                            break;
-                        // La accion Extraer.
-                        case CLS_AccionInfo.Acciones.Extraer:
-                            this.ExecuteExtraer(solicitud);
-                            break;
-                        // La accion ValidarAvanceExtraccion.
-                        case CLS_AccionInfo.Acciones.ValidarAvanceExtraccion:
-                            this.ExecuteValidarAvanceExtraccion(solicitud);
-                            break;
-                        // La accion DeterminarFallaExtraccion.
-                        case CLS_AccionInfo.Acciones.DeterminarFallaExtraccion:
-                            this.ExecuteDeterminarFallaExtraccion(solicitud);
-                            break;
-                        // La accion ReintentarDescarga.
-                        case CLS_AccionInfo.Acciones.ReintentarDescarga:
-                            this.ExecuteReintentarDescarga(solicitud);
-                            break;
-                        // La accion Importar.
-                        case CLS_AccionInfo.Acciones.Importar:
-                            this.ExecuteImportar(solicitud);
-                            break;
-                        // La accion MarcarExtraido.
-                        case CLS_AccionInfo.Acciones.MarcarExtraido:
-                            this.ExecuteMarcarExtraido(solicitud);
-                            break;
-                        // La accion ValidarImportacion.
-                        case CLS_AccionInfo.Acciones.ValidarImportacion:
-                            this.ExecuteValidarImportancion(solicitud);
-                            break;
-                        // La accion DeterminarFallaImportacion.
-                        case CLS_AccionInfo.Acciones.DeterminarFallaImportacion:
-                            this.ExecuteDeterminarFallaImportacion(solicitud);
-                            break;
-                        // La accion ReintentarImportacion.
-                        case CLS_AccionInfo.Acciones.ReintentarImportacion:
-                            this.ExecuteReintentarImportacion(solicitud);
-                            break;
-                        // La accion MarcarImportado.
-                        case CLS_AccionInfo.Acciones.MarcarImportado:
-                            this.ExecuteMarcarImportado(solicitud);
-                            break;
-                        // La accion Terminar.
-                        case CLS_AccionInfo.Acciones.Terminar:
-                            this.ExecuteTerminar(solicitud);
-                            break;
-                        // La accion ReintentarExtraccion.
-                        case CLS_AccionInfo.Acciones.ReintentarExtraccion:
-                            this.ExecuteReintentarExtraccion(solicitud);
-                            break;
-                        default:
-                            break;
+                        // Se define la accion que le corresponde a la solicitud en turno
+                        this.accion = rutasolicitudesBAL.getNextStep(this.ConvertToEstatusAuditaNet(solicitud.EstatusAuditaNET));
+                        // Durante el ciclo se clasifica la accion a realizar.
+                        switch (this.accion)
+                        {
+                            // Preparar corresponde al punto neurálgico para acomodar la fecha inicial y final.
+                            case CLS_AccionInfo.Acciones.Preparar:
+                                this.ExecutePreparar(solicitud);
+                                break;
+                            // Enviar es el simple hecho de ejecutar la consulta en la WS del SAT
+                            case CLS_AccionInfo.Acciones.Enviar:
+                                this.ExecuteEnviar(solicitud);
+                                break;
+                            // Division le corresponde a la accion que acomodará de forma automática, la division de una solicitud en dos partes.
+                            case CLS_AccionInfo.Acciones.Dividir:
+                                this.ExecuteDividir(solicitud);
+                                break;
+                            // El proceso es detenido por falla en el servidor de SAT.
+                            case CLS_AccionInfo.Acciones.MarcarDetenido:
+                                this.ExecuteMarcarDetenido(solicitud);
+                                break;
+                            // La accion reintentar simplemente es la que probará si ya es momento de volver a solicitar de nuevo al servidor una misma solicitud con respuesta tipo Aceptada.
+                            // Esto es probado con la verificación del número de erroes que ya haya previamente y que no representa ningún error fatal.
+                            case CLS_AccionInfo.Acciones.Reintentar:
+                                this.ExecuteReintentar(solicitud);
+                                break;
+                            // La accion verificar, le corresponde la labor de consumir la página con los parámetros de búsqueda acercade una solicitud que esta en proceso o aceptada.
+                            case CLS_AccionInfo.Acciones.Verificar:
+                                this.ExecuteVerificar(solicitud);
+                                break;
+                            // La accion a realizar cuando una solicitud vence del lado del cliente.
+                            case CLS_AccionInfo.Acciones.IntentarNuevo:
+                                this.ExecuteIntentarNuevo(solicitud);
+                                break;
+                            // La accion determinar error inteta identificar de acuerdo al codigo de error si se debe dividir la solicitud o quedarse en infinito reintentando cada 60 segundos.
+                            case CLS_AccionInfo.Acciones.DeterminarError:
+                                this.ExecuteDeterminarError(solicitud);
+                                break;
+                            // La accion PrepararDescarga.
+                            case CLS_AccionInfo.Acciones.PrepararDescarga:
+                                this.ExecutePrepararDescarga(solicitud);
+                                break;
+                            // La accion Esperar.
+                            case CLS_AccionInfo.Acciones.Esperar:
+                                this.ExecuteEsperar(solicitud);
+                                break;
+                            // La accion Descargar.
+                            case CLS_AccionInfo.Acciones.Descargar:
+                                this.ExecuteDescargar(solicitud);
+                                break;
+                            // La accion ValidarAvance.
+                            case CLS_AccionInfo.Acciones.ValidarAvance:
+                                this.ExecuteValidarAvance(solicitud);
+                                break;
+                            // La accion DeterminarFalla.
+                            case CLS_AccionInfo.Acciones.DeterminarFalla:
+                                this.ExecuteDeterminarFalla(solicitud);
+                                break;
+                            // La accion MarcarDescargada.
+                            case CLS_AccionInfo.Acciones.MarcarDescargada:
+                                this.ExecuteMarcarDescargada(solicitud);
+                                break;
+                            // La accion Extraer.
+                            case CLS_AccionInfo.Acciones.Extraer:
+                                this.ExecuteExtraer(solicitud);
+                                break;
+                            // La accion ValidarAvanceExtraccion.
+                            case CLS_AccionInfo.Acciones.ValidarAvanceExtraccion:
+                                this.ExecuteValidarAvanceExtraccion(solicitud);
+                                break;
+                            // La accion DeterminarFallaExtraccion.
+                            case CLS_AccionInfo.Acciones.DeterminarFallaExtraccion:
+                                this.ExecuteDeterminarFallaExtraccion(solicitud);
+                                break;
+                            // La accion ReintentarDescarga.
+                            case CLS_AccionInfo.Acciones.ReintentarDescarga:
+                                this.ExecuteReintentarDescarga(solicitud);
+                                break;
+                            // La accion Importar.
+                            case CLS_AccionInfo.Acciones.Importar:
+                                this.ExecuteImportar(solicitud);
+                                break;
+                            // La accion MarcarExtraido.
+                            case CLS_AccionInfo.Acciones.MarcarExtraido:
+                                this.ExecuteMarcarExtraido(solicitud);
+                                break;
+                            // La accion ValidarImportacion.
+                            case CLS_AccionInfo.Acciones.ValidarImportacion:
+                                this.ExecuteValidarImportancion(solicitud);
+                                break;
+                            // La accion DeterminarFallaImportacion.
+                            case CLS_AccionInfo.Acciones.DeterminarFallaImportacion:
+                                this.ExecuteDeterminarFallaImportacion(solicitud);
+                                break;
+                            // La accion ReintentarImportacion.
+                            case CLS_AccionInfo.Acciones.ReintentarImportacion:
+                                this.ExecuteReintentarImportacion(solicitud);
+                                break;
+                            // La accion MarcarImportado.
+                            case CLS_AccionInfo.Acciones.MarcarImportado:
+                                this.ExecuteMarcarImportado(solicitud);
+                                break;
+                            // La accion Terminar.
+                            case CLS_AccionInfo.Acciones.Terminar:
+                                this.ExecuteTerminar(solicitud);
+                                break;
+                            // La accion ReintentarExtraccion.
+                            case CLS_AccionInfo.Acciones.ReintentarExtraccion:
+                                this.ExecuteReintentarExtraccion(solicitud);
+                                break;
+                            default:
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failing request is logged and the cycle goes on with the next one.
+                        this.Log("engine: " + ex.Message, false);
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this.Log("engine: " + ex.Message, false);
             }
         }
         public void Processing(CLS_SolicitudInfo SolicitudSat)
@@ -647,8 +656,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                     solicitudInfoSAT.FechaInicial = Convert.ToDateTime(solicitudInfoSAT.FechaInicial.ToString("s"));
                     solicitudInfoSAT.FechaFinal = Convert.ToDateTime(solicitudInfoSAT.FechaFinal.ToString("s"));
                     // Without a connection the method returns early. The finally block still runs
-                    // and saves the request and a control row with whatever statusA and statusN
-                    // the fields already hold.
+                    // and saves the request with its own status, so it is sent on a later pass.
+                    statusA = statusN = ConvertToEstatusAuditaNet(solicitudInfoSAT.EstatusAuditaNET);
                     if (!VerificarConeccionInternet())
                         return;
 
@@ -842,9 +851,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         {
             try
             {
+                this.iVerificacion = null;
                 if (!GralConfigInfo.EsDemo)
                 {
-                    statusA = ConvertToEstatusAuditaNet(solicitudInfoSAT.EstatusAuditaNET);
+                    // Without a connection the request keeps its status and is verified on a
+                    // later pass.
+                    statusA = statusN = ConvertToEstatusAuditaNet(solicitudInfoSAT.EstatusAuditaNET);
                     if (!VerificarConeccionInternet())
                         return;
 
@@ -955,8 +967,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 // Se guarda el mensaje en la solicitud en caso de error
                 solicitudInfoSAT.EstatusAuditaNET = ConvertToEstatusSolicitudInfoSAT(statusN);
                 controlsolicitudBAL.Save(control);
-                // iVerificacion is a field and survives between calls. In demo mode it is not
-                // refreshed, so it may still hold the result for an earlier request.
+                // iVerificacion is cleared at the start of each call, so it only holds this
+                // request's result; it stays null in demo mode and when there is no connection.
                 if (iVerificacion != null)
                 {
                     // A non-5000 code from the check is copied onto the request so that later
@@ -1124,14 +1136,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             {
                 statusA = ConvertToEstatusAuditaNet(solicitudInfoSAT.EstatusAuditaNET);
                 System.Boolean connect = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
-                // Free space is checked on the drive of the program's folder only.
-                System.IO.DriveInfo space = new System.IO.DriveInfo(Path.GetPathRoot(AppDomain.CurrentDomain.BaseDirectory));
+                // Free space is checked on the drive of the download folder.
+                System.IO.DriveInfo space = new System.IO.DriveInfo(Path.GetPathRoot(this.ImportacionCFDIBAL.FixPath(GralConfigInfo.DownloadZipPath)));
 
                 if (connect)
                 {
 
-                    // AvailableFreeSpace is in bytes, so this threshold is 1000 bytes on that drive,
-                    // whatever drive DownloadZipPath points to.
+                    // AvailableFreeSpace is in bytes, so this threshold is 1000 bytes on that drive.
                     if (space.AvailableFreeSpace > 1000)
                     {
                         statusN = CLS_EstatusInfo.valEstatus.PorDescargar;
@@ -1242,10 +1253,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 this.Log(string.Format("INICIA DESCARGA   : {0} | {1}", solicitudInfoSAT.Id, solicitudInfoSAT.IdSolicitud));
                 _ServerZeroFeedBack = "Descargando Paquetes de solicitud " + solicitudInfoSAT.IdSolicitud;
                 statusA = ConvertToEstatusAuditaNet(solicitudInfoSAT.EstatusAuditaNET);
-                // Without a connection the method returns early. The finally block then saves the
-                // request with the statusN left from the previous step.
+                // Without a connection the download fails with code 1001, which DeterminarFalla
+                // reads to queue the download again.
                 if (!VerificarConeccionInternet())
-                    return;
+                {
+                    solicitudInfoSAT.CodEstatus = "1001";
+                    throw new Exception("Conexion a intenet no disponible");
+                }
 
                 if (!this.GralConfigInfo.EsDemo)
                 {

@@ -69,7 +69,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
 
             //Obtener lista de diario
-            TimeSpan DiffFechas = FechaFinal - FechaInicial;
+            TimeSpan DiffFechas = FechaFinal.Date - FechaInicial.Date;
             int DiffDias = DiffFechas.Days;
 
             //Llenar informacion y resultado se guarda en DiarioList.
@@ -215,8 +215,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
         }
 
         /// <summary>
-        /// Fills in the local counts per day. A row's Fecha must equal a day entry exactly,
-        /// including the time of day; otherwise Find returns null and the assignment throws.
+        /// Fills in the local counts per day. A row's Fecha is matched to a day entry by calendar
+        /// date only, so the time of day is ignored.
         /// </summary>
         public List<Diario> CargarConteoComprobantes(List<Diario> ListDiario, string RFC, DateTime FechaInicial, DateTime FechaFinal)
         {
@@ -231,14 +231,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 {
                     Fecha = Convert.ToDateTime(fila["Fecha"]);
                     int cantidad = Convert.ToInt32(fila["cantidad"]);
-                    ListDiario.Find(x => x.Fecha == Fecha).CantidadEmitidosBD = cantidad;
+                    ListDiario.Find(x => x.Fecha.Date == Fecha.Date).CantidadEmitidosBD = cantidad;
                 }
 
                 foreach (DataRow fila in dtCantidadRecibidos.Rows)
                 {
                     Fecha = Convert.ToDateTime(fila["Fecha"]);
                     int cantidad = Convert.ToInt32(fila["cantidad"]);
-                    ListDiario.Find(x => x.Fecha == Fecha).CantidadRecibidosBD = cantidad;
+                    ListDiario.Find(x => x.Fecha.Date == Fecha.Date).CantidadRecibidosBD = cantidad;
                 }
 
                 return ListDiario;

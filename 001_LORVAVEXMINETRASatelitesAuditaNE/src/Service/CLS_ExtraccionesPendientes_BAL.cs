@@ -134,11 +134,15 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
         }
 
         /// <summary>
-        /// Returns the shared list itself, without taking the lock.
+        /// Returns a copy of the shared list, taken under the lock, so callers can enumerate it
+        /// while other threads add or remove entries.
         /// </summary>
         public List<CLS_SolicitudInfo> GetAll()
         {
-            return _SolicitudesSat;
+            lock (_SolicitudesSat)
+            {
+                return new List<CLS_SolicitudInfo>(_SolicitudesSat);
+            }
         }
     }
 }

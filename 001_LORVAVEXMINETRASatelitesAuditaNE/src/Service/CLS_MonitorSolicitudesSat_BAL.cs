@@ -250,48 +250,53 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
                         var DefaultConnection = GLOBAL.CONFIG.SystemConnectionString;
                         // The shared system connection string is pointed at this project while its
                         // objects are built, then set back to the saved value at the end of the
-                        // iteration.
+                        // iteration, also when building them throws.
                         GLOBAL.CONFIG.SystemConnectionString = ProjectConnectionString;
-                        if (solicitud_BAL_Defualt == null)
+                        try
                         {
-                            solicitud_BAL_Defualt = new CLS_Solicitud_BAL("")
+                            if (solicitud_BAL_Defualt == null)
                             {
-                                ConnectionString = ProjectConnectionString
-                            };
-                        }
+                                solicitud_BAL_Defualt = new CLS_Solicitud_BAL("")
+                                {
+                                    ConnectionString = ProjectConnectionString
+                                };
+                            }
 
-                        // The default request object is built once, with the first project's
-                        // connection string, and reused; each project's string is passed on every
-                        // call.
-                        var ListSolicitudesSat_Project = solicitud_BAL_Defualt.GetSolicitudesByProject(ProjectId,ProjectConnectionString);
-                        if (ListSolicitudesSat_Project != null)
-                        {
-                            SolicitudesSat.AddRange(ListSolicitudesSat_Project);
-                        }
-
-                        // One engine and one request object are kept per project id and are never
-                        // replaced, so a project's connection string or port is taken the first
-                        // time that project is seen.
-                        if (_SmartsBAL.Find(x=>x.ProjectId == ProjectId) == null)
-                        {
-                            var smartBAL_Temp_ = new CLS_smartEngineBAL(ProjectConnectionString)
+                            // The default request object is built once, with the first project's
+                            // connection string, and reused; each project's string is passed on every
+                            // call.
+                            var ListSolicitudesSat_Project = solicitud_BAL_Defualt.GetSolicitudesByProject(ProjectId,ProjectConnectionString);
+                            if (ListSolicitudesSat_Project != null)
                             {
-                                ProjectId = ProjectId,
-                                Port = monitor.Configuracion.Puerto
-                            };
-                            _SmartsBAL.Add(smartBAL_Temp_);
-                        }
+                                SolicitudesSat.AddRange(ListSolicitudesSat_Project);
+                            }
 
-                        if (_SolicitudesBAL.Find(x => x.ProjectId == ProjectId) == null)
-                        {
-                            var solicitud_BAL_Temp_ = new SolicitudSAT_BAL(ProjectConnectionString)
+                            // One engine and one request object are kept per project id and are never
+                            // replaced, so a project's connection string or port is taken the first
+                            // time that project is seen.
+                            if (_SmartsBAL.Find(x=>x.ProjectId == ProjectId) == null)
                             {
-                                ProjectId = ProjectId
-                            };
-                            _SolicitudesBAL.Add(solicitud_BAL_Temp_);
-                        }
+                                var smartBAL_Temp_ = new CLS_smartEngineBAL(ProjectConnectionString)
+                                {
+                                    ProjectId = ProjectId,
+                                    Port = monitor.Configuracion.Puerto
+                                };
+                                _SmartsBAL.Add(smartBAL_Temp_);
+                            }
 
-                        GLOBAL.CONFIG.SystemConnectionString = DefaultConnection;
+                            if (_SolicitudesBAL.Find(x => x.ProjectId == ProjectId) == null)
+                            {
+                                var solicitud_BAL_Temp_ = new SolicitudSAT_BAL(ProjectConnectionString)
+                                {
+                                    ProjectId = ProjectId
+                                };
+                                _SolicitudesBAL.Add(solicitud_BAL_Temp_);
+                            }
+                        }
+                        finally
+                        {
+                            GLOBAL.CONFIG.SystemConnectionString = DefaultConnection;
+                        }
                     }
                 }
                 else

@@ -157,14 +157,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
         }
 
         /// <summary>
-        /// Returns the list object itself, not a copy. The lock is released as soon as the method
-        /// returns.
+        /// Returns a copy of the list, taken under the lock, so callers can enumerate it while
+        /// other threads add, remove or clear entries.
         /// </summary>
         public List<CLS_SolicitudInfo> GetAll()
         {
             lock (_SolicitudesSat)
             {
-                return _SolicitudesSat;
+                return new List<CLS_SolicitudInfo>(_SolicitudesSat);
             }
         }
 

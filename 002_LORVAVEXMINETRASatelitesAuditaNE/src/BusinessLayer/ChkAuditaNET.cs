@@ -602,6 +602,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                 // The log type here is ERROR rather than LOG_ERROR, so the entry goes through
                 // LOG_FORMAT with whatever that constant holds.
                 saveLog(string.Concat(ExceptionMessage, ex.Message), ERROR);
+                if ((SplashScreenManager.Default != null) && SplashScreenManager.Default.IsSplashFormVisible)
+                {
+                    SplashScreenManager.CloseForm();
+                }
                 if (SqlHelper.CHKConnections != null)
                 {
                     saveLog(RollBackMessage, ERROR);

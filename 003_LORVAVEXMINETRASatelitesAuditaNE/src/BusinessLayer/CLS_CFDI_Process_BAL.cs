@@ -106,13 +106,16 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                     FireEvent(CallBack, "Preparando parámetros", "Eliminando registros duplicados", "Preparar ejecución del query antes de eliminar. Si este proceso demora más de 4 minutos."
                         + "Debe reiniciar el servidor, destruir los procedimientos almacenados creados e intentar de nuevo este proceso");
                     //Ejecutamos el query para la eliminación
-                    if (this.moDatos.DeleteDuplicateCFDIs(lsNombreTablaTempo) > 0 && liTotalXML > 0)
+                    if (this.moDatos.DeleteDuplicateCFDIs(lsNombreTablaTempo) > 0)
                     {
                         //Notificamos
                         FireEvent(CallBack, "Preparando parámetros", "Recuperación de las metadata personalizadas");
 
                         //Importar de la carpeta
-                        lsMssgGral = ImportarXMLCreados(dtDuplicados);
+                        if (liTotalXML > 0)
+                        {
+                            lsMssgGral = ImportarXMLCreados(dtDuplicados);
+                        }
                         // Metadata is rebuilt in the database only when the folder import returned
                         // no message; any text from the import is treated as a failure and becomes
                         // the result.

@@ -400,7 +400,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 switch (ConfigExportExcel.ExportTypeToExcel)
                 {
                     case CLS_ConfigExportExcel.ExportType.A_SheetsByDate:
-                        ExportarDatosHojasSeparadas(_dt, ConfigExportExcel, (date == fechFinal));
+                        ExportarDatosHojasSeparadas(_dt, ConfigExportExcel, true);
                         break;
                     case CLS_ConfigExportExcel.ExportType.B_FilesByDate:
                         ExportarDatosArchivosSeparados(_dt, ConfigExportExcel);
@@ -447,6 +447,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 _contador = 1;
 
                 _MyWkSForExcel = null;
+                _MyWkSForDevExpress = null;
 
                 for (DateTime date = fechInicial; date <= fechFinal; date = date.AddDays(1))
                 {
@@ -772,7 +773,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                         // "Tabla_20240305_Rep_2024-03-05_2024-03-05_Part_2.xlsx".
                         XLWFileNamePath = System.IO.Path.Combine(ConfigExportExcel.DirectoryName, string.Format("{0}_{1}_{2}_{3}_Part_{4}.xlsx", XLWFileName, ConfigExportExcel.FileName, fechaInicio.ToString("yyyy-MM-dd"), fechaFin.ToString("yyyy-MM-dd"), _contador));
                     }
-                    ExportDataTableToExcel(dtQuery, XLWFileNamePath);
+                    ExportDataTableToExcel(_DtParaExcel, XLWFileNamePath);
                     _DtParaExcel.Dispose();
                     _DtParaExcel = null;
                     _contador++;
@@ -826,7 +827,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                         // "Tabla_X_Rep_Part_3.xlsx".
                         XLWFileNamePath = System.IO.Path.Combine(ConfigExportExcel.DirectoryName, string.Format("{0}_{1}_Part_{2}.xlsx", XLWFileName, ConfigExportExcel.FileName, _contador));
                     }
-                    ExportDataTableToExcel(dtQuery, XLWFileNamePath);
+                    ExportDataTableToExcel(_DtParaExcel, XLWFileNamePath);
                     // Each written chunk adds one summary row to _dt, with its row count and file
                     // name.
                     AddAfterTable(_DtParaExcel.Rows.Count, string.Format("{0}_{1}_Part_{2}.xlsx", XLWFileName, ConfigExportExcel.FileName, _contador), ConfigExportExcel);
@@ -896,7 +897,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                             XLWFileNamePath = System.IO.Path.Combine(ConfigExportExcel.DirectoryName, string.Format("{0}_{1}_Part_{2}.xlsx", XLWFileName, ConfigExportExcel.FileName, _contador));
                         }
                     }
-                    ExportDataTableToExcel(dtQuery, XLWFileNamePath);
+                    ExportDataTableToExcel(_DtParaExcel, XLWFileNamePath);
                     AddAfterTable(_DtParaExcel.Rows.Count, string.Format("{0}_{1}_Part_{2}.xlsx", XLWFileName, ConfigExportExcel.FileName, _contador), ConfigExportExcel);
                     _DtParaExcel.Dispose();
                     _DtParaExcel = null;
@@ -910,7 +911,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         }
 
         /// <summary>
-        /// As with the DevExpress writer, this writes the static _DtParaExcel, not dtQuery.
+        /// This writes the static _DtParaExcel, not dtQuery.
         /// </summary>
         private static void ExportDataTableToExcelClosedXML(DataTable dtQuery, string _path)
         {
@@ -976,8 +977,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         }
 
         /// <summary>
-        /// Writes the static _DtParaExcel chunk and names the sheet after it. The dtQuery argument
-        /// is not read, so callers must set _DtParaExcel first.
+        /// Writes the given table and names the sheet after it.
         /// </summary>
         private static void ExportDataTableToExcel(DataTable dtQuery, string _path)
         {
@@ -986,8 +986,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 using (DevExpress.Spreadsheet.Workbook IWBGeneralPeriodoDevExpress = new DevExpress.Spreadsheet.Workbook())
                 {
                     Worksheet WkSInformacionFacDevExpress = IWBGeneralPeriodoDevExpress.Worksheets[0];
-                    WkSInformacionFacDevExpress.Name = _DtParaExcel.TableName;
-                    WkSInformacionFacDevExpress.Import(_DtParaExcel, true, 0, 0);
+                    WkSInformacionFacDevExpress.Name = dtQuery.TableName;
+                    WkSInformacionFacDevExpress.Import(dtQuery, true, 0, 0);
                     CellRange CRRWkSInformacionFacDevExpress = WkSInformacionFacDevExpress.GetUsedRange();
 
                     IWBGeneralPeriodoDevExpress.Worksheets[0].Tables.Add(CRRWkSInformacionFacDevExpress, true);
@@ -1197,7 +1197,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
             {
                 // After saving, the workbook is disposed and the field is set to null. The next
                 // export then starts a fresh workbook through bknueva or ExportarDatosHojas.
-                if (_MyWkSForDevExpress.Worksheets.Count > 0)
+                if (_MyWkSForDevExpress != null && _MyWkSForDevExpress.Worksheets.Count > 0)
                 {
                     _MyWkSForDevExpress.SaveDocument(_DirectorioNombreArchivo, DocumentFormat.Xlsx);
                     _MyWkSForDevExpress.Dispose();
@@ -1309,13 +1309,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 dtGenerator.Columns.Add("TotalCantidadesExportadas", typeof(int));
                 dtGenerator.Columns.Add("TotalCantidadesFilas", typeof(int));
 
-                dtQuery.AsEnumerable().Select(r => r.Field<object>("Serie")).Distinct().ToList();
+                dtQuery.AsEnumerable().Select(r => r.Field<object>("TipoComprobante")).Distinct().ToList();
                 var query = from row in dtQuery.AsEnumerable()
                             group row by new
                             {
-                                // One count row is produced per distinct Serie and VersionTimbrado
-                                // pair.
-                                Serie = row.Field<object>("Serie"),
+                                // One count row is produced per distinct TipoComprobante and
+                                // VersionTimbrado pair.
+                                Serie = row.Field<object>("TipoComprobante"),
                                 Version = row.Field<object>("VersionTimbrado")
                             } into grp
                             select new
@@ -1595,7 +1595,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 // Restores the project that was active before the loop, so later queries do not
                 // run against the last project visited.
                 VerifySelectProject(_strConexionFisecal);
-                dtFinal = EjecutarConsultaNomina(consultaTexto, ConfigExportExcel);
+                dtFinal = string.IsNullOrEmpty(consultaTexto) ? new DataTable() : EjecutarConsultaNomina(consultaTexto, ConfigExportExcel);
             }
             catch (Exception ex)
             {

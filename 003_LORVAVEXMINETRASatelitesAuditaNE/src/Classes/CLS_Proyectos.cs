@@ -311,8 +311,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         public static string VerifySelectProject(Int32 mes, Int32 anio, string RFC)
         {
             string strConnection = string.Empty;
-            var path = System.IO.Path.Combine(Environment.CurrentDirectory, @"ArchivosExternos\CFDI\CatalogoOrganizacion.xml");
-            path = System.IO.Path.Combine(path, @"Configuracion\Config.xml");
+            var path = System.IO.Path.Combine(Environment.CurrentDirectory, @"ArchivosExternos\CFDI");
+            path = System.IO.Path.Combine(path, "CatalogoOrganizacion.xml");
             DataSet DtsDocumentos = null;
             // Without the catalog file the dataset stays null and the lookup returns 0.
             if (System.IO.File.Exists(path))
@@ -441,8 +441,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         /// </summary>
         public static int GetProjectId(Int32 mes, Int32 anio,string RFC)
         {
-            var path = System.IO.Path.Combine(Environment.CurrentDirectory, @"ArchivosExternos\CFDI\CatalogoOrganizacion.xml");
-            path = System.IO.Path.Combine(path, @"Configuracion\Config.xml");
+            var path = System.IO.Path.Combine(Environment.CurrentDirectory, @"ArchivosExternos\CFDI");
+            path = System.IO.Path.Combine(path, "CatalogoOrganizacion.xml");
             DataSet DtsDocumentos = null;
             if (System.IO.File.Exists(path))
             {

@@ -47,8 +47,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 		}
 
 		/// <summary>
-		/// Returns the fields in the order they are added, all in section 'E'. Coord_Y usually
-		/// grows by 21 per row (5, 26, 47 and so on), and TabIndex grows by 4 (0, 4, 8 and so on).
+		/// Returns the fields in the order they are added, all in section 'E'. Coord_Y grows by 21
+		/// per row (5, 26, 47 and so on), and TabIndex grows by 4 (0, 4, 8 and so on).
 		/// </summary>
 		public CLS_Template_Field_Collection GetTemplateFields()
 		{
@@ -114,7 +114,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
 			oField = new CLS_Template_Fields();
 			oField.SectionType = char.Parse("E");
-			oField.FieldType = "NUMERO";
+			oField.FieldType = "TEXTO";
 			oField.FieldName = "RFCPac";
 			oField.Description = "RFCPac";
 			oField.Coord_X = 5;
@@ -152,9 +152,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oField.FieldName = "Monto";
 			oField.Description = "Monto";
 			oField.Coord_X = 5;
-			// From this field on, Coord_Y grows by 10 or not at all instead of 21. Monto and
-			// EfectoComprobante share both Coord_Y 162 and TabIndex 32.
-			oField.Coord_Y = 162;
+			oField.Coord_Y = 173;
 			oField.Width = 250;
 			oField.TabIndex = 32;
 			oCollection.Add(oField);
@@ -165,9 +163,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oField.FieldName = "EfectoComprobante";
 			oField.Description = "EfectoComprobante";
 			oField.Coord_X = 5;
-			oField.Coord_Y = 162;
+			oField.Coord_Y = 194;
 			oField.Width = 250;
-			oField.TabIndex = 32;
+			oField.TabIndex = 36;
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
@@ -176,9 +174,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oField.FieldName = "Estatus";
 			oField.Description = "Estatus";
 			oField.Coord_X = 5;
-			oField.Coord_Y = 172;
+			oField.Coord_Y = 215;
 			oField.Width = 250;
-			oField.TabIndex = 36;
+			oField.TabIndex = 40;
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
@@ -187,9 +185,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oField.FieldName = "FechaCancelacion";
 			oField.Description = "FechaCancelacion";
 			oField.Coord_X = 5;
-			oField.Coord_Y = 182;
+			oField.Coord_Y = 236;
 			oField.Width = 250;
-			oField.TabIndex = 40;
+			oField.TabIndex = 44;
 			oCollection.Add(oField);
 
 			return oCollection;

@@ -84,7 +84,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 						Description = "Servicio de AuditaNet para el monitoreo de solicitudes.",
 						Monitorable = true
 					};
-					// Every Connect creates a new client and subscribes the handler to it.
+					// Every Connect creates a new client and subscribes the handler to it; a client
+					// left from an earlier Start is disconnected first.
+					if (SZClient != null) ServerZeroDisconnect();
 					SZClient = new CLS_ServerZeroClient(clientInfo);
 					SZClient.OnResquest += new CLS_ServerZeroClient.ServerZeroRequestHandler(SZClient_OnResquest);
 					SZClient.Connect(ServerZeroHostName, ServerZeroPort, 1000);

@@ -180,7 +180,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
             {
                 CLS_gMaestraSAT_BAL cls_gmaestra = new CLS_gMaestraSAT_BAL();
 
-                CLS_gMaestraSAT_DAL cldal = new CLS_gMaestraSAT_DAL();
+                CLS_gMaestraSAT_DAL cldal = new CLS_gMaestraSAT_DAL() { ConnectionString = _ConnectionString };
 
                 objInfoConfigGeneral = _GeneralConfig_BAL.GetGeneralConfigInfo();
                 // The default relative folder is resolved against the current directory. Any other
@@ -468,7 +468,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
             // Additional books are imported once, after all the chunks, from what the loader has
             // gathered.
-            ImportBooksAdicionales(objDataSet.GetDsAditionals(), _ConnectionString);
+            msgerror += ImportBooksAdicionales(objDataSet.GetDsAditionals(), _ConnectionString);
 
             return msgerror;
         }
@@ -729,9 +729,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                         #endregion Catalogos Maestras
 
                         case "maestraMasUnidadDetalle":
-                            // This is the only case with no decrement, so local id 1 maps to folio
-                            // plus one.
                             idERetenidosDividendos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idERetenidosDividendos--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasUnidadDetalle"].Rows)
                             {
                                 dr[2] = idERetenidosDividendos + Convert.ToInt32(dr[2].ToString());
@@ -873,7 +872,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                                 // so the next batch reserves numbers after them.
                                 _gMaestraSAT_DAL.GetFolio(fieldInfo.BookDestino, dataTable.Rows.Count, ref cn, ref tran);
                             }
-                            else if (fieldInfo.BookOrigen == "cfdiMaestraCuentaPredial")
+                            if (fieldInfo.BookOrigen == "cfdiMaestraCuentaPredial")
                             {
                                 intIdEncabezado = fieldInfo.BookDestinoInterno;
                             }
@@ -977,20 +976,20 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
         /// <summary>
         /// Each additional table is imported on its own connection, with no transaction shared
-        /// across tables. Errors are collected per table. Any exception outside those per-table
-        /// blocks is swallowed and the method returns an empty string.
+        /// across tables. Errors are collected per table. An exception outside those per-table
+        /// blocks is added to the errors already collected, which are returned.
         /// </summary>
         public string ImportBooksAdicionales(DataSet _dsAditionals, string ConnectionString)
         {
+            string strMessageError = string.Empty;
             try
             {
-                string strMessageError = string.Empty;
                 if (_dsAditionals != null && _dsAditionals.Tables != null && _dsAditionals.Tables.Count > 0 && _dsAditionals.Tables[Strings.Core.Global.Catalogs.bookdsAditionals] != null)
                 {
                     foreach (DataRow dr in _dsAditionals.Tables[Strings.Core.Global.Catalogs.bookdsAditionals].Rows)
                     {
-                        // Throws, and so returns empty through the outer catch, if a listed table
-                        // is missing from the dataset.
+                        // Throws, and so ends in the outer catch, if a listed table is missing from
+                        // the dataset.
                         if (_dsAditionals.Tables[dr["TableName"].ToString()].Rows?.Count > 0)
                         {
                             SqlConnection conn = new SqlConnection(ConnectionString);
@@ -1048,12 +1047,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
                 return strMessageError;
             }
-            catch
+            catch (Exception ex)
             {
-
+                strMessageError += string.Format(Strings.Errors.errorImportAditionalsData, ex.Message);
             }
 
-            return string.Empty;
+            return strMessageError;
         }
 
         /// <summary>

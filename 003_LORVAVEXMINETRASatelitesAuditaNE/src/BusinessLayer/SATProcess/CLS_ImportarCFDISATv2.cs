@@ -80,6 +80,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
         private bool _ResumeActive;
         private DataTable _tblResumeImport;
         private eImportType _ImportType;
+        private FileStream _LockLogs;
         private readonly string _PathLogs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, q.hf(1549624248), string.Concat(q.hf(1549624215), CONFIG.ProjectCode));
 
         public enum eImportType
@@ -250,7 +251,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                         cantidadDownload = dtResult.Rows.Count;
                     else
                         cantidadDownload = 0;
-                    if (dtResult.Rows.Count > 0)
+                    if (dtResult != null && dtResult.Rows.Count > 0)
                     {
                         foreach (DataRow dr in dtResult.Rows)
                         {
@@ -883,6 +884,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                         else if (bookOrigen == q.hf(1549624636))
                         {
                                 gFolioFactura = _gmaestraDAL.GetFolioOnly(campos.BookDestino, ref _cn, ref _tran);
+                                gFolioFactura = gFolioFactura - 1;
                                 foreach (DataRow dr in _ds.Tables[q.hf(1549624636)].Rows)
                                 {
                                    dr[q.hf(1549544316)] = gFolioFactura + Convert.ToInt32(dr[q.hf(1549544316)].ToString());
@@ -1012,7 +1014,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                 foreach (DataTable dt in _ds.Tables)
                 {
                     tblName = dt.TableName;
-                    if (dt.TableName != q.hf(1549624237))
+                    // BulkCopy above already wrote every mapped table and advanced its folio; only unmapped tables are left here
+                    if (dt.TableName != q.hf(1549624237) && _fieldsimport.Find(fieldsimport1 => fieldsimport1.BookOrigen.Equals(dt.TableName)) == null)
                     {
                         using (var bulkLog = new SqlBulkCopy(cn, SqlBulkCopyOptions.Default, tran))
                         {
@@ -1165,9 +1168,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
         /// El mensaje del proceso o la excepcion en la importacion</returns>
         public string ImportBooksAdicionales(DataSet _dsAditionals, string ConnectionString)
         {
+            var Message = string.Empty;
             try
             {
-                var Message = string.Empty;
                 DataTable dtBookData;
                 if (_dsAditionals != null && _dsAditionals.Tables != null && _dsAditionals.Tables.Count > 0 && _dsAditionals.Tables[q.hf(1549625177)] != null)
                 {
@@ -1225,10 +1228,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                 }
                 return Message;
             }
-            catch
+            catch (Exception ex)
             {
+                Message += ex.Message;
             }
-            return string.Empty;
+            return Message;
         }
 
         #region Fill Campos Adicionales
@@ -1409,15 +1413,16 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
             try
             {
                 Thread.Sleep(new Random().Next(10000));
-                if (!Directory.Exists(q.hf(1549624248)))
-                    Directory.CreateDirectory(q.hf(1549624248));
+                if (!Directory.Exists(Path.GetDirectoryName(filepath)))
+                    Directory.CreateDirectory(Path.GetDirectoryName(filepath));
                 while (File.Exists(filepath))
                 {
-                    System.Threading.Thread.Sleep(10000);
+                    // a file no run holds open is left over from a run that ended without deleting it
+                    try { File.Delete(filepath); } catch (IOException) { System.Threading.Thread.Sleep(10000); }
                 }
                 if (!File.Exists(filepath))
                 {
-                    var fc = File.Create(filepath); fc.Dispose();
+                    _LockLogs = File.Create(filepath);
                 }
             }
             catch (Exception)
@@ -1430,6 +1435,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
         {
             try
             {
+                _LockLogs?.Dispose();
                 if (File.Exists(filepath)) File.Delete(filepath);
             }
             catch (Exception)

@@ -72,9 +72,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                     if (iIntentos > 0)
                     {
                         // On every pass after the first, the master folio (without the "NOME-"
-                        // prefix) inside the reference gets a "-n" suffix. The counter is never
-                        // incremented in this loop, so as written every table keeps the plain
-                        // "Key" value. If it is incremented, the second table turns folio 123 into
+                        // prefix) inside the reference gets a "-n" suffix. The counter is
+                        // incremented after each table, so the second table turns folio 123 into
                         // "123-1".
                         sReferencia = sReferencia.Replace(aud.Tables["gMaestra"].Rows[iFolio - 1]["Folio"].ToString().Replace("NOME-",string.Empty) , string.Format("{0}-{1}", aud.Tables["gMaestra"].Rows[iFolio - 1]["Folio"].ToString().Replace("NOME-", string.Empty), iIntentos.ToString()));
                     }
@@ -246,6 +245,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                         aud.Tables["gDesgNom"].Rows.Add(drAux);
                     }
+                    iIntentos++;
 
                     
 

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.IO;
 using System.Data;
+using System.Globalization;
 using CFDLib.Entities;
 using LORVAVEX.MINETRA.Utils;
 using CFD.Seguridad;
@@ -51,10 +52,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156642)))
 						{
 							// int.Parse and the DateTime.Parse and decimal.Parse calls below use
-							// the current culture, so the same file can parse differently on
-							// machines set to different cultures. An empty cell gives an empty
-							// string and throws.
-							nominaEntity.Antiguedad = int.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156642)].ToString());
+							// the invariant culture, so the same file parses the same on machines
+							// set to different cultures. An empty cell gives an empty string and
+							// throws.
+							nominaEntity.Antiguedad = int.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156642)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156412)))
 						{
@@ -74,23 +75,23 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405219339)))
 						{
-							nominaEntity.FechaFinalPago = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405219339)].ToString());
+							nominaEntity.FechaFinalPago = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405219339)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405219793)))
 						{
-							nominaEntity.FechaInicialPago = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405219793)].ToString());
+							nominaEntity.FechaInicialPago = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405219793)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156794)))
 						{
-							nominaEntity.FechaInicioRelLaboral = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156794)].ToString());
+							nominaEntity.FechaInicioRelLaboral = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156794)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405265708)))
 						{
-							nominaEntity.FechaPago = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405265708)].ToString());
+							nominaEntity.FechaPago = DateTime.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405265708)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405151436)))
 						{
-							nominaEntity.NumDiasPagados = decimal.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405151436)].ToString());
+							nominaEntity.NumDiasPagados = decimal.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405151436)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405219769)))
 						{
@@ -118,11 +119,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405148628)))
 						{
-							nominaEntity.SalarioBaseCotApoor = decimal.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405148628)].ToString());
+							nominaEntity.SalarioBaseCotApoor = decimal.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405148628)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156366)))
 						{
-							nominaEntity.SalarioDiarioIntegrado = decimal.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156366)].ToString());
+							nominaEntity.SalarioDiarioIntegrado = decimal.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156366)].ToString(), CultureInfo.InvariantCulture);
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156739)))
 						{
@@ -134,7 +135,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 						}
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156711)))
 						{
-							nominaEntity.TipoRegimen = int.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156711)].ToString());
+							nominaEntity.TipoRegimen = int.Parse(ds.Tables[an.wi(405219680)].Rows[0][an.wi(405156711)].ToString(), CultureInfo.InvariantCulture);
 						}
 						// A deductions header with rows but no detail table is treated as invalid
 						// and throws, while a file with no deductions header is accepted and
@@ -144,11 +145,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 							nominaEntity.DeduccionesEntity = new DeduccionesEntity();
 							if (ds.Tables[an.wi(405148666)].Columns.Contains(an.wi(405148168)))
 							{
-								nominaEntity.DeduccionesEntity.TotalExento = decimal.Parse(ds.Tables[an.wi(405148666)].Rows[0][an.wi(405148168)].ToString());
+								nominaEntity.DeduccionesEntity.TotalExento = decimal.Parse(ds.Tables[an.wi(405148666)].Rows[0][an.wi(405148168)].ToString(), CultureInfo.InvariantCulture);
 							}
 							if (ds.Tables[an.wi(405148666)].Columns.Contains(an.wi(405148182)))
 							{
-								nominaEntity.DeduccionesEntity.TotalGravado = decimal.Parse(ds.Tables[an.wi(405148666)].Rows[0][an.wi(405148182)].ToString());
+								nominaEntity.DeduccionesEntity.TotalGravado = decimal.Parse(ds.Tables[an.wi(405148666)].Rows[0][an.wi(405148182)].ToString(), CultureInfo.InvariantCulture);
 							}
 							if (ds.Tables.Contains(an.wi(405148197)) && ds.Tables[an.wi(405148197)].Rows.Count > 0)
 							{
@@ -168,11 +169,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 									}
 									if (ds.Tables[an.wi(405148197)].Columns.Contains(an.wi(405151591)))
 									{
-										deduccionEntity.ImporteExento = decimal.Parse(dataRow[an.wi(405151591)].ToString());
+										deduccionEntity.ImporteExento = decimal.Parse(dataRow[an.wi(405151591)].ToString(), CultureInfo.InvariantCulture);
 									}
 									if (ds.Tables[an.wi(405148197)].Columns.Contains(an.wi(405151603)))
 									{
-										deduccionEntity.ImporteGravado = decimal.Parse(dataRow[an.wi(405151603)].ToString());
+										deduccionEntity.ImporteGravado = decimal.Parse(dataRow[an.wi(405151603)].ToString(), CultureInfo.InvariantCulture);
 									}
 									if (ds.Tables[an.wi(405148197)].Columns.Contains(an.wi(405148213)))
 									{
@@ -197,18 +198,18 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 								HoraExtraEntity horaExtraEntity = new HoraExtraEntity();
 								if (ds.Tables[an.wi(405151657)].Columns.Contains(an.wi(405148291)))
 								{
-									horaExtraEntity.Dias = int.Parse(dataRow2[an.wi(405148291)].ToString());
+									horaExtraEntity.Dias = int.Parse(dataRow2[an.wi(405148291)].ToString(), CultureInfo.InvariantCulture);
 								}
 								// The same name is used for the table and for the column checked
 								// here, so the value comes from a column that shares the table's
 								// name.
 								if (ds.Tables[an.wi(405151657)].Columns.Contains(an.wi(405151657)))
 								{
-									horaExtraEntity.HorasExtra = int.Parse(dataRow2[an.wi(405151657)].ToString());
+									horaExtraEntity.HorasExtra = int.Parse(dataRow2[an.wi(405151657)].ToString(), CultureInfo.InvariantCulture);
 								}
 								if (ds.Tables[an.wi(405151657)].Columns.Contains(an.wi(405227150)))
 								{
-									horaExtraEntity.ImportePagado = decimal.Parse(dataRow2[an.wi(405227150)].ToString());
+									horaExtraEntity.ImportePagado = decimal.Parse(dataRow2[an.wi(405227150)].ToString(), CultureInfo.InvariantCulture);
 								}
 								if (ds.Tables[an.wi(405151657)].Columns.Contains(an.wi(405148310)))
 								{
@@ -227,15 +228,15 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 								IncapacidadEntity incapacidadEntity = new IncapacidadEntity();
 								if (ds.Tables[an.wi(405148338)].Columns.Contains(an.wi(405252926)))
 								{
-									incapacidadEntity.Descuento = decimal.Parse(dataRow3[an.wi(405252926)].ToString());
+									incapacidadEntity.Descuento = decimal.Parse(dataRow3[an.wi(405252926)].ToString(), CultureInfo.InvariantCulture);
 								}
 								if (ds.Tables[an.wi(405148338)].Columns.Contains(an.wi(405151240)))
 								{
-									incapacidadEntity.DiasIncapacidad = decimal.Parse(dataRow3[an.wi(405151240)].ToString());
+									incapacidadEntity.DiasIncapacidad = decimal.Parse(dataRow3[an.wi(405151240)].ToString(), CultureInfo.InvariantCulture);
 								}
 								if (ds.Tables[an.wi(405148338)].Columns.Contains(an.wi(405151250)))
 								{
-									incapacidadEntity.TipoIncapacidad = int.Parse(dataRow3[an.wi(405151250)].ToString());
+									incapacidadEntity.TipoIncapacidad = int.Parse(dataRow3[an.wi(405151250)].ToString(), CultureInfo.InvariantCulture);
 								}
 								nominaEntity.IncapacidadEntity.Add(incapacidadEntity);
 							}
@@ -247,11 +248,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 							nominaEntity.PercepcionesEntity = new PercepcionesEntity();
 							if (ds.Tables[an.wi(405148352)].Columns.Contains(an.wi(405148168)))
 							{
-								nominaEntity.PercepcionesEntity.TotalExento = decimal.Parse(ds.Tables[an.wi(405148352)].Rows[0][an.wi(405148168)].ToString());
+								nominaEntity.PercepcionesEntity.TotalExento = decimal.Parse(ds.Tables[an.wi(405148352)].Rows[0][an.wi(405148168)].ToString(), CultureInfo.InvariantCulture);
 							}
 							if (ds.Tables[an.wi(405148352)].Columns.Contains(an.wi(405148182)))
 							{
-								nominaEntity.PercepcionesEntity.TotalGravado = decimal.Parse(ds.Tables[an.wi(405148352)].Rows[0][an.wi(405148182)].ToString());
+								nominaEntity.PercepcionesEntity.TotalGravado = decimal.Parse(ds.Tables[an.wi(405148352)].Rows[0][an.wi(405148182)].ToString(), CultureInfo.InvariantCulture);
 							}
 							// Earnings detail rows reuse the deduction column names for key,
 							// concept and amounts; only the type column is different.
@@ -268,11 +269,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 								}
 								if (ds.Tables[an.wi(405148399)].Columns.Contains(an.wi(405151591)))
 								{
-									percepcionEntity.ImporteExento = decimal.Parse(dataRow4[an.wi(405151591)].ToString());
+									percepcionEntity.ImporteExento = decimal.Parse(dataRow4[an.wi(405151591)].ToString(), CultureInfo.InvariantCulture);
 								}
 								if (ds.Tables[an.wi(405148399)].Columns.Contains(an.wi(405151603)))
 								{
-									percepcionEntity.ImporteGravado = decimal.Parse(dataRow4[an.wi(405151603)].ToString());
+									percepcionEntity.ImporteGravado = decimal.Parse(dataRow4[an.wi(405151603)].ToString(), CultureInfo.InvariantCulture);
 								}
 								if (ds.Tables[an.wi(405148399)].Columns.Contains(an.wi(405148412)))
 								{

@@ -128,11 +128,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                 //CARGA LOS DATOS DE SUBSIDIO AL EMPLEO
                                 if (Ds.Tables.Contains("SubsidioAlEmpleo"))
                                 {
-                                    // This loop is not filtered by the current OtroPago row: every
-                                    // OtroPago is given the SubsidioAlEmpleo from the last row of
-                                    // the whole table, so with two OtroPago rows and one subsidy
-                                    // row both carry the same subsidy.
-                                    foreach (DataRow drSubsidioAlEmpleo in Ds.Tables["SubsidioAlEmpleo"].Rows)
+                                    // Only the subsidy nested in this OtroPago (the relation ReadXml
+                                    // infers between the two tables).
+                                    foreach (DataRow drSubsidioAlEmpleo in drOtroPago.GetChildRows("OtroPago_SubsidioAlEmpleo"))
                                     {
                                         SubsidioAlEmpleoEntity oSubsidioAlEmpleo = new SubsidioAlEmpleoEntity();
 
@@ -146,11 +144,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                 //CARGA LOS DATOS DE COMPENSACIÓN DE SALDOS A FAVOR
                                 if (Ds.Tables.Contains("CompensacionSaldosAFavor"))
                                 {
-                                    // As with the subsidy, every OtroPago receives the
-                                    // CompensacionSaldosAFavor taken from the last row of the
-                                    // whole table, without matching the row to its parent
+                                    // As with the subsidy, only the compensation nested in this
                                     // OtroPago.
-                                    foreach (DataRow drCompensacionSaldosAFavor in Ds.Tables["CompensacionSaldosAFavor"].Rows)
+                                    foreach (DataRow drCompensacionSaldosAFavor in drOtroPago.GetChildRows("OtroPago_CompensacionSaldosAFavor"))
                                     {
                                         CompensacionSaldosAFavorEntity oCompensacionSaldosAFavor = new CompensacionSaldosAFavorEntity();
 
@@ -558,9 +554,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 if (!string.IsNullOrEmpty(NominaXml))
                 {
                     DataSet ds = new DataSet();
-                    // DataSet.ReadXml(string) takes its argument as a file path or URL, not as XML
-                    // content, so the value must point to a readable source.
-                    ds.ReadXml(NominaXml);
+                    // The complement's XML text is read through a StringReader, since
+                    // DataSet.ReadXml(string) would take it as a file path or URL.
+                    ds.ReadXml(new System.IO.StringReader(NominaXml));
                     // This calls an overload taking a DataSet and a Comprobante32; it must exist
                     // elsewhere in this partial class, since this method takes a string.
                     return CreateNomina12Object3_2(ds, Comprobante);

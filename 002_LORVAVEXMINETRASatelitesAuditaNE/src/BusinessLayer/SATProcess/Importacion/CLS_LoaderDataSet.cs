@@ -111,7 +111,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                             DR["CURP"] = atrib.Value;
                                             break;
 
-                                        case "numeroseguridadsocial":
+                                        case "numseguridadsocial":
                                             DR["NumeroSeguridadSocial"] = atrib.Value;
                                             break;
 
@@ -119,7 +119,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                             DR["NumEmpleado"] = atrib.Value;
                                             break;
 
-                                        case "fechainiciorelacionlaboral":
+                                        case "fechainiciorellaboral":
                                             DR["FechaInicioRelacionLaboral"] = atrib.Value;
                                             break;
 
@@ -148,7 +148,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                             DR["UUID"] = atrib.Value;
                                             break;
 
-                                        case "certificadosat":
+                                        case "nocertificadosat":
                                             DR["NoCertificado"] = atrib.Value;
                                             break;
 
@@ -230,7 +230,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                                 case "salariobasecotapor":
                                                     Dr1["SalarioBaseCotApor"] = atrib.Value;
                                                     break;
-                                                case "saliariodiariointegrado":
+                                                case "salariodiariointegrado":
 
                                                     Dr1["SaliarioDiarioIntegrado"] = atrib.Value;
                                                     break;
