@@ -214,6 +214,27 @@ namespace AuditaNETCore.Tests.Cli
         }
 
         [Fact]
+        public void MinetraLicense_ProyectoSinConexionRespondeOkFalso()
+        {
+            string proyectos = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Projects.sys");
+            string original = File.ReadAllText(proyectos);
+            File.WriteAllText(proyectos, original.Replace("</Projects>", "<Project><Id>2</Id><ConfigurationName>Sin base</ConfigurationName>" +
+                "<PasswordServer>127.0.0.1</PasswordServer><PasswordUser>auditanet</PasswordUser><PasswordPassword>auditanet</PasswordPassword>" +
+                "<PasswordDatabase>auditanet</PasswordDatabase><EbookDatabase>sin_base</EbookDatabase><EstuderDatabase>auditanet</EstuderDatabase></Project></Projects>"));
+            try
+            {
+                Response r = Ejecutar("admin admin -x 1 -MinetraLicense_2");
+
+                Assert.False(r.OK);
+                Assert.Equal("No se pudo realizar la conexión con la configuración del proyecto con Id :2.", r.Description);
+            }
+            finally
+            {
+                File.WriteAllText(proyectos, original);
+            }
+        }
+
+        [Fact]
         public void MinetraLicense_CambiaAlProyectoDelAlmacenLocal()
         {
             Response r = Ejecutar("admin admin -x 999999 -MinetraLicense_1");

@@ -271,6 +271,23 @@ namespace AuditaNETCore.Tests.Import
             }
         }
 
+        /// <summary>The local taxes complement (implocal prefix): its totals, its withholdings and its transfers, each with its tax name.</summary>
+        [Fact]
+        public void LosImpuestosLocalesSeCarganConTotalesRetencionesYTraslados()
+        {
+            DataSet ds = Cargador(false).Load(new List<string> { Copiar("implocal33.xml") });
+
+            DataRow encabezado = ds.Tables["tblEncImpLocales"].Rows.Cast<DataRow>().Single();
+            Assert.Equal(40.00m, Convert.ToDecimal(encabezado["_TotImpret"]));
+            Assert.Equal(60.00m, Convert.ToDecimal(encabezado["_TotImptras"]));
+            DataRow retencion = ds.Tables["tblRetImpLocales"].Rows.Cast<DataRow>().Single();
+            Assert.Equal("Cedular", retencion["_ImpLocalReten"]);
+            Assert.Equal(40.00m, Convert.ToDecimal(retencion["_Importeret"]));
+            DataRow traslado = ds.Tables["tblTrasImpLocales"].Rows.Cast<DataRow>().Single();
+            Assert.Equal("ISH", traslado["_ImpLocal"]);
+            Assert.Equal(60.00m, Convert.ToDecimal(traslado["_ImporteTraslad"]));
+        }
+
         /// <summary>Each payroll other-payment gets only the employment subsidy or the balance compensation nested in it.</summary>
         [Fact]
         public void CadaOtroPagoDeNominaTomaSoloSuSubsidioOCompensacion()

@@ -403,9 +403,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                             ws_Service.AuthSoapHdValue.UserName = PROCNASA.BusinessLayer.CLS_Encryption.Encrypt(PROCNASA.BusinessLayer.CLS_Encryption.AES256_Decrypt("<ENCRYPTED_LICENSE_SERVICE_USERNAME>"));
                             ws_Service.AuthSoapHdValue.Password = PROCNASA.BusinessLayer.CLS_Encryption.Encrypt(PROCNASA.BusinessLayer.CLS_Encryption.AES256_Decrypt("<ENCRYPTED_LICENSE_SERVICE_PASSWORD>"));
                             CoreFoundation.MinetraLicenseService.CLS_ProjectInfo ProjectInfoLic = ws_Service.GetProject(System.Convert.ToInt32(idProyecto));
-                            // In this overload a missing project or a failed connection shows a
-                            // message box and ends the process with exit code 0. It does not
-                            // throw, so ExecuteOption never returns a response for these cases.
+                            // In this overload a missing project shows a message box and ends the
+                            // process with exit code 0. It does not throw, so ExecuteOption never
+                            // returns a response for this case.
                             if (ProjectInfoLic == null)
                             {
                                 System.Windows.Forms.MessageBox.Show(String.Format("No se encontraron datos de configuración para el proyecto con Id : {0}.", idProyecto));
@@ -496,12 +496,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                     LORVAVEX.PROCNASA.GLOBAL.CONFIG.CLAVE_SISTEMA = "000001";
 
                     //Revisar que el proyecto acepte la coneccion
+                    // A failed connection throws, so ExecuteOption answers with the error.
                     if (!LORVAVEX.PROCNASA.DataAccess.SqlHelper.VerifyDatabaseConnection(LORVAVEX.PROCNASA.GLOBAL.CONFIG.SystemConnectionString))
                     {
-                        System.Windows.Forms.MessageBox.Show(String.Format(
+                        throw new Exception(String.Format(
                         "No se pudo realizar la conexión con la configuración del proyecto con Id :{0}.",
                         idProyecto));
-                        Environment.Exit(0);
                     }
                 }                
             }
@@ -576,10 +576,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         {
             try
             {
-                // This checks for four parameters, but indexes 4 and 5 are read below without a
-                // check. With fewer than six, an index exception is raised and reported through
-                // the wrapping catch.
-                if (ParameterList == null || ParameterList.Count < 4)
+                // Six parameters are required; the seventh is optional.
+                if (ParameterList == null || ParameterList.Count < 6)
                 { throw new Exception("Para ejecutar el programa de descarga automática diaria de días pendientes debe ingresar todos los parámetros requeridos"); }
 
                 LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess.CLS_EnvioSolicitud objEnvioSolicitud = new LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess.CLS_EnvioSolicitud();

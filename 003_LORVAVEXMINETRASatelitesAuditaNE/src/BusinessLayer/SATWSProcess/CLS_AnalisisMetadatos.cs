@@ -267,10 +267,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                                 // contained the separator.
                                 if (CLS_RegEx.IsRFCValid(registro[iRegistro]))
                                 {
-                                    // This is true only when fragments were absorbed (count > 0)
-                                    // and no reset is already pending, so the mapping is restored
-                                    // once the row's remaining fields have been placed.
-                                    duplicateRFC = !duplicateRFC && count > 0;
+                                    // True once fragments were absorbed (count > 0) in this row,
+                                    // so the mapping is restored once the row's remaining fields
+                                    // have been placed.
+                                    duplicateRFC = duplicateRFC || count > 0;
                                     // Moves every multi-position item right by the number of
                                     // absorbed fragments. For example, with count 2 an item on
                                     // column 5 is read from column 7 for the rest of this row.
@@ -294,7 +294,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                                 // the separator.
                                 if (CLS_RegEx.IsRFCValid(registro[iRegistro]))
                                 {
-                                    duplicateRFC = !duplicateRFC && count > 0;
+                                    duplicateRFC = duplicateRFC || count > 0;
                                     Numbers.FindAll(w => w.IsMulti()).ForEach(w => w.Column(w.Column() + count));
                                     count = 0;
                                     if (registro[iRegistro] != null && !string.IsNullOrWhiteSpace(registro[iRegistro]))
@@ -321,14 +321,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                                     tableRow[item.Display()] = registro[iRegistro];
                                 break;
                         }
-                        // Reloading the default layout undoes the column shifts made for this row
-                        // so the shifts cannot pile up. The reload happens right after the shift,
-                        // inside the field loop.
-                        if (duplicateRFC)
-                        {
-                            duplicateRFC = false;
-                            Numbers = NumberedItem.GetAll();
-                        }
+                    }
+                    // Reloading the default layout undoes the column shifts made for this row
+                    // so the shifts cannot pile up. The reload happens after the row's last
+                    // field, so the shift holds for the fields that follow it in the row.
+                    if (duplicateRFC)
+                    {
+                        duplicateRFC = false;
+                        Numbers = NumberedItem.GetAll();
                     }
                     _tableMetadata.Rows.Add(tableRow);
                 }

@@ -821,6 +821,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                             // Path.Combine, so it assumes Windows paths. File.Create overwrites a
                             // zip left by an earlier run of the same package.
                             string _ZipPath = string.Format(@"{0}\{1}", _PathPaquete, _ZipName);
+                            using (stream)
                             using (FileStream _FileStream = File.Create(_ZipPath))
                             {
                                 stream.CopyTo(_FileStream);
@@ -926,6 +927,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                         string _ZipName = string.Format("{0}.zip", iPaquete.IdPaquete);
                         string _ZipPath = string.Format(@"{0}\{1}", _PathPaquete, _ZipName);
+                        using (stream)
                         using (FileStream _FileStream = File.Create(_ZipPath))
                         {
                             stream.CopyTo(_FileStream);

@@ -345,15 +345,15 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 //Contralo la excepción de quedarme sin memoria para volverlo a procesar.
                 catch (OutOfMemoryException oMemo)
                 {
-                    _cCont++;
                     _break = _cCont == _cMax ? true : false;
+                    _cCont++;
                 }
                 catch (Exception dAl)
                 {
-                    // The Load32/Load33/Load40 wrappers nest the original exception two levels
-                    // deep, so an out-of-memory error inside them is detected here and counts as a
-                    // retry.
-                    if (dAl.InnerException?.InnerException?.GetType() == typeof(OutOfMemoryException))
+                    // The Load32/Load33/Load40 wrappers nest the original exception one level deep,
+                    // or two when it comes from a method that wraps it too, so an out-of-memory
+                    // error inside them is detected here and counts as a retry.
+                    if (dAl.InnerException is OutOfMemoryException || dAl.InnerException?.InnerException is OutOfMemoryException)
                     {
                         _break = _cCont == _cMax ? true : false;
                         _cCont++;
@@ -673,7 +673,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                         {
                             if (deepNode.Name.ToString().ToUpper().Contains(impLocales.ToUpper()))
                             {
-                                foreach (XmlNode _locales in deepNode.ChildNodes)
+                                foreach (XmlNode _locales in deepNode.ChildNodes.Cast<XmlNode>().ToList())
                                 {
                                     if (_locales.Name.ToString().ToUpper().Contains("schemaLocation".ToUpper())
                                         || _locales.Name.ToString().ToUpper().Contains("implocal:schemaLocation".ToUpper()))
