@@ -243,7 +243,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                     DataTable dt = cls_saTProcess.GetDownloadedCFDIs(SesionId, (int)enurType, 300);
 
                     intTotalXMLs = dt?.Rows.Count > 0 ? dt.Rows.Count : 0;
-                    if (dt.Rows.Count > 0)
+                    if (dt != null && dt.Rows.Count > 0)
                     {
                         foreach (DataRow row in dt.Rows)
                         {

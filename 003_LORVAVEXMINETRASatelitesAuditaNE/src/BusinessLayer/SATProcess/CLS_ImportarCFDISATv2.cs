@@ -210,7 +210,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
             var satProcessDAL = new CLS_SATProcess_DAL { ConnectionString = this._ConnectionString };
             try
             {
-                var gMaestraSAT_DAL = new CLS_gMaestraSAT_DAL();
+                var gMaestraSAT_DAL = new CLS_gMaestraSAT_DAL { ConnectionString = this._ConnectionString };
                 var gMaestraSAT_BAL = new CLS_gMaestraSAT_BAL();
                 var GeneralConfigInfo = _GeneralConfigBAL.GetGeneralConfigInfo();
                 var rutaFacturasEmitidas = GeneralConfigInfo.FolderFacturasEmitidas == q.hf(1549602367) ? string.Concat(Environment.CurrentDirectory, q.hf(1549602406), GeneralConfigInfo.FolderFacturasEmitidas, q.hf(1549602406), SesionId, q.hf(1549602406)) : string.Concat(GeneralConfigInfo.FolderFacturasEmitidas, q.hf(1549602406), SesionId, q.hf(1549602406));
