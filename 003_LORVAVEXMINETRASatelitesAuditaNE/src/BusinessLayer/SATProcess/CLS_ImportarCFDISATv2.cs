@@ -1014,7 +1014,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                 foreach (DataTable dt in _ds.Tables)
                 {
                     tblName = dt.TableName;
-                    // BulkCopy above already wrote every mapped table and advanced its folio; only unmapped tables are left here
+                    // BulkCopy above already wrote every mapped table and advanced its folio; only unmapped tables are left here.
                     if (dt.TableName != q.hf(1549624237) && _fieldsimport.Find(fieldsimport1 => fieldsimport1.BookOrigen.Equals(dt.TableName)) == null)
                     {
                         using (var bulkLog = new SqlBulkCopy(cn, SqlBulkCopyOptions.Default, tran))
@@ -1417,7 +1417,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                     Directory.CreateDirectory(Path.GetDirectoryName(filepath));
                 while (File.Exists(filepath))
                 {
-                    // a file no run holds open is left over from a run that ended without deleting it
+                    // A file that no run holds open was left by a run that ended without deleting it.
                     try { File.Delete(filepath); } catch (IOException) { System.Threading.Thread.Sleep(10000); }
                 }
                 if (!File.Exists(filepath))
