@@ -731,7 +731,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
         #region CFDI 4.0
 
-        /// <summary>El CFDI 4.0 se mapea con LoadData (CLS_LoaderDataSet.2.cs) y sus pasos, que siguen.</summary>
+        /// <summary>El CFDI 4.0 se mapea con LoadData (CLS_LoaderDataSet.Cfdi40.cs) y sus pasos, que siguen.</summary>
         private void MapsDataSetComprobante40(DataSet dsTemp, Cfd40.Comprobante CFDmodel, string xml, string xmlPath)
         {
             LoadData(dsTemp, CFDmodel, xml, xmlPath);
