@@ -20,14 +20,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 		private CLS_ServerZeroClient SZClient = null;
 
 		/// <summary>
-		/// Builds a response carrying the request's Id. Only the default request type is marked OK
-		/// with a description; any other type is sent back with the response's defaults.
+		/// Builds a response carrying the request's Id. Only a ping is marked OK with a description;
+		/// any other type is sent back with the response's defaults.
 		/// </summary>
 		private void SZClient_OnResquest(CLS_ServerZeroClient sender, CLS_ServerZeroClient.Request e)
 		{
 			try {
 				var response = new CLS_ServerZeroClient.Response(e.Id);
-				if (e.ResquestType == default(CLS_ServerZeroClient.eRequestType)) {
+				if (e.ResquestType == CLS_ServerZeroClient.eRequestType.Ping) {
 					response.OK = true;
 					response.Description = "Servicio en ejecución";
 				}
@@ -88,7 +88,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 					// left from an earlier Start is disconnected first.
 					if (SZClient != null) ServerZeroDisconnect();
 					SZClient = new CLS_ServerZeroClient(clientInfo);
-					SZClient.OnResquest += new CLS_ServerZeroClient.ServerZeroRequestHandler(SZClient_OnResquest);
+					SZClient.OnResquest += SZClient_OnResquest;
 					SZClient.Connect(ServerZeroHostName, ServerZeroPort, 1000);
 				}
 			}
