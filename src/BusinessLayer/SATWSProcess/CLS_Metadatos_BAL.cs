@@ -55,7 +55,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			CLS_Template_Field_Collection oCollection = new CLS_Template_Field_Collection();
 
 			CLS_Template_Fields oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "UUID";
 			oField.Description = "UUID";
@@ -69,7 +69,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "NombreEmisor";
 			oField.Description = "NombreEmisor";
@@ -80,7 +80,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "RFCEmisor";
 			oField.Description = "RFCEmisor";
@@ -91,7 +91,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "NombreReceptor";
 			oField.Description = "NombreReceptor";
@@ -102,7 +102,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "RFCReceptor";
 			oField.Description = "RFCReceptor";
@@ -113,7 +113,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "RFCPac";
 			oField.Description = "RFCPac";
@@ -124,7 +124,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "FECHA";
 			oField.FieldName = "FechaEmision";
 			oField.Description = "FechaEmision";
@@ -135,7 +135,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "FECHA";
 			oField.FieldName = "FechaCertificacionSat";
 			oField.Description = "FechaCertificacionSat";
@@ -147,7 +147,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "NUMERO";
 			oField.FieldName = "Monto";
 			oField.Description = "Monto";
@@ -158,7 +158,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "EfectoComprobante";
 			oField.Description = "EfectoComprobante";
@@ -169,7 +169,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "TEXTO";
 			oField.FieldName = "Estatus";
 			oField.Description = "Estatus";
@@ -180,7 +180,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 			oCollection.Add(oField);
 
 			oField = new CLS_Template_Fields();
-			oField.SectionType = char.Parse("E");
+			oField.SectionType = 'E';
 			oField.FieldType = "FECHA";
 			oField.FieldName = "FechaCancelacion";
 			oField.Description = "FechaCancelacion";
