@@ -615,8 +615,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
 
             }
             finally
@@ -694,8 +693,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                this.mensaje = issue;
+                this.mensaje = ex.Message;
                 this.statusN = CLS_EstatusInfo.valEstatus.Detenido;
 
             }
@@ -815,8 +813,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
                 this.statusN = CLS_EstatusInfo.valEstatus.Detenido;
             }
             finally
@@ -1013,8 +1010,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
                 statusN = CLS_EstatusInfo.valEstatus.Detenido;
 
             }
@@ -1099,8 +1095,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
 
             }
             finally
@@ -1166,8 +1161,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
                 statusN = CLS_EstatusInfo.valEstatus.DescargaFallida;
             }
 
@@ -1214,8 +1208,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
                 statusN = CLS_EstatusInfo.valEstatus.DescargaFallida;
 
             }
@@ -1499,8 +1492,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
             }
             finally
             {
@@ -2206,8 +2198,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
             catch (Exception ex)
             {
-                string issue = ex.Message;
-                mensaje = issue;
+                mensaje = ex.Message;
 
             }
             finally
