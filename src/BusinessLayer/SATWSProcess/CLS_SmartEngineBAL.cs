@@ -735,8 +735,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 // which case the catch sets Detenido.
                 statusN = CLS_EstatusInfo.valEstatus.Finalizado;
 
-                DateTime fromDate = Convert.ToDateTime(solicitudInfoSAT.FechaInicial);
-                DateTime toDate = Convert.ToDateTime(solicitudInfoSAT.FechaFinal);
+                DateTime fromDate = solicitudInfoSAT.FechaInicial;
+                DateTime toDate = solicitudInfoSAT.FechaFinal;
                 // Only whole days count here. A range of 1 day and 23 hours gives days = 1, so it
                 // is split by days, not by hours.
                 TimeSpan tsDifference = toDate - fromDate;
@@ -763,7 +763,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                             // edges of both halves then stay on whole seconds, and the one-second
                             // gap below neither overlaps nor leaves part of the range uncovered.
                             fechaIni = Convert.ToDateTime(fromDate.ToString("s"));
-                            fechaFin = Convert.ToDateTime(toDate.AddDays(-days));
+                            fechaFin = toDate.AddDays(-days);
                         }
                         else
                         {
@@ -772,7 +772,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                             // ranges are inclusive, so without that second the boundary instant
                             // would be requested twice.
                             fechaIni = Convert.ToDateTime(fechaFin.AddSeconds(1).ToString("s"));
-                            fechaFin = Convert.ToDateTime(toDate);
+                            fechaFin = toDate;
                         }
                         this.FechaInicialDateEdit = fechaIni;
                         this.FechaFinalDateEdit = fechaFin;
@@ -793,15 +793,15 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                         if (i == 0)
                         {
                             fechaIni = Convert.ToDateTime(fromDate.ToString("s"));
-                            fechaFin = Convert.ToDateTime(toDate.AddHours(-hours));
+                            fechaFin = toDate.AddHours(-hours);
                         }
                         else
                         {
                             // Unlike the day branch, this value does not go through the "s"
                             // format, so a fraction of a second in fechaFin carries into the
                             // second half.
-                            fechaIni = Convert.ToDateTime(fechaFin.AddSeconds(1));
-                            fechaFin = Convert.ToDateTime(toDate);
+                            fechaIni = fechaFin.AddSeconds(1);
+                            fechaFin = toDate;
                         }
                         this.FechaInicialDateEdit = fechaIni;
                         this.FechaFinalDateEdit = fechaFin;
