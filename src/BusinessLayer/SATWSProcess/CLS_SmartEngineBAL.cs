@@ -194,11 +194,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             // Definicion de la capa de logica para la Verificacion
             this.VerificacionBAL = new CLS_Verificacion_BAL(ConnectionString);
             // CONFIGURACION DINAMICA - LEER EL SERVICIO DE MONITOREO Y APLICARLO
-            MonitorSAT filesZip = MonitorSAT.LoadFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties.Resources.ConfigMonitorSatFileName));
+            MonitorSAT configMonitor = MonitorSAT.LoadFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties.Resources.ConfigMonitorSatFileName));
             // Both values come from the monitoring configuration file next to the executable. If
             // the file is missing, an exception is thrown and construction fails.
-            hrsVida = filesZip.Configuracion.HorasDeVida;
-            Port = filesZip.Configuracion.Puerto;
+            hrsVida = configMonitor.Configuracion.HorasDeVida;
+            Port = configMonitor.Configuracion.Puerto;
         }
 
         /// <summary>
