@@ -336,8 +336,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
                 {
                     // Pending entries are matched on id and project, because ids can repeat across
                     // projects.
-                    var SolicitudList = _SolicitudesPendientes.FindByIdAndIdProject(solicitud.Id, solicitud.ProjectId);
-                    if (SolicitudList == null)
+                    var SolicitudPendiente = _SolicitudesPendientes.FindByIdAndIdProject(solicitud.Id, solicitud.ProjectId);
+                    if (SolicitudPendiente == null)
                     {
                         // A new request that is already Finalizado is not queued, but
                         // CheckingListas still runs so any stale copy in a work list is cleared.
@@ -351,16 +351,16 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
 
                     if (solicitud.EstatusAuditaNET != CLS_SolicitudInfo.Estatus.Finalizado)
                     {
-                        SolicitudList.EstatusAuditaNET = solicitud.EstatusAuditaNET;
-                        SolicitudList.DescEstatusAuditaNET = solicitud.DescEstatusAuditaNET;
+                        SolicitudPendiente.EstatusAuditaNET = solicitud.EstatusAuditaNET;
+                        SolicitudPendiente.DescEstatusAuditaNET = solicitud.DescEstatusAuditaNET;
                     }
                     else
                     {
                         // A finished request is removed from pending, and CheckingListas then
                         // drops any copy whose status differs.
-                        _SolicitudesPendientes.Remove(SolicitudList.Id, SolicitudList.ProjectId);
+                        _SolicitudesPendientes.Remove(SolicitudPendiente.Id, SolicitudPendiente.ProjectId);
                     }
-                    CheckingListas(SolicitudList);
+                    CheckingListas(SolicitudPendiente);
                 }
 
                 // With nothing pending in any list, this checker waits TiempoEspera (5000 ms)
