@@ -502,8 +502,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
         {
             if (_ImportacionesPendientes.Count() <= _ConfigMonitor.Configuracion.ImportacionesSimultaneas)
             {
-                var ImportaciOn = _ImportacionesPendientes.FindByIdAndIdProject(solicitud.Id, solicitud.ProjectId);
-                if (ImportaciOn == null)
+                var Importacion = _ImportacionesPendientes.FindByIdAndIdProject(solicitud.Id, solicitud.ProjectId);
+                if (Importacion == null)
                 {
                     _ImportacionesPendientes.Add(solicitud);
                     _SolicitudesPendientes.Remove(solicitud);
