@@ -276,21 +276,19 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Service
                             // time that project is seen.
                             if (_SmartsBAL.Find(x=>x.ProjectId == ProjectId) == null)
                             {
-                                var smartBAL_Temp_ = new CLS_smartEngineBAL(ProjectConnectionString)
+                                _SmartsBAL.Add(new CLS_smartEngineBAL(ProjectConnectionString)
                                 {
                                     ProjectId = ProjectId,
                                     Port = monitor.Configuracion.Puerto
-                                };
-                                _SmartsBAL.Add(smartBAL_Temp_);
+                                });
                             }
 
                             if (_SolicitudesBAL.Find(x => x.ProjectId == ProjectId) == null)
                             {
-                                var solicitud_BAL_Temp_ = new SolicitudSAT_BAL(ProjectConnectionString)
+                                _SolicitudesBAL.Add(new SolicitudSAT_BAL(ProjectConnectionString)
                                 {
                                     ProjectId = ProjectId
-                                };
-                                _SolicitudesBAL.Add(solicitud_BAL_Temp_);
+                                });
                             }
                         }
                         finally
