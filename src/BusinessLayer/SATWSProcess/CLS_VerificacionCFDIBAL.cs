@@ -353,7 +353,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                 DateTime FechaI = ListRecibidos[ControlIndice].FechaRecibido;
                 DateTime FechaF = ListRecibidos[ControlIndice].FechaRecibido;
-                TimeSpan DiffEmitidos = new TimeSpan();
+                TimeSpan DiffRecibidos = new TimeSpan();
 
                 for (int i = 0; i < ListRecibidos.Count; i++)
                 {
@@ -363,9 +363,9 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                     }
                     else
                     {
-                        DiffEmitidos = ListRecibidos[i + 1].FechaRecibido - ListRecibidos[i].FechaRecibido;
+                        DiffRecibidos = ListRecibidos[i + 1].FechaRecibido - ListRecibidos[i].FechaRecibido;
 
-                        if (DiffEmitidos.Days <= DiasRespaldo)
+                        if (DiffRecibidos.Days <= DiasRespaldo)
                         {
                             FechaF = ListRecibidos[i + 1].FechaRecibido;
                         }
