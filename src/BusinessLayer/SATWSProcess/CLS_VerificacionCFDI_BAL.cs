@@ -216,10 +216,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                 foreach (Diario iDiario in ListDiario)
                 {
-                    int suma = iDiario.CantidadEmitidosSAT + iDiario.CantidadRecibidoSAT;
-                    int resta = iDiario.CantidadEmitidosBD + iDiario.CantidadRecibidosBD;
+                    int sumaSAT = iDiario.CantidadEmitidosSAT + iDiario.CantidadRecibidoSAT;
+                    int sumaBD = iDiario.CantidadEmitidosBD + iDiario.CantidadRecibidosBD;
 
-                    if (suma != resta)
+                    if (sumaSAT != sumaBD)
                     {
                         ListFechas.Add(iDiario.Fecha);
                     }
