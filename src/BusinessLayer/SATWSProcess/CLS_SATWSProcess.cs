@@ -205,7 +205,6 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
                 // GetWsRequestInfo, where it is actually used.
                 var soap = new SOAP(Properties.Settings.Default.SolicitaDescargaServiceUrl);
                 var info = GetWsRequestInfo(_SolicitudDescargaMasivaTercero, strToken);
-                var response = new SOAP.WsResponseInfo();
                 // The request goes through the SOAP helper rather than a WCF client. The reply is
                 // parsed from raw XML by GetRespuestaSolicitud.
                 _RespuestaSolicitudDescMasTercero = GetRespuestaSolicitud(soap.Invoke(ref info));
@@ -248,12 +247,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             SolicitaDescargaService.RespuestaSolicitudDescMasTercero _RespuestaSolicitudDescMasTercero = null;            
             if (response != null && response.ResponseXml != null)
             {
-                var @string = GetValue(response.ResponseXml, new string[] { "Envelope", "Body", "SolicitaDescargaRecibidosResponse", "SolicitaDescargaRecibidosResult", "IdSolicitud" });
+                var idSolicitud = GetValue(response.ResponseXml, new string[] { "Envelope", "Body", "SolicitaDescargaRecibidosResponse", "SolicitaDescargaRecibidosResult", "IdSolicitud" });
                 var codEstatus = GetValue(response.ResponseXml, new string[] { "Envelope", "Body", "SolicitaDescargaRecibidosResponse", "SolicitaDescargaRecibidosResult", "CodEstatus" });
                 var mensaje = GetValue(response.ResponseXml, new string[] { "Envelope", "Body", "SolicitaDescargaRecibidosResponse", "SolicitaDescargaRecibidosResult", "Mensaje" });
                 _RespuestaSolicitudDescMasTercero = new SolicitaDescargaService.RespuestaSolicitudDescMasTercero()
                 {
-                    IdSolicitud = @string,
+                    IdSolicitud = idSolicitud,
                     CodEstatus = codEstatus,
                     Mensaje = mensaje
                 };
@@ -559,7 +558,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                 _VerificacionInfo = new CLS_VerificacionInfo()
                 {
-                    EstadoSolicitud = ((int)_RespuestaVerificaSolicitudDescMasTercero.EstadoSolicitud).ToString(),
+                    EstadoSolicitud = _RespuestaVerificaSolicitudDescMasTercero.EstadoSolicitud.ToString(),
                     CodigoEstadoSolicitud = _RespuestaVerificaSolicitudDescMasTercero.CodigoEstadoSolicitud,
                     CodEstatus = _RespuestaVerificaSolicitudDescMasTercero.CodEstatus,
                     Mensaje = _RespuestaVerificaSolicitudDescMasTercero.Mensaje,
@@ -637,7 +636,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                 _VerificacionInfo = new CLS_VerificacionInfo()
                 {
-                    EstadoSolicitud = ((int)_RespuestaVerificaSolicitudDescMasTercero.EstadoSolicitud).ToString(),
+                    EstadoSolicitud = _RespuestaVerificaSolicitudDescMasTercero.EstadoSolicitud.ToString(),
                     CodigoEstadoSolicitud = _RespuestaVerificaSolicitudDescMasTercero.CodigoEstadoSolicitud,
                     CodEstatus = _RespuestaVerificaSolicitudDescMasTercero.CodEstatus,
                     Mensaje = _RespuestaVerificaSolicitudDescMasTercero.Mensaje,
@@ -1072,9 +1071,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
 
                 // Re-encodes the store with definite lengths. Both steps use the same keyPass, so
                 // the resulting PFX opens with that password.
-                byte[] vbConvertToDefiniteLength = Org.BouncyCastle.Pkcs.Pkcs12Utilities.ConvertToDefiniteLength(result, keyPass.ToCharArray());
-
-                return vbConvertToDefiniteLength;
+                return Org.BouncyCastle.Pkcs.Pkcs12Utilities.ConvertToDefiniteLength(result, keyPass.ToCharArray());
             }
             catch (Exception)
             {
