@@ -543,22 +543,22 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             }
         }
 
-        private void ActualizarNombreZip(ref CLS_DescargaInfo daCLS_DescargaInfo, CLS_SolicitudInfo solCLS_SolicitudInfo)
+        private void ActualizarNombreZip(ref CLS_DescargaInfo descargaInfo, CLS_SolicitudInfo solicitudInfo)
         {
             try
             {
-                if (daCLS_DescargaInfo != null && !string.IsNullOrEmpty(daCLS_DescargaInfo.RutaZip) && !string.IsNullOrEmpty(daCLS_DescargaInfo.NombreZip))
+                if (descargaInfo != null && !string.IsNullOrEmpty(descargaInfo.RutaZip) && !string.IsNullOrEmpty(descargaInfo.NombreZip))
                 {
                     // The new name is built from the requesting RFC, the start date and time, and
                     // the direction. Running again with the same parameters produces the same
                     // name, and File.Move throws if that file already exists.
-                    string nombre = string.Format("Metadata_RSolicitante_{0}_Inicial_{1}_{2}", solCLS_SolicitudInfo.RFCSolicitante, solCLS_SolicitudInfo.FechaInicial.ToString("dd_MM_yyyy_HH_mm_ss"), Tipo == CLS_SatCfdiDiarioInfo.Tipo.Emitidos ? "Emitidos.zip" : "Recibidos.zip");
-                    string _oldRuta = daCLS_DescargaInfo.RutaZip;
+                    string nombre = string.Format("Metadata_RSolicitante_{0}_Inicial_{1}_{2}", solicitudInfo.RFCSolicitante, solicitudInfo.FechaInicial.ToString("dd_MM_yyyy_HH_mm_ss"), Tipo == CLS_SatCfdiDiarioInfo.Tipo.Emitidos ? "Emitidos.zip" : "Recibidos.zip");
+                    string _oldRuta = descargaInfo.RutaZip;
                     // The path is rebuilt by text replacement, so every occurrence of the old name
                     // in the path is changed.
-                    daCLS_DescargaInfo.RutaZip = daCLS_DescargaInfo.RutaZip.Replace(daCLS_DescargaInfo.NombreZip, nombre);
-                    daCLS_DescargaInfo.NombreZip = nombre;
-                    File.Move(_oldRuta, daCLS_DescargaInfo.RutaZip);
+                    descargaInfo.RutaZip = descargaInfo.RutaZip.Replace(descargaInfo.NombreZip, nombre);
+                    descargaInfo.NombreZip = nombre;
+                    File.Move(_oldRuta, descargaInfo.RutaZip);
                 }
             }
             catch (Exception e)
@@ -618,14 +618,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATWSProcess
             private bool _multitemporal;
             private bool _doMulti;
 
-            public NumberedItem(int id, eType value, string type, bool multiple = false)
+            public NumberedItem(int id, eType type, string value, bool multiple = false)
             {
                 // Display is the table column index, one more than the field position, because
                 // table column 0 holds the line number.
                 Display(id + 1);
                 Column(id);
-                Type(value);
-                Value(type);
+                Type(type);
+                Value(value);
                 Multi(false);
                 DoMulti(multiple);
             }
