@@ -11,13 +11,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         private string _optionKey;
         private List<string> _Parameters;
 
-        private string _returnMessage;
+        private string _executionPath;
         private LORVAVEX.PROCNASA.BusinessLayer.CLS_ServerZeroClient.Response _response = new LORVAVEX.PROCNASA.BusinessLayer.CLS_ServerZeroClient.Response();
         /// <summary>
         /// Every response package uses "1" as field 0, whatever Id is passed to ExecuteOption.
         /// </summary>
         private string _Id = "1";
-        private string _args = string.Empty;
+        private string _path = string.Empty;
 
         #endregion
 
@@ -49,7 +49,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
 
         private string ExecutionPath()
         {
-            return _returnMessage;
+            return _executionPath;
         }
         /// <summary>
         /// The execution path is stored here and later used as the base for the relative import
@@ -57,14 +57,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         /// </summary>
         private void ExecutionPath(string p)
         {
-            _returnMessage = p;
+            _executionPath = p;
         }
 
         public string Login(string[] Parameters, string Path)
         {
             try
             {
-                _args = Path;
+                _path = Path;
 
                 // The configuration file is read only when no global configuration exists yet, or
                 // when it has no system connection string. This keeps a configuration that was
@@ -207,12 +207,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 // Any failure, including a login error raised above, is turned into a package with
                 // OK false and the exception text as the description. The fixed trailing text
                 // still reads as a success message, so callers must check OK and not that text.
-                this._response = causeSException(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, false, ex.Message));
+                this._response = CreateResponse(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, false, ex.Message));
                 return _response;
             }
         }        
 
-        private LORVAVEX.PROCNASA.BusinessLayer.CLS_ServerZeroClient.Response causeSException(string ResultString)
+        private LORVAVEX.PROCNASA.BusinessLayer.CLS_ServerZeroClient.Response CreateResponse(string ResultString)
         {
             int i;
             LORVAVEX.PROCNASA.BusinessLayer.CLS_ServerZeroClient.Response Res = new PROCNASA.BusinessLayer.CLS_ServerZeroClient.Response();
@@ -555,7 +555,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
 
                     objDescargaXMLYMeta.StartProcess();
 
-                    _response = causeSException(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "EL PROCESO FINALIZO SIN ERRORES."));
+                    _response = CreateResponse(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "EL PROCESO FINALIZO SIN ERRORES."));
                     _response.OK = true;
 
                 }
@@ -613,7 +613,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                         s = objEnvioSolicitud.ServerZeroResult;
                     }
 
-                    _response = causeSException(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, s));
+                    _response = CreateResponse(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, s));
                     _response.OK = true;
                 }
                 finally
@@ -637,7 +637,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 int idSolicitud = Convert.ToInt32(ParameterList[0]);
                 objDescargaCFDI.LogIdentifier = LORVAVEX.PROCNASA.GLOBAL.CONFIG.ProjectCode;
                 objDescargaCFDI.StartProcess(idSolicitud);
-                _response = causeSException(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "Proceso terminó sin errores."));
+                _response = CreateResponse(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "Proceso terminó sin errores."));
                 _response.OK = true;
             }
             catch (Exception ex)
@@ -653,7 +653,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 int idSolicitud = Convert.ToInt32(ParameterList[0]);
                 impcfdi.LogIdentifier = LORVAVEX.PROCNASA.GLOBAL.CONFIG.ProjectCode;
                 impcfdi.StartProcess(idSolicitud);
-                _response = causeSException(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "Proceso terminó sin errores."));
+                _response = CreateResponse(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "Proceso terminó sin errores."));
                 _response.OK = true;
             }
             catch (Exception ex)
@@ -867,7 +867,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.Procesos.Importacion.CLS_ImportCFDI2 nuevoCFDI =
                     new Core.BusinessLayer.Procesos.Importacion.CLS_ImportCFDI2(Id);
                 nuevoCFDI.Start(objsol, carpetaDest);
-                _response = causeSException(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "Proceso terminó sin errores."));
+                _response = CreateResponse(string.Format("{0}|{1}|{2}|A|||||'EL PROCESO FINALIZO SIN ERRORES.'|", _Id, true, "Proceso terminó sin errores."));
                 _response.OK = true;
             }
             catch (Exception ex)
