@@ -213,7 +213,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                     // case the stored procedure is used.
                     if (ConfigExportExcel.TypeReport.Contains("Nomina") && !ConfigExportExcel.FechaEmision)
                     {
-                        dtQuery = GetNominaSATFhaPago(Convert.ToDateTime(date), Convert.ToDateTime(date), ConfigExportExcel.EntidadFederativa.ToString(), "FechaPago", ConfigExportExcel.RFCS, ConfigExportExcel.LISTUUIDS, ConfigExportExcel);
+                        dtQuery = GetNominaSATFhaPago(date, date, ConfigExportExcel.EntidadFederativa.ToString(), "FechaPago", ConfigExportExcel.RFCS, ConfigExportExcel.LISTUUIDS, ConfigExportExcel);
 
                         // A UUID list that returns no rows is treated as an error rather than as
                         // an empty export.
@@ -461,8 +461,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                     {
                         // Verifica que el proyecto se encuentre en la configuración del SISTEMA_SOFIS
                         int ProjectId = ObtenerProjectId(date.Month, date.Year, ConfigExportExcel.RFCCompany);
-                        string strCnn = GetConnectionString(ProjectId);
-                        ConfigExportExcel.ConnectionString = strCnn;
+                        ConfigExportExcel.ConnectionString = GetConnectionString(ProjectId);
                     }
 
                     DataTable dtQuery = SqlHelper.GetTableFromStoredProcedure(ConfigExportExcel.NameStoreProcedure, ConfigExportExcel.Parameters, ConfigExportExcel.ConnectionString, 0);
@@ -1019,7 +1018,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
                 // accumulates across runs.
                 if (File.Exists(Path))
                 {
-                    ExportDataTableToExcel(Path);
+                    LoadExcelToTable(Path);
                     File.Delete(Path);
                     dtQuery.Merge(_dt);
                 }
@@ -1064,12 +1063,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Classes
         {
             CrearTablaResumen();
             // Loads the existing summary rows into _dt, then rewrites the file with them.
-            ExportDataTableToExcel(FileName);
+            LoadExcelToTable(FileName);
             ExportDataTableToExcel(_dt, FileName);
 
         }
 
-        private static void ExportDataTableToExcel(string _path)
+        private static void LoadExcelToTable(string _path)
         {
             try
             {
