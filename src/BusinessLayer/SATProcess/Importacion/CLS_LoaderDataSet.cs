@@ -15,7 +15,7 @@ using System.Threading;
 using System.Xml;
 using cfdlibProc = LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.CFDProcess.CLS_CFDProcess_DAL;
 using CFDLib = LORVAVEX.CFD.Comprobantes;
-using Resources = AuditaNETCore.v4._0._1._6.Resources;
+using Resources = LORVAVEX.MINETRA.Satelites.AuditaNET.Core.Properties.Resources;
 
 namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Importacion
 {
@@ -203,7 +203,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
         {
             try
             {
-                importMessage.Title = global::AuditaNETCore.v4._0._1._6.Resources.MsgImporting;
+                importMessage.Title = Resources.MsgImporting;
                 // Integer half of the list. For 7 paths it is 3, so the 1 ms yield happens once,
                 // after the third file. For 0 or 1 paths it never matches.
                 int __half = xmlPaths.Count / 2;
@@ -234,7 +234,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dal)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrLoad + dal.Message);
+                throw new Exception(Resources.MsgErrLoad + dal.Message);
             }
         }
         /// <summary>
@@ -245,8 +245,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
         {
             try
             {
-                importMessage.Title = global::AuditaNETCore.v4._0._1._6.Resources.MsgImporting;
-                CallBack.FireEvent(new CLS_BackgroundResponseInfo() { StepCustom = "loadData", MssgGral = global::AuditaNETCore.v4._0._1._6.Resources.LblImportando, MssgDet = global::AuditaNETCore.v4._0._1._6.Resources.MsgImporting });
+                importMessage.Title = Resources.MsgImporting;
+                CallBack.FireEvent(new CLS_BackgroundResponseInfo() { StepCustom = "loadData", MssgGral = Resources.LblImportando, MssgDet = Resources.MsgImporting });
                 int __half = xmlPaths.Count / 2;
                 int __counter = 0;
                 foreach (string __path in xmlPaths)
@@ -256,7 +256,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                         var fileName = Path.GetFileNameWithoutExtension(__path);
                         Counter++;
                         __counter++;
-                        CallBack.FireEvent(new CLS_BackgroundResponseInfo() { StepCustom = "loadData", MssgGral = global::AuditaNETCore.v4._0._1._6.Resources.LblImportando, MssgDet = string.Format("Cargando CFD {0} de {1} | {2:P2} | {3}", ImportMessage.Counter, ImportMessage.Total, ImportMessage.Progress, fileName) });
+                        CallBack.FireEvent(new CLS_BackgroundResponseInfo() { StepCustom = "loadData", MssgGral = Resources.LblImportando, MssgDet = string.Format("Cargando CFD {0} de {1} | {2:P2} | {3}", ImportMessage.Counter, ImportMessage.Total, ImportMessage.Progress, fileName) });
                         importMessage.Content = string.Format("Cargando CFD {0} de {1} | {2:P2} | {3}", ImportMessage.Counter, ImportMessage.Total, ImportMessage.Progress, fileName);
                         System.Diagnostics.Trace.WriteLine(importMessage.Content + " " + System.DateTime.Now.ToString());
                         Load(__path);
@@ -274,7 +274,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dal)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrLoad + dal.Message);
+                throw new Exception(Resources.MsgErrLoad + dal.Message);
             }
         }
 
@@ -310,7 +310,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                     if (!File.Exists(xmlPath))
                     {
-                        throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrXmlNoExist);
+                        throw new Exception(Resources.MsgErrXmlNoExist);
                     }
 
                     string _xml = File.ReadAllText(xmlPath, System.Text.Encoding.UTF8);
@@ -319,27 +319,27 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                     // cleaned text, while XmlContent keeps the raw file.
                     if (!ValidateXml(ref _xml))
                     {
-                        throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrXmlMinErp);
+                        throw new Exception(Resources.MsgErrXmlMinErp);
                     }
 
                     // An empty version, meaning no known namespace was found, falls through to the
                     // unsupported-version exception.
                     string _version = GetVersionXML(_xml);
-                    if (_version == global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32)
+                    if (_version == Resources.VersionLoader32)
                     {
                         Load32(xmlPath, _xml);
                     }
-                    else if (_version == global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33)
+                    else if (_version == Resources.VersionLoader33)
                     {
                         Load33(xmlPath, _xml);
                     }
-                    else if (_version == global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40)
+                    else if (_version == Resources.VersionLogader40)
                     {
                         Load40(xmlPath, _xml);
                     }
                     else
                     {
-                        throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrVersionNoSoportada);
+                        throw new Exception(Resources.MsgErrVersionNoSoportada);
                     }
                 }
                 //Contralo la excepción de quedarme sin memoria para volverlo a procesar.
@@ -359,7 +359,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                         _cCont++;
                     }
                     __exception = dAl.Message;
-                    saveLog(dAl.Message ?? string.Empty, AuditaNETCore.v4._0._1._6.Resources.TitleErrors);
+                    saveLog(dAl.Message ?? string.Empty, Resources.TitleErrors);
                 }
                 finally
                 {
@@ -381,7 +381,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                             // An empty message means success. The MsgErrComple text marks a file
                             // that is already stored and not overwritten. Neither case is an error
                             // worth keeping.
-                            if (string.IsNullOrEmpty(__exception) || __exception.Contains(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple))
+                            if (string.IsNullOrEmpty(__exception) || __exception.Contains(Resources.MsgErrComple))
                             {
                                 if (!LoaderSettings.KeepFiles)
                                 {
@@ -397,15 +397,15 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                             // For a duplicate, the log keeps only the short duplicate message
                             // rather than the wrapped exception text.
-                            if (!string.IsNullOrEmpty(__exception) && __exception.Contains(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple))
+                            if (!string.IsNullOrEmpty(__exception) && __exception.Contains(Resources.MsgErrComple))
                             {
-                                if (__exception.Contains(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple))
+                                if (__exception.Contains(Resources.MsgErrComple))
                                 {
-                                    __exception = global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple;
+                                    __exception = Resources.MsgErrComple;
                                 }
                                 else
                                 {
-                                    __exception = string.Format(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrValidacionXml, __exception, _destFile);
+                                    __exception = string.Format(Resources.MsgErrValidacionXml, __exception, _destFile);
                                 }
                             }
                         }
@@ -504,16 +504,16 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 dsTemp.ReadXml(new XmlTextReader(_sr) { DtdProcessing = DtdProcessing.Prohibit });
 
                 // Either the 3.x or the 4.0 root table name is accepted.
-                if (!dsTemp.Tables.Contains(global::AuditaNETCore.v4._0._1._6.Resources.NameTableComprobante) && !dsTemp.Tables.Contains(global::AuditaNETCore.v4._0._1._6.Resources.NameTableComprobanteCFD40))
+                if (!dsTemp.Tables.Contains(Resources.NameTableComprobante) && !dsTemp.Tables.Contains(Resources.NameTableComprobanteCFD40))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrXmlMinErp);
+                    throw new Exception(Resources.MsgErrXmlMinErp);
                 }
 
                 return true;
             }
             catch (Exception dal)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrXmlInvalido + dal.Message);
+                throw new Exception(Resources.MsgErrXmlInvalido + dal.Message);
             }
         }
 
@@ -528,7 +528,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             {
                 if (string.IsNullOrWhiteSpace(xml))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrInformacionVacioNuloInvalido);
+                    throw new Exception(Resources.MsgErrInformacionVacioNuloInvalido);
                 }
 
                 // When GetFirmaNode returns a node, that node is removed and the document is
@@ -549,7 +549,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dAl)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrNodoFirma + dAl.Message);
+                throw new Exception(Resources.MsgErrNodoFirma + dAl.Message);
             }
         }
 
@@ -560,7 +560,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             {
                 if (string.IsNullOrWhiteSpace(xmlDoc))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrContenidoXmlVacioOnulo);
+                    throw new Exception(Resources.MsgErrContenidoXmlVacioOnulo);
                 }
 
                 //El XML que se usa para la consulta es xmlDoc pues XmlElement es un fragmento de XML y
@@ -575,7 +575,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 }
                 catch (Exception dal)
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrConvertirXml + dal.Message);
+                    throw new Exception(Resources.MsgErrConvertirXml + dal.Message);
                 }
 
                 // The loop below returns the first child of the root whose name contains
@@ -589,13 +589,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                     {
                         foreach (XmlNode currentNode in xmlRoot.ChildNodes)
                         {
-                            if (currentNode.Name.Contains(global::AuditaNETCore.v4._0._1._6.Resources.SufixComprobante) && currentNode.HasChildNodes)
+                            if (currentNode.Name.Contains(Resources.SufixComprobante) && currentNode.HasChildNodes)
                                 return currentNode;
                         }
                     }
                     else
                     {
-                        throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrSinNodos);
+                        throw new Exception(Resources.MsgErrSinNodos);
                     }
                 }
 
@@ -603,7 +603,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dAl)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrObtenerNodosXml + dAl.Message);
+                throw new Exception(Resources.MsgErrObtenerNodosXml + dAl.Message);
             }
         }
 
@@ -620,7 +620,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             {
                 if (string.IsNullOrWhiteSpace(xml))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrInformacionVacioNuloInvalido);
+                    throw new Exception(Resources.MsgErrInformacionVacioNuloInvalido);
                 }
                 const string v33 = "Comprobante";
                 const string v40 = "Comprobante";
@@ -633,7 +633,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 XmlElement oRootElem = doc.DocumentElement;
                 if (oRootElem == null)
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrSinNodos);
+                    throw new Exception(Resources.MsgErrSinNodos);
                 }
 
                 // Only the direct children of the root are scanned, and within them only one more
@@ -698,7 +698,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dAl)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrNodoFirma + dAl.Message);
+                throw new Exception(Resources.MsgErrNodoFirma + dAl.Message);
             }
             return _result;
         }
@@ -760,14 +760,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             doc.LoadXml(xml);
             string _atributo = doc.DocumentElement.HasAttribute("Version") ? doc.DocumentElement.GetAttribute("Version") : doc.DocumentElement.GetAttribute("version");
 
-            if (_atributo == global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32)
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader32;
+            if (_atributo == Resources.VersionLoader32)
+                return Resources.VersionLoader32;
 
-            if (_atributo == global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33)
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLoader33;
+            if (_atributo == Resources.VersionLoader33)
+                return Resources.VersionLoader33;
 
-            if (_atributo == global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40)
-                return global::AuditaNETCore.v4._0._1._6.Resources.VersionLogader40;
+            if (_atributo == Resources.VersionLogader40)
+                return Resources.VersionLogader40;
             #endregion
 
             return version;
@@ -780,30 +780,30 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 // The row id is the table's row count plus one. For example, with 4 rows the new
                 // row gets 5. This stays unique only while rows are appended to this table and
                 // never removed.
-                int __id = dsData.Tables[global::AuditaNETCore.v4._0._1._6.Resources.TableResultados].Rows.Count + 1;
-                DataRow log = dsData.Tables[global::AuditaNETCore.v4._0._1._6.Resources.TableResultados].NewRow();
+                int __id = dsData.Tables[Resources.TableResultados].Rows.Count + 1;
+                DataRow log = dsData.Tables[Resources.TableResultados].NewRow();
 
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLSuccesufl] = 0;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLIdUsuario] = DBNull.Value;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLFechaUsuario] = System.DateTime.Now;
+                log[Resources.COLSuccesufl] = 0;
+                log[Resources.COLIdUsuario] = DBNull.Value;
+                log[Resources.COLFechaUsuario] = System.DateTime.Now;
                 log["IdClienteEmpresa"] = DBNull.Value;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLUsuarioUsuario] = LORVAVEX.PROCNASA.GLOBAL.gUsuario.Login;
+                log[Resources.COLUsuarioUsuario] = LORVAVEX.PROCNASA.GLOBAL.gUsuario.Login;
                 log["IdProveedorEmpresa"] = DBNull.Value;
                 log["IdIntermediarioEmpresa"] = DBNull.Value;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLResultado] = 0;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLEstatus] = 0;
+                log[Resources.COLResultado] = 0;
+                log[Resources.COLEstatus] = 0;
                 // A log row always records a failure: success 0, result 0, failures 1.
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLFallos] = 1;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLId] = __id;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLRuta] = xmlPath;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLXML] = xml;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLAddenda] = _exception;
-                log[global::AuditaNETCore.v4._0._1._6.Resources.COLDescripcion] = description;
+                log[Resources.COLFallos] = 1;
+                log[Resources.COLId] = __id;
+                log[Resources.COLRuta] = xmlPath;
+                log[Resources.COLXML] = xml;
+                log[Resources.COLAddenda] = _exception;
+                log[Resources.COLDescripcion] = description;
                 log.Table.Rows.Add(log);
             }
             catch (Exception dAl)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrContenerInformacionErrorLog + dAl.Message);
+                throw new Exception(Resources.MsgErrContenerInformacionErrorLog + dAl.Message);
             }
         }
         /// <summary>
@@ -830,13 +830,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                 // Rows[0] assumes the file has a TimbreFiscalDigital table with at least one row.
                 // A file with no stamp fails here with an exception, not with a duplicate message.
-                comprobanteUUID = dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][global::AuditaNETCore.v4._0._1._6.Resources.COLIdTimbreEmisor].ToString();
+                comprobanteUUID = dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][Resources.COLIdTimbreEmisor].ToString();
                 // False means the stamp is already stored and overwriting is off. Throwing
                 // MsgErrComple lets Load(string) recognise the duplicate and delete the file
                 // instead of moving it.
-                if (!ExisteCFDLoader(dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][global::AuditaNETCore.v4._0._1._6.Resources.COLIdTimbreEmisor].ToString()))
+                if (!ExisteCFDLoader(dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][Resources.COLIdTimbreEmisor].ToString()))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple);
+                    throw new Exception(Resources.MsgErrComple);
                 }
 
                 CFDlibSerializer.Entities.Cfd32.Comprobante CFDComprobante = CFDlibSerializer.Entities.Cfd32.Comprobante.LoadFromFile(xmlPath);
@@ -847,7 +847,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             {
                 // The original exception is passed as the inner exception, so Load(string) can
                 // find an out-of-memory error two levels down.
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrValidacionXml + dAl.Message, dAl);
+                throw new Exception(Resources.MsgErrValidacionXml + dAl.Message, dAl);
             }
         }
 
@@ -869,10 +869,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                 dsTemp.ReadXml(new XmlTextReader(new StringReader(xml)) { DtdProcessing = DtdProcessing.Prohibit });
 
-                comprobanteUUID = dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][global::AuditaNETCore.v4._0._1._6.Resources.COLIdTimbreEmisor].ToString();
-                if (!ExisteCFDLoader(dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][global::AuditaNETCore.v4._0._1._6.Resources.COLIdTimbreEmisor].ToString()))
+                comprobanteUUID = dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][Resources.COLIdTimbreEmisor].ToString();
+                if (!ExisteCFDLoader(dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][Resources.COLIdTimbreEmisor].ToString()))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple);
+                    throw new Exception(Resources.MsgErrComple);
                 }
 
                 CFDlibSerializer.Entities.Cfd33.Comprobante CFDComprobante = CFDlibSerializer.Entities.Cfd33.Comprobante.LoadFromFile(xmlPath);
@@ -881,7 +881,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dAl)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrValidacionXml + dAl.Message, dAl);
+                throw new Exception(Resources.MsgErrValidacionXml + dAl.Message, dAl);
             }
         }
         private void Load40(string xmlPath, string xml)
@@ -902,10 +902,10 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                 dsTemp.ReadXml(new XmlTextReader(new StringReader(xml)) { DtdProcessing = DtdProcessing.Prohibit });
 
-                comprobanteUUID = dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][global::AuditaNETCore.v4._0._1._6.Resources.COLIdTimbreEmisor].ToString();
-                if (!ExisteCFDLoader(dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][global::AuditaNETCore.v4._0._1._6.Resources.COLIdTimbreEmisor].ToString()))
+                comprobanteUUID = dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][Resources.COLIdTimbreEmisor].ToString();
+                if (!ExisteCFDLoader(dsTemp.Tables[Resources.TableTimbreFiscalDigital].Rows[0][Resources.COLIdTimbreEmisor].ToString()))
                 {
-                    throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrComple);
+                    throw new Exception(Resources.MsgErrComple);
                 }
 
                 CFDlibSerializer.Entities.Cfd40.Comprobante CFDComprobante = new CFDlibSerializer.Entities.Cfd40.Comprobante();
@@ -915,7 +915,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
             }
             catch (Exception dAl)
             {
-                throw new Exception(global::AuditaNETCore.v4._0._1._6.Resources.MsgErrValidacionXml + dAl.Message, dAl);
+                throw new Exception(Resources.MsgErrValidacionXml + dAl.Message, dAl);
             }
         }
         /// <summary>
@@ -936,8 +936,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                     {
                         _result = true;
                         DataRow _row = uuidsExistentes.NewRow();
-                        _row[global::AuditaNETCore.v4._0._1._6.Resources.COLId] = _existe;
-                        _row[global::AuditaNETCore.v4._0._1._6.Resources.COLUUID] = UUID;
+                        _row[Resources.COLId] = _existe;
+                        _row[Resources.COLUUID] = UUID;
                         uuidsExistentes.Rows.Add(_row);
                     }
                     else //No continuar sobreescribiendo el comprobante
