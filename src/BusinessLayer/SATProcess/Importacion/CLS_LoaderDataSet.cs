@@ -483,7 +483,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                 }
 
                 //Quitamos la firma mal puesta.
-                QuitarFirmaCFD3380991(ref xmlString);
+                QuitarFirmaCFD(ref xmlString);
                 QuitarTagsMalFormados(ref xmlString);
 
                 StringReader _sr = new StringReader(xmlString);
@@ -522,7 +522,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
         /// y de la versión 3.2, pero que en esta última la Firma del CFD se creó con algún valor.
         /// </summary>
         /// <param name="xml">Cadena que se evaluara para remover el nodo de la firma.</param>
-        private static void QuitarFirmaCFD3380991(ref string xml)
+        private static void QuitarFirmaCFD(ref string xml)
         {
             try
             {
