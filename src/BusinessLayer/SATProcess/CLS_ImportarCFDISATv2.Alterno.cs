@@ -69,7 +69,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
         private CLS_FieldsImport_BAL _fieldsimport_bal;
         public int ImportValue = 0;
         private List<CLS_FieldsImport_Info> _fieldsimport;
-        private CLS_Book book1;
+        private CLS_Book _BookBAL;
         private string _ConnectionString;
         private CLS_gMaestraSAT_DAL _gmaestraDAL;
         private bool _ImportavaCFDIManual = CONFIG.LicenseSerial.Contains(q.hf(1549602342));
@@ -102,7 +102,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
             _gGeneralConfigInfo = _GeneralConfigBAL.GetGeneralConfigInfo();
             _fieldsimport_bal = new CLS_FieldsImport_BAL { ConnectionString = this._ConnectionString };
             _fieldsimport = _fieldsimport_bal.GetFieldsByProduct(q.hf(1549624293));
-            book1 = new CLS_Book { ConnectionString = _ConnectionString };
+            _BookBAL = new CLS_Book { ConnectionString = _ConnectionString };
             _CompaniaBAL = new CLS_CompaniaBAL();
             _CompaniaInfo = _CompaniaBAL.GetCompaniaInfo();
         }
@@ -427,12 +427,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
         private eImportType ValidateImportType()
         {
             // Path to the Config File
-            var Path1 = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, q.hf(1549624183));
+            var PathConfig = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, q.hf(1549624183));
             // Path To Resume Import
-            var PathResume = Path.Combine(Path1, q.hf(1549624132));
-            if (!Directory.Exists(Path1))
+            var PathResume = Path.Combine(PathConfig, q.hf(1549624132));
+            if (!Directory.Exists(PathConfig))
             {
-                Directory.CreateDirectory(Path1);
+                Directory.CreateDirectory(PathConfig);
             }
             if (File.Exists(PathResume))
             {
@@ -458,23 +458,23 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
             var MessageErrorByXml = string.Empty;
             CreateLogFile(_PathLogs);
 
-            foreach (var Path1 in fileLists)
+            foreach (var fileList in fileLists)
             {
                 try
                 {
 	                var sw = new Stopwatch();
 	                sw.Start();
 
-                    Trace.WriteLine(string.Format(q.hf(1549624149), Path1.Count));
-                    var Task1 = Task<DataTable>.Factory.StartNew(() => ImportData(Path1));
-                    Task1.Wait();
+                    Trace.WriteLine(string.Format(q.hf(1549624149), fileList.Count));
+                    var importTask = Task<DataTable>.Factory.StartNew(() => ImportData(fileList));
+                    importTask.Wait();
                     Thread.Sleep(1);
                     sw.Stop();
-                    Trace.WriteLine(string.Format(q.hf(1549624501), sw.Elapsed, Path1.Count));
+                    Trace.WriteLine(string.Format(q.hf(1549624501), sw.Elapsed, fileList.Count));
 
-                    if (_ResumeActive && Task1.Result != null && Task1.Result.Rows.Count > 0)
+                    if (_ResumeActive && importTask.Result != null && importTask.Result.Rows.Count > 0)
                     {
-                        tblResumeImport.Merge(Task1.Result);
+                        tblResumeImport.Merge(importTask.Result);
                     }
                     GC.Collect();
 
@@ -974,7 +974,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                         {
                             dt.Columns.Remove(q.hf(1549576796));
                         }
-                        dt.Columns.Add(new DataColumn { ColumnName = q.hf(1549576781), DataType = typeof(long), DefaultValue = book1.GetBook_Long(campos.BookDestino)?.Id });
+                        dt.Columns.Add(new DataColumn { ColumnName = q.hf(1549576781), DataType = typeof(long), DefaultValue = _BookBAL.GetBook_Long(campos.BookDestino)?.Id });
                         dt.Columns.Add(new DataColumn { ColumnName = q.hf(1549576796), DataType = typeof(DateTime), DefaultValue = DateTime.Now });
                     }
                 }
@@ -1015,13 +1015,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                 {
                     tblName = dt.TableName;
                     // BulkCopy above already wrote every mapped table and advanced its folio; only unmapped tables are left here.
-                    if (dt.TableName != q.hf(1549624237) && _fieldsimport.Find(fieldsimport1 => fieldsimport1.BookOrigen.Equals(dt.TableName)) == null)
+                    if (dt.TableName != q.hf(1549624237) && _fieldsimport.Find(field => field.BookOrigen.Equals(dt.TableName)) == null)
                     {
                         using (var bulkLog = new SqlBulkCopy(cn, SqlBulkCopyOptions.Default, tran))
                         {
                             if (dt.Rows.Count > 0)
                             {
-                                foundRow = _fieldsimport.Find(fieldsimport1 => fieldsimport1.BookOrigen.Equals(dt.TableName));
+                                foundRow = _fieldsimport.Find(field => field.BookOrigen.Equals(dt.TableName));
 
                                 if (foundRow != null)
                                 {
@@ -1114,7 +1114,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                     {
                         if (dt.Rows.Count > 0)
                         {
-                            var foundRow = _fieldsimport.Find(fieldsimport1 => fieldsimport1.BookOrigen.Equals(dt.TableName));
+                            var foundRow = _fieldsimport.Find(field => field.BookOrigen.Equals(dt.TableName));
                             if (foundRow != null)
                             {
                                 bulk.DestinationTableName = foundRow.BookDestinoInterno;
