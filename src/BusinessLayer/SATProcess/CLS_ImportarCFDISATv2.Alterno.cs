@@ -205,7 +205,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
         public void ImportWeb(int SesionId, int tipo)
         {
-            CLS_SATProcess.CFDIType CFDIType = (CLS_SATProcess.CFDIType)((tipo == 0) ? CLS_SATProcess.CFDIType.Emitted : CLS_SATProcess.CFDIType.Received);
+            CLS_SATProcess.CFDIType CFDIType = (tipo == 0) ? CLS_SATProcess.CFDIType.Emitted : CLS_SATProcess.CFDIType.Received;
             var Message = string.Empty;
             var satProcessDAL = new CLS_SATProcess_DAL { ConnectionString = this._ConnectionString };
             try
@@ -408,13 +408,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                     }
                 }
 
-                string msg = ProsessInLots(solicitud, lstFiles);
-                return msg;
+                return ProsessInLots(solicitud, lstFiles);
             }
             catch (Exception ex)
             {
-                var Message = q.hf(1549624091) + ex.Message;
-                return Message;
+                return q.hf(1549624091) + ex.Message;
             }
         }
 
@@ -1089,8 +1087,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                 if (!Directory.Exists(q.hf(1549549525))) Directory.CreateDirectory(q.hf(1549549525));
                 if (!File.Exists(Path))
                 {
-                    var fc = File.Create(Path);
-                    fc.Dispose();
+                    File.Create(Path).Dispose();
                 }
 
                 var sw = File.AppendText(Path);
