@@ -386,8 +386,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                     }
                 }
 
-                var result = ImportCFDIS(solicitud, listFiles);
-                return result;
+                return ImportCFDIS(solicitud, listFiles);
             }
             catch (Exception ex)
             {
