@@ -352,7 +352,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
 
                 List<List<string>> listFiles = new List<List<string>>();
-                List<string> testItems = new List<string>();
+                List<string> chunkFiles = new List<string>();
                 Message.Title = Localization.ImportacionEnCurso;
                 Message.Total = total;
                 int residue = 0;
@@ -362,8 +362,8 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                 {
                     if (x == intMaxByChunk)
                     {
-                        listFiles.Add(testItems);
-                        testItems = new List<string>();
+                        listFiles.Add(chunkFiles);
+                        chunkFiles = new List<string>();
                         // residue is the count still to place. When it is smaller than the chunk
                         // size, the size shrinks to it. The field keeps that smaller value for
                         // later calls on this instance.
@@ -374,7 +374,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                         }
 
                     }
-                    testItems.Add(file.FullName.Trim());
+                    chunkFiles.Add(file.FullName.Trim());
                     x++;
                     y++;
 
@@ -382,7 +382,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                     // files, listFiles stays empty.
                     if (total == y)
                     {
-                        listFiles.Add(testItems);
+                        listFiles.Add(chunkFiles);
                     }
                 }
 
@@ -820,7 +820,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
 
                 Message.Title = Localization.imp_Guardandoinformacion;
-                string intIdEncabezado = string.Empty;
+                string strTablaCuentaPredial = string.Empty;
 
                 #region Filtrar Registros de actualización sin datos complementarios
                 // In overwrite mode, invoices already in the database are deleted first through a
@@ -873,7 +873,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                             }
                             if (fieldInfo.BookOrigen == "cfdiMaestraCuentaPredial")
                             {
-                                intIdEncabezado = fieldInfo.BookDestinoInterno;
+                                strTablaCuentaPredial = fieldInfo.BookDestinoInterno;
                             }
                         }
                     }
@@ -883,7 +883,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
                 if (dataset.Tables["cfdiMaestraNotasDeVentas"] != null && dataset.Tables["cfdiMaestraNotasDeVentas"].Rows.Count > 0)
                 {
-                    _ImpuestoProductoBAL.UpdateIdDetalle(intIdEncabezado, ref tran);
+                    _ImpuestoProductoBAL.UpdateIdDetalle(strTablaCuentaPredial, ref tran);
                 }
 
                 #endregion
