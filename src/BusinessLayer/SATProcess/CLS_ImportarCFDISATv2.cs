@@ -487,12 +487,12 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
 
             // One offset per destination book. They are shared across cases so that child tables
             // can translate their parent keys.
-            int idEMaestra = 0, idDMaestra = 0, idEDevolucionesVentas = 0, idDDevolucionesVentas = 0, idAcuseCfdiMaestra = 0, idPagoCfdiMaestra = 0,
-                idEMovimientos = 0, idDMovimientos = 0, idECompraVenta = 0, idDCompraVenta = 0, idEDevolucionesCompraVenta = 0, idDDevolucionesCompraVenta = 0,
-                idERetDividendos = 0, idDRetDividendos = 0, idRetencionesMaestra = 0, idERetencionesImpuestos = 0, idTrasladosMaestra = 0, idERetenidosPagos = 0, idDRetenidosPagos = 0,
-                idERetenidosDividendos = 0;
+            int idEMaestra = 0, idDMaestra = 0, idNotasDeVentas = 0, idNotasDeVentasDetalle = 0, idPagosCfdiMaestra = 0, idDetallePagoCfdiMaestra = 0,
+                idContainerPartidasAduatera = 0, idCartaPorteEmpaqueTransporte = 0, idCartaPorteDestinatario = 0, idMaestraMazAyuVeh = 0, idMaestraMasBombGas = 0, idMaestraMasCentCostos = 0, idMaestraIncIngEsp = 0,
+                idMaestraMasOperTim = 0, idMaestraMasRegTurDia = 0, idMaestraMasTipArtServ = 0, idMaestraMasTipCom = 0, idMaestraMasTipMon = 0, idMaestraMasTipRegFis = 0, idMaestraMasUnidad = 0,
+                idMaestraMasUnidadDetalle = 0;
             // These two are assigned only inside their own cases and read only there.
-            int idDRetenidosDividendos, idERetenidosIntereses;
+            int idCfdiMaestraRelacionados, idCfdiMaestraBalanza;
             DataTable dataTable;
             // The order of _FieldsImportInfo matters: each case shifts foreign keys with the
             // offsets of the tables already handled, and an offset not yet set is still 0, so
@@ -543,144 +543,144 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                             }
                             break;
                         case "cfdiMaestraNotasDeVentas":
-                            idEDevolucionesVentas = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idEDevolucionesVentas--;
+                            idNotasDeVentas = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idNotasDeVentas--;
                             foreach (DataRow dr in dataSet.Tables["cfdiMaestraNotasDeVentas"].Rows)
                             {
-                                dr[2] = idEDevolucionesVentas + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idNotasDeVentas + Convert.ToInt32(dr[2].ToString());
                             }
                             break;
                         case "cfdiNotasDeVentasDetalle":
-                            idDDevolucionesVentas = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDDevolucionesVentas--;
+                            idNotasDeVentasDetalle = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idNotasDeVentasDetalle--;
                             foreach (DataRow dr in dataSet.Tables["cfdiNotasDeVentasDetalle"].Rows)
                             {
-                                dr[2] = idDDevolucionesVentas + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idNotasDeVentasDetalle + Convert.ToInt32(dr[2].ToString());
                                 dr["_CfdiMaestraId"] = idEMaestra + Convert.ToInt32(dr["_CfdiMaestraId"].ToString());
                             }
                             break;
                         case "PagosCfdiMaestra":
-                            idAcuseCfdiMaestra = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idAcuseCfdiMaestra--;
+                            idPagosCfdiMaestra = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idPagosCfdiMaestra--;
                             foreach (DataRow dr in dataSet.Tables["PagosCfdiMaestra"].Rows)
                             {
-                                dr[2] = idAcuseCfdiMaestra + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idPagosCfdiMaestra + Convert.ToInt32(dr[2].ToString());
                                 dr["_CfdiMaestraId"] = idEMaestra + Convert.ToInt32(dr["_CfdiMaestraId"].ToString());
                             }
                             break;
                         case "detallePagoCfdiMaestra":
-                            idPagoCfdiMaestra = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idPagoCfdiMaestra--;
+                            idDetallePagoCfdiMaestra = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idDetallePagoCfdiMaestra--;
                             foreach (DataRow dr in dataSet.Tables["detallePagoCfdiMaestra"].Rows)
                             {
-                                dr[2] = idPagoCfdiMaestra + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idDetallePagoCfdiMaestra + Convert.ToInt32(dr[2].ToString());
                                 dr["_IdEncabezado"] = idEMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "containerPartidasAduatera":
-                            idEMovimientos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idEMovimientos--;
+                            idContainerPartidasAduatera = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idContainerPartidasAduatera--;
                             foreach (DataRow dr in dataSet.Tables["containerPartidasAduatera"].Rows)
                             {
-                                dr[2] = idEMovimientos + Convert.ToInt32(dr[2].ToString());
-                                dr["_IdEncabezado"] = idPagoCfdiMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
+                                dr[2] = idContainerPartidasAduatera + Convert.ToInt32(dr[2].ToString());
+                                dr["_IdEncabezado"] = idDetallePagoCfdiMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "cartaPorteEmpaqueTransporte":
-                            idDMovimientos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDMovimientos--;
+                            idCartaPorteEmpaqueTransporte = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idCartaPorteEmpaqueTransporte--;
                             foreach (DataRow dr in dataSet.Tables["cartaPorteEmpaqueTransporte"].Rows)
                             {
-                                dr[2] = idDMovimientos + Convert.ToInt32(dr[2].ToString());
-                                dr["_IdEncabezado"] = idPagoCfdiMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
+                                dr[2] = idCartaPorteEmpaqueTransporte + Convert.ToInt32(dr[2].ToString());
+                                dr["_IdEncabezado"] = idDetallePagoCfdiMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "cartaPorteDestinatario":
-                            idECompraVenta = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idECompraVenta--;
+                            idCartaPorteDestinatario = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idCartaPorteDestinatario--;
                             foreach (DataRow dr in dataSet.Tables["cartaPorteDestinatario"].Rows)
                             {
-                                dr[2] = idECompraVenta + Convert.ToInt32(dr[2].ToString());
-                                // Uses the idDMovimientos offset when cartaPorteEmpaqueTransporte
-                                // was renumbered first, and falls back to idPagoCfdiMaestra when
-                                // it was not.
-                                dr["_IdEncabezado"] = (idDMovimientos > 0 ? idDMovimientos : idPagoCfdiMaestra) + Convert.ToInt32(dr["_IdEncabezado"].ToString());
+                                dr[2] = idCartaPorteDestinatario + Convert.ToInt32(dr[2].ToString());
+                                // Uses the cartaPorteEmpaqueTransporte offset when that table was
+                                // renumbered first, and falls back to the detallePagoCfdiMaestra one
+                                // when it was not.
+                                dr["_IdEncabezado"] = (idCartaPorteEmpaqueTransporte > 0 ? idCartaPorteEmpaqueTransporte : idDetallePagoCfdiMaestra) + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         #endregion Facturas
 
                         #region Catalogos Maestras
                         case "maestraMazAyuVeh":
-                            idDCompraVenta = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDCompraVenta--;
+                            idMaestraMazAyuVeh = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMazAyuVeh--;
                             foreach (DataRow dr in dataSet.Tables["maestraMazAyuVeh"].Rows)
                             {
-                                dr[2] = idDCompraVenta + Convert.ToInt32(dr[2].ToString());
-                                dr["_IdEncabezado"] = (idDMovimientos > 0 ? idDMovimientos : idPagoCfdiMaestra) + Convert.ToInt32(dr["_IdEncabezado"].ToString());
+                                dr[2] = idMaestraMazAyuVeh + Convert.ToInt32(dr[2].ToString());
+                                dr["_IdEncabezado"] = (idCartaPorteEmpaqueTransporte > 0 ? idCartaPorteEmpaqueTransporte : idDetallePagoCfdiMaestra) + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "maestraMasBombGas":
-                            idDCompraVenta = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDCompraVenta--;
+                            idMaestraMasBombGas = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasBombGas--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasBombGas"].Rows)
                             {
-                                dr[2] = idDCompraVenta + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasBombGas + Convert.ToInt32(dr[2].ToString());
                                 dr["_IdEncabezado"] = idEMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "maestraMasCentCostos":
-                            idEDevolucionesCompraVenta = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idEDevolucionesCompraVenta--;
+                            idMaestraMasCentCostos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasCentCostos--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasCentCostos"].Rows)
                             {
-                                dr[2] = idEDevolucionesCompraVenta + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasCentCostos + Convert.ToInt32(dr[2].ToString());
                                 dr["_IdDetalle"] = idDMaestra + Convert.ToInt32(dr["_IdDetalle"].ToString());
                                 dr["_IdMaestra"] = idEMaestra + Convert.ToInt32(dr["_IdMaestra"].ToString());
                             }
                             break;
                         case "maestraIncIngEsp":
-                            idDDevolucionesCompraVenta = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDDevolucionesCompraVenta--;
+                            idMaestraIncIngEsp = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraIncIngEsp--;
                             foreach (DataRow dr in dataSet.Tables["maestraIncIngEsp"].Rows)
                             {
                                 // A null local id is treated as 0, so that row gets folio minus
                                 // one.
-                                dr[2] = idDDevolucionesCompraVenta + (dr[2] != DBNull.Value ? Convert.ToInt32(dr[2].ToString()) : 0);
+                                dr[2] = idMaestraIncIngEsp + (dr[2] != DBNull.Value ? Convert.ToInt32(dr[2].ToString()) : 0);
                             }
                             break;
                         case "maestraMasOperTim":
-                            idERetDividendos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idERetDividendos--;
+                            idMaestraMasOperTim = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasOperTim--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasOperTim"].Rows)
                             {
-                                dr[2] = idERetDividendos + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasOperTim + Convert.ToInt32(dr[2].ToString());
                                 dr["_IdEncabezado"] = idEMaestra + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "maestraMasRegTurDia":
-                            idDRetDividendos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDRetDividendos--;
+                            idMaestraMasRegTurDia = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasRegTurDia--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasRegTurDia"].Rows)
                             {
-                                dr[2] = idDRetDividendos + Convert.ToInt32(dr[2].ToString());
-                                dr["_IdEncabezado"] = idERetDividendos + Convert.ToInt32(dr["_IdEncabezado"].ToString());
+                                dr[2] = idMaestraMasRegTurDia + Convert.ToInt32(dr[2].ToString());
+                                dr["_IdEncabezado"] = idMaestraMasOperTim + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "maestraMasTipArtServ":
-                            idRetencionesMaestra = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idRetencionesMaestra--;
+                            idMaestraMasTipArtServ = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasTipArtServ--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasTipArtServ"].Rows)
                             {
-                                dr[2] = idRetencionesMaestra + Convert.ToInt32(dr[2].ToString());
-                                dr["_IdEncabezado"] = idDRetDividendos + Convert.ToInt32(dr["_IdEncabezado"].ToString());
+                                dr[2] = idMaestraMasTipArtServ + Convert.ToInt32(dr[2].ToString());
+                                dr["_IdEncabezado"] = idMaestraMasRegTurDia + Convert.ToInt32(dr["_IdEncabezado"].ToString());
                             }
                             break;
                         case "maestraMasTipCom":
-                            idERetencionesImpuestos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idERetencionesImpuestos--;
+                            idMaestraMasTipCom = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasTipCom--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasTipCom"].Rows)
                             {
-                                dr[2] = idERetencionesImpuestos + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasTipCom + Convert.ToInt32(dr[2].ToString());
                             }
                             break;
                         case "maestraMasTipEstMed":
@@ -690,7 +690,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                                 // maestraMasTipCom offset, applied to _IdConsecutivo instead of
                                 // column 2, so it depends on maestraMasTipCom being processed
                                 // earlier.
-                                dr[2] = idERetencionesImpuestos + Convert.ToInt32(dr["_IdConsecutivo"].ToString());
+                                dr[2] = idMaestraMasTipCom + Convert.ToInt32(dr["_IdConsecutivo"].ToString());
                             }
                             break;
                         case "maestraMasTipMon":
@@ -700,51 +700,51 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                             {
                                 break;
                             }
-                            idTrasladosMaestra = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idTrasladosMaestra--;
+                            idMaestraMasTipMon = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasTipMon--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasTipMon"].Rows)
                             {
-                                dr[2] = idTrasladosMaestra + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasTipMon + Convert.ToInt32(dr[2].ToString());
                             }
                             break;
                         case "maestraMasTipRegFis":
-                            idERetenidosPagos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idERetenidosPagos--;
+                            idMaestraMasTipRegFis = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasTipRegFis--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasTipRegFis"].Rows)
                             {
-                                dr[2] = idERetenidosPagos + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasTipRegFis + Convert.ToInt32(dr[2].ToString());
                                 dr["_IdCfdi"] = idEMaestra + Convert.ToInt32(dr["_IdCfdi"].ToString());
                             }
                             break;
                         case "maestraMasUnidad":
-                            idDRetenidosPagos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDRetenidosPagos--;
+                            idMaestraMasUnidad = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasUnidad--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasUnidad"].Rows)
                             {
-                                dr[2] = idDRetenidosPagos + Convert.ToInt32(dr[2].ToString());
+                                dr[2] = idMaestraMasUnidad + Convert.ToInt32(dr[2].ToString());
                                 dr["IdCfdiMaestra"] = idEMaestra + Convert.ToInt32(dr["IdCfdiMaestra"].ToString());
                             }
                             break;
                         #endregion Catalogos Maestras
 
                         case "maestraMasUnidadDetalle":
-                            idERetenidosDividendos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idERetenidosDividendos--;
+                            idMaestraMasUnidadDetalle = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idMaestraMasUnidadDetalle--;
                             foreach (DataRow dr in dataSet.Tables["maestraMasUnidadDetalle"].Rows)
                             {
-                                dr[2] = idERetenidosDividendos + Convert.ToInt32(dr[2].ToString());
-                                dr["IdUnidad"] = idDRetenidosPagos + Convert.ToInt32(dr["IdUnidad"].ToString());
+                                dr[2] = idMaestraMasUnidadDetalle + Convert.ToInt32(dr[2].ToString());
+                                dr["IdUnidad"] = idMaestraMasUnidad + Convert.ToInt32(dr["IdUnidad"].ToString());
                                 dr["IdCfdiMaestra"] = idEMaestra + Convert.ToInt32(dr["IdCfdiMaestra"].ToString());
                             }
                             break;
                         case "cfdiMaestraRelacionados":
-                            idDRetenidosDividendos = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idDRetenidosDividendos--;
+                            idCfdiMaestraRelacionados = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idCfdiMaestraRelacionados--;
                             foreach (DataRow dr in dataSet.Tables["cfdiMaestraRelacionados"].Rows)
                             {
                                 // Uses Convert.ToInt64, so the sum is a long, unlike the Int32
                                 // cases.
-                                dr[2] = idDRetenidosDividendos + Convert.ToInt64(dr[2].ToString());
+                                dr[2] = idCfdiMaestraRelacionados + Convert.ToInt64(dr[2].ToString());
                                 // A blank idMaestra marks a related document that is not in this
                                 // batch, so there is nothing to shift.
                                 if (!string.IsNullOrWhiteSpace(dr["idMaestra"].ToString()))
@@ -754,11 +754,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess
                             }
                             break;
                         case "cfdiMaestraBalanza":
-                            idERetenidosIntereses = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
-                            idERetenidosIntereses--;
+                            idCfdiMaestraBalanza = _gMaestraSAT_DAL.GetFolioOnly(field.BookDestino, ref cnn, ref transaction);
+                            idCfdiMaestraBalanza--;
                             foreach (DataRow dr in dataSet.Tables["cfdiMaestraBalanza"].Rows)
                             {
-                                dr[2] = idERetenidosIntereses + Convert.ToInt64(dr[2].ToString());
+                                dr[2] = idCfdiMaestraBalanza + Convert.ToInt64(dr[2].ToString());
                             }
                             break;
                     }
