@@ -33,36 +33,35 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                     if (Ds.Tables.Contains("Nomina") && Ds.Tables["Nomina"].Rows.Count > 0)
                     {
                         //CARGA LOS DATOS BASE DEL COMPLEMENTO
-                        NominaEntity oNomina = oEntity;
                         if (Ds.Tables["Nomina"].Columns.Contains("Version"))
-                            oNomina.Version = Ds.Tables["Nomina"].Rows[0]["Version"].ToString();
+                            oEntity.Version = Ds.Tables["Nomina"].Rows[0]["Version"].ToString();
                         if (Ds.Tables["Nomina"].Columns.Contains("TipoNomina"))
-                            oNomina.TipoNomina = Ds.Tables["Nomina"].Rows[0]["TipoNomina"].ToString();
+                            oEntity.TipoNomina = Ds.Tables["Nomina"].Rows[0]["TipoNomina"].ToString();
                         if (Ds.Tables["Nomina"].Columns.Contains("TotalPercepciones"))
-                            oNomina.TotalPercepciones = ((Ds.Tables["Nomina"].Rows[0]["TotalPercepciones"] != DBNull.Value) ? Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["TotalPercepciones"].ToString()) : 0);
+                            oEntity.TotalPercepciones = ((Ds.Tables["Nomina"].Rows[0]["TotalPercepciones"] != DBNull.Value) ? Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["TotalPercepciones"].ToString()) : 0);
                         if (Ds.Tables["Nomina"].Columns.Contains("TotalDeducciones"))
-                            oNomina.TotalDeducciones = ((Ds.Tables["Nomina"].Rows[0]["TotalDeducciones"] != DBNull.Value) ? Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["TotalDeducciones"].ToString()) : 0);
+                            oEntity.TotalDeducciones = ((Ds.Tables["Nomina"].Rows[0]["TotalDeducciones"] != DBNull.Value) ? Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["TotalDeducciones"].ToString()) : 0);
                         if (Ds.Tables["Nomina"].Columns.Contains("TotalOtrosPagos"))
-                            oNomina.TotalOtrosPagos = ((Ds.Tables["Nomina"].Rows[0]["TotalOtrosPagos"] != DBNull.Value) ? Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["TotalOtrosPagos"].ToString()) : 0);
+                            oEntity.TotalOtrosPagos = ((Ds.Tables["Nomina"].Rows[0]["TotalOtrosPagos"] != DBNull.Value) ? Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["TotalOtrosPagos"].ToString()) : 0);
                         if (Ds.Tables["Nomina"].Columns.Contains("NumDiasPagados"))
-                            oNomina.NumDiasPagados = Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["NumDiasPagados"].ToString());
+                            oEntity.NumDiasPagados = Decimal.Parse(Ds.Tables["Nomina"].Rows[0]["NumDiasPagados"].ToString());
                         if (Ds.Tables["Nomina"].Columns.Contains("FechaInicialPago"))
-                            oNomina.FechaInicialPago = DateTime.Parse(Ds.Tables["Nomina"].Rows[0]["FechaInicialPago"].ToString());
+                            oEntity.FechaInicialPago = DateTime.Parse(Ds.Tables["Nomina"].Rows[0]["FechaInicialPago"].ToString());
                         if (Ds.Tables["Nomina"].Columns.Contains("FechaFinalPago"))
-                            oNomina.FechaFinalPago = DateTime.Parse(Ds.Tables["Nomina"].Rows[0]["FechaFinalPago"].ToString());
+                            oEntity.FechaFinalPago = DateTime.Parse(Ds.Tables["Nomina"].Rows[0]["FechaFinalPago"].ToString());
                         if (Ds.Tables["Nomina"].Columns.Contains("FechaPago"))
-                            oNomina.FechaPago = DateTime.Parse(Ds.Tables["Nomina"].Rows[0]["FechaPago"].ToString());
+                            oEntity.FechaPago = DateTime.Parse(Ds.Tables["Nomina"].Rows[0]["FechaPago"].ToString());
 
                         //CARGA DATOS DE DEDUCCIONES
                         if (Ds.Tables.Contains("Deducciones") && Ds.Tables["Deducciones"].Rows.Count > 0)
                         {
                             // Deducciones is created only when the table has rows; otherwise it
                             // stays null for callers.
-                            oNomina.Deducciones = new DeduccionesEntity();
+                            oEntity.Deducciones = new DeduccionesEntity();
                             if (Ds.Tables["Deducciones"].Columns.Contains("TotalImpuestosRetenidos"))
-                                oNomina.Deducciones.TotalImpuestosRetenidos = Decimal.Parse(Ds.Tables["Deducciones"].Rows[0]["TotalImpuestosRetenidos"].ToString());
+                                oEntity.Deducciones.TotalImpuestosRetenidos = Decimal.Parse(Ds.Tables["Deducciones"].Rows[0]["TotalImpuestosRetenidos"].ToString());
                             if (Ds.Tables["Deducciones"].Columns.Contains("TotalOtrasDeducciones"))
-                                oNomina.Deducciones.TotalOtrasDeducciones = Decimal.Parse(Ds.Tables["Deducciones"].Rows[0]["TotalOtrasDeducciones"].ToString());
+                                oEntity.Deducciones.TotalOtrasDeducciones = Decimal.Parse(Ds.Tables["Deducciones"].Rows[0]["TotalOtrasDeducciones"].ToString());
 
 
                             // A Deducciones node without any Deduccion rows is treated as
@@ -70,7 +69,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                             // list.
                             if (Ds.Tables.Contains("Deduccion") && Ds.Tables["Deduccion"].Rows.Count > 0)
                             {
-                                oNomina.Deducciones.Deducciones = new List<DeduccionEntity>();
+                                oEntity.Deducciones.Deducciones = new List<DeduccionEntity>();
                                 foreach (DataRow drDeduccion in Ds.Tables["Deduccion"].Rows)
                                 {
                                     DeduccionEntity oDeduccion = new DeduccionEntity();
@@ -84,7 +83,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                     if (Ds.Tables["Deduccion"].Columns.Contains("TipoDeduccion"))
                                         oDeduccion.TipoDeduccion = drDeduccion["TipoDeduccion"].ToString();
 
-                                    oNomina.Deducciones.Deducciones.Add(oDeduccion);
+                                    oEntity.Deducciones.Deducciones.Add(oDeduccion);
                                 }
                             }
                             else throw new Exception("El DataSet contiene el nodo Deducciones de nómina, pero no contiene la tabla Deduccion.");
@@ -93,7 +92,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                         //CARGA LOS DATOS DE INCAPCIDADES
                         if (Ds.Tables.Contains("Incapacidades") && Ds.Tables.Contains("Incapacidad") && Ds.Tables["Incapacidad"].Rows.Count > 0)
                         {
-                            oNomina.Incapacidades = new List<IncapacidadEntity>();
+                            oEntity.Incapacidades = new List<IncapacidadEntity>();
                             foreach (DataRow drIncapacidades in Ds.Tables["Incapacidad"].Rows)
                             {
                                 IncapacidadEntity oIncapacidad = new IncapacidadEntity();
@@ -105,14 +104,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                 if (Ds.Tables["Incapacidad"].Columns.Contains("TipoIncapacidad"))
                                     oIncapacidad.TipoIncapacidad = drIncapacidades["TipoIncapacidad"].ToString();
 
-                                oNomina.Incapacidades.Add(oIncapacidad);
+                                oEntity.Incapacidades.Add(oIncapacidad);
                             }
                         }
 
                         //CARGA LOS DATOS DE OTROS PAGOS
                         if (Ds.Tables.Contains("OtrosPagos") && Ds.Tables.Contains("OtroPago") && Ds.Tables["OtroPago"].Rows.Count > 0)
                         {
-                            oNomina.OtrosPagos = new List<OtroPagoEntity>();
+                            oEntity.OtrosPagos = new List<OtroPagoEntity>();
                             foreach (DataRow drOtroPago in Ds.Tables["OtroPago"].Rows)
                             {
                                 OtroPagoEntity oOtroPago = new OtroPagoEntity();
@@ -161,7 +160,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
                                     }
                                 }
 
-                                oNomina.OtrosPagos.Add(oOtroPago);
+                                oEntity.OtrosPagos.Add(oOtroPago);
                             }
                         }
 
@@ -521,7 +520,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 
                         // This entity is returned whether or not any nomina12:Nomina element was
                         // found, so callers may get one filled only from the DataSet.
-                        return oNomina;
+                        return oEntity;
                     }
                     else return null;
                 }
