@@ -32,15 +32,14 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 		{
 			try
 			{
-				NominaEntity on = new NominaEntity();
-				string file2 = path;
-				if (!string.IsNullOrEmpty(file2))
+				NominaEntity nominaEntity = new NominaEntity();
+				if (!string.IsNullOrEmpty(path))
 				{
 					DataSet ds = new DataSet();
 					// Prohibiting DTDs and clearing the resolver keeps the reader from expanding
 					// entities or fetching external resources while the file is parsed.
 					XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-					using (XmlReader reader = XmlReader.Create(file2, settings))
+					using (XmlReader reader = XmlReader.Create(path, settings))
 					{
 						ds.ReadXml(reader);
 					}
@@ -48,7 +47,6 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 					// cannot be filled and the method throws.
 					if (ds != null && ds.Tables.Contains(an.wi(405219680)) && ds.Tables[an.wi(405219680)].Rows.Count > 0)
 					{
-						NominaEntity nominaEntity = on;
 						if (ds.Tables[an.wi(405219680)].Columns.Contains(an.wi(405156642)))
 						{
 							// int.Parse and the DateTime.Parse and decimal.Parse calls below use
@@ -285,9 +283,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 								nominaEntity.PercepcionesEntity.PersepcionEntity.Add(percepcionEntity);
 							}
 						}
-						// Returns the same instance as nominaEntity, because both names point to
-						// the one object created at the start.
-						return on;
+						return nominaEntity;
 					}
 					else
 					{
@@ -319,14 +315,13 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer.SATProcess.Imp
 		{
 			try
 			{
-				string file2 = path;
-				if (!string.IsNullOrEmpty(file2))
+				if (!string.IsNullOrEmpty(path))
 				{
 					DataSet ds = new DataSet();
 					// Same reader restrictions as CargarNomina, so both paths parse the file the
 					// same way.
 					XmlReaderSettings settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-					using (XmlReader reader = XmlReader.Create(file2, settings))
+					using (XmlReader reader = XmlReader.Create(path, settings))
 					{
 						ds.ReadXml(reader);
 					}
