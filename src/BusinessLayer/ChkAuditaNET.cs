@@ -106,116 +106,116 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                 // shows where a failure happened.
                 saveLog(StartBookStructure, LOG_INFO);
                 #region Business Layer
-                CLS_gComproanteSAT_BAL bBook101 = new CLS_gComproanteSAT_BAL();
-                BookList.Add(bBook101.GetBookStructure(ProgramName));
+                CLS_gComproanteSAT_BAL gComprobanteSAT_BAL = new CLS_gComproanteSAT_BAL();
+                BookList.Add(gComprobanteSAT_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gComprobanteCFDI, LOG_INFO);
-                Guardata.Core.BusinessLayer.CLS_gComprobanteBAL bBook103 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gComprobanteBAL();
-                BookList.Add(bBook103.GetBookStructure(ProgramName));
+                Guardata.Core.BusinessLayer.CLS_gComprobanteBAL gComprobanteBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gComprobanteBAL();
+                BookList.Add(gComprobanteBAL.GetBookStructure(ProgramName));
 
                 saveLog(gComprobanteDetalleCFDIDataBaseInformation, LOG_INFO);
-                CLS_Bitacora_BAL bBook104 = new CLS_Bitacora_BAL();
-                BookList.Add(bBook104.GetBookStructure(ProgramName));
+                CLS_Bitacora_BAL bitacora_BAL = new CLS_Bitacora_BAL();
+                BookList.Add(bitacora_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gComprobanteDetalleCFDI, LOG_INFO);
-                Guardata.Core.BusinessLayer.CLS_BitacoraBAL bBook105 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_BitacoraBAL();
-                BookList.Add(bBook105.GetBookStructure(ProgramName));
+                Guardata.Core.BusinessLayer.CLS_BitacoraBAL bitacoraBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_BitacoraBAL();
+                BookList.Add(bitacoraBAL.GetBookStructure(ProgramName));
 
                 saveLog(contacto, LOG_INFO);
-                CLS_gMaestraSAT_BAL bBook111 = new CLS_gMaestraSAT_BAL();
-                BookList.Add(bBook111.GetBookStructure(ProgramName));
+                CLS_gMaestraSAT_BAL gMaestraSAT_BAL = new CLS_gMaestraSAT_BAL();
+                BookList.Add(gMaestraSAT_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gMaestraCFDIC, LOG_INFO);
-                Guardata.Core.BusinessLayer.CLS_gMaestraBAL bBook112 = new Guardata.Core.BusinessLayer.CLS_gMaestraBAL();
-                BookList.Add(bBook112.GetBookStructure(ProgramName));
+                Guardata.Core.BusinessLayer.CLS_gMaestraBAL gMaestraBAL = new Guardata.Core.BusinessLayer.CLS_gMaestraBAL();
+                BookList.Add(gMaestraBAL.GetBookStructure(ProgramName));
 
                 saveLog(gCompaniaCFDI, LOG_INFO);
                 saveLog(gCompaniaCFDI, LOG_INFO);
 
-                CLS_CompaniaBAL bBook119 = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_CompaniaBAL();
+                CLS_CompaniaBAL companiaBAL = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_CompaniaBAL();
                 saveLog(gCompaniaCFDI, LOG_INFO);
-                BookList.Add(bBook119.GetCompanyInfoBookStructure(ProgramName));
+                BookList.Add(companiaBAL.GetCompanyInfoBookStructure(ProgramName));
 
                 saveLog(Recibo, LOG_INFO);
-                CLS_ReciboSAT_BAL bBook159 = new CLS_ReciboSAT_BAL();
-                BookList.Add(bBook159.GetBookStructure(ProgramName));
+                CLS_ReciboSAT_BAL reciboSAT_BAL = new CLS_ReciboSAT_BAL();
+                BookList.Add(reciboSAT_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gRecibo, LOG_INFO);
-                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_ReciboBAL bBook160 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_ReciboBAL();
-                BookList.Add(bBook160.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_ReciboBAL reciboBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_ReciboBAL();
+                BookList.Add(reciboBAL.GetBookStructure(ProgramName));
 
                 saveLog(gTipoComprobanteCFDI, LOG_INFO);
-                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gTipoComprobante bBook161 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gTipoComprobante();
-                BookList.Add(bBook161.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gTipoComprobante gTipoComprobanteBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gTipoComprobante();
+                BookList.Add(gTipoComprobanteBAL.GetBookStructure(ProgramName));
 
                 saveLog(gOrigenCFDI, LOG_INFO);
-                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gOrigen bBook162 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gOrigen();
-                BookList.Add(bBook162.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gOrigen gOrigenBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_gOrigen();
+                BookList.Add(gOrigenBAL.GetBookStructure(ProgramName));
 
                 saveLog(generalconfigconfiguration, LOG_INFO);
-                CLS_GeneralConfig_BAL bBook167 = new CLS_GeneralConfig_BAL();
-                BookList.Add(bBook167.GetBookStructure(ProgramName));
+                CLS_GeneralConfig_BAL generalConfig_BAL = new CLS_GeneralConfig_BAL();
+                BookList.Add(generalConfig_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gclientesCAgrupacionesSAT, LOG_INFO);
-                CLS_AgrupacionesSAT_BAL bBook180 = new CLS_AgrupacionesSAT_BAL();
-                BookList.Add(bBook180.GetBookStructure(ProgramName));
+                CLS_AgrupacionesSAT_BAL agrupacionesSAT_BAL = new CLS_AgrupacionesSAT_BAL();
+                BookList.Add(agrupacionesSAT_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gclientesCAgrupaciones, LOG_INFO);
-                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_AgrupacionesBAL bBook181 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_AgrupacionesBAL();
-                BookList.Add(bBook181.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_AgrupacionesBAL agrupacionesBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_AgrupacionesBAL();
+                BookList.Add(agrupacionesBAL.GetBookStructure(ProgramName));
 
                 saveLog(tgclientesCGruposComprobantes, LOG_INFO);
-                CLS_GruposComprobantesSAT_BAL bBook185 = new CLS_GruposComprobantesSAT_BAL();
-                BookList.Add(bBook185.GetBookStructure(ProgramName));
+                CLS_GruposComprobantesSAT_BAL gruposComprobantesSAT_BAL = new CLS_GruposComprobantesSAT_BAL();
+                BookList.Add(gruposComprobantesSAT_BAL.GetBookStructure(ProgramName));
 
                 saveLog(gGruposComprobantes, LOG_INFO);
-                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposComprobantesBAL bBook186 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposComprobantesBAL();
-                BookList.Add(bBook186.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposComprobantesBAL gruposComprobantesBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposComprobantesBAL();
+                BookList.Add(gruposComprobantesBAL.GetBookStructure(ProgramName));
 
                 saveLog(GruposNombresDB, LOG_INFO);
-                CLS_GruposNombresSAT_BAL bBook190 = new CLS_GruposNombresSAT_BAL();
-                BookList.Add(bBook190.GetBookStructure(ProgramName));
+                CLS_GruposNombresSAT_BAL gruposNombresSAT_BAL = new CLS_GruposNombresSAT_BAL();
+                BookList.Add(gruposNombresSAT_BAL.GetBookStructure(ProgramName));
 
                 saveLog(GruposNombres, LOG_INFO);
-                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposNombresBAL bBook191 = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposNombresBAL();
-                BookList.Add(bBook191.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposNombresBAL gruposNombresBAL = new LORVAVEX.MINETRA.Satelites.Guardata.Core.BusinessLayer.CLS_GruposNombresBAL();
+                BookList.Add(gruposNombresBAL.GetBookStructure(ProgramName));
 
                 saveLog(Client, LOG_INFO);
-                LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.Client bBook196 = new LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.Client();
-                BookList.Add(bBook196.GetClientsBookStructure(ProgramName));
+                LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.Client clientBAL = new LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.Client();
+                BookList.Add(clientBAL.GetClientsBookStructure(ProgramName));
 
                 saveLog(producto, LOG_INFO);
-                LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.CLS_ProductBAL bBook197 = new LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.CLS_ProductBAL();
-                BookList.Add(bBook197.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.CLS_ProductBAL productBAL = new LORVAVEX.MINETRA.CoreFoundation.eBOOK.BusinessLayer.DefaultBooks.CLS_ProductBAL();
+                BookList.Add(productBAL.GetBookStructure(ProgramName));
 
                 saveLog("Proveedores", LOG_INFO);
-                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_SupplierBAL bBook198 = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_SupplierBAL();
-                BookList.Add(bBook198.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_SupplierBAL supplierBAL = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_SupplierBAL();
+                BookList.Add(supplierBAL.GetBookStructure(ProgramName));
 
                 saveLog(productoProveedor, LOG_INFO);
-                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductSupplier bBook199 = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductSupplier();
-                BookList.Add(bBook199.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductSupplier productSupplierBAL = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductSupplier();
+                BookList.Add(productSupplierBAL.GetBookStructure(ProgramName));
 
                 //Maestra de Nomina por Emisor
                 saveLog(gNominaEmisor, LOG_INFO);
-                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_EmployeeBAL bBook270 = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_EmployeeBAL();
-                BookList.Add(bBook270.GetEmployeeBookStructure(ProgramName));
+                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_EmployeeBAL employeeBAL = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_EmployeeBAL();
+                BookList.Add(employeeBAL.GetEmployeeBookStructure(ProgramName));
 
                 saveLog(productoTrabajador, LOG_INFO);
-                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductTrabajadorBAL Book271 = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductTrabajadorBAL();
-                BookList.Add(Book271.GetBookStructure(ProgramName));
+                LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductTrabajadorBAL productTrabajadorBAL = new LORVAVEX.MINETRA.CoreFoundation.eBook.BusinessLayer.DefaultBooks.CLS_ProductTrabajadorBAL();
+                BookList.Add(productTrabajadorBAL.GetBookStructure(ProgramName));
 
                 saveLog(gRegistroComprobanteDescargados, LOG_INFO);
-                CLS_RegistroComprobantesDescargados_BAL Book272 = new CLS_RegistroComprobantesDescargados_BAL();
-                BookList.Add(Book272.GetBookStructure(ProgramName));
+                CLS_RegistroComprobantesDescargados_BAL registroComprobantesDescargados_BAL = new CLS_RegistroComprobantesDescargados_BAL();
+                BookList.Add(registroComprobantesDescargados_BAL.GetBookStructure(ProgramName));
 
                 saveLog(ImpuestosTrasladosDB, LOG_INFO);
-                CLS_ImpuestosTrasladosBAL Book273 = new CLS_ImpuestosTrasladosBAL();
-                BookList.Add(Book273.GetBookStructure(ProgramName));
+                CLS_ImpuestosTrasladosBAL impuestosTrasladosBAL = new CLS_ImpuestosTrasladosBAL();
+                BookList.Add(impuestosTrasladosBAL.GetBookStructure(ProgramName));
 
                 saveLog(ImpuestosRetencionesDB, LOG_INFO);
-                CLS_ImpuestosRetencionesBAL Book2432 = new CLS_ImpuestosRetencionesBAL();
-                BookList.Add(Book2432.GetBookStructure(ProgramName));
+                CLS_ImpuestosRetencionesBAL impuestosRetencionesBAL = new CLS_ImpuestosRetencionesBAL();
+                BookList.Add(impuestosRetencionesBAL.GetBookStructure(ProgramName));
 
                 #endregion
 
