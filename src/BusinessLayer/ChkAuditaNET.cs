@@ -473,7 +473,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                 // is non-null after StartConnectionsAndTransactions. If every property is null,
                 // the whole block is skipped, nothing is logged or changed, and the method returns
                 // 0 from the last line.
-                if (!properties.All(PropertyInfó => PropertyInfó.GetValue(oCLS_CHKConnections, null) == null))
+                if (!properties.All(property => property.GetValue(oCLS_CHKConnections, null) == null))
                 {
                     // The opened connections are published on SqlHelper so that the steps below
                     // can share them. The catch block also uses this field being non-null to
@@ -1288,7 +1288,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                 bool isDiferent = false;
 
                 CLS_TaskListInfo oTaskListFoundInfo;
-                int dualMode;
+                int startOptionId;
 
                 // The task list is identified by this fixed code. The same code is used on every
                 // run, so the list found here is reused rather than duplicated.
@@ -1320,15 +1320,15 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
 
                 // A positive value is the menu option currently set as the start action. Zero or
                 // less skips adding it.
-                dualMode = new CLS_ClientConfiguration().GetOptionType();
+                startOptionId = new CLS_ClientConfiguration().GetOptionType();
 
                 objCLS_OptionType = new CLS_OptionType();
                 CurrentId = objCLS_OptionType.GetId("CFDI_Tablita");
 
-                if (dualMode > 0)
+                if (startOptionId > 0)
                 {
                     CurrentIteminfo = new CLS_TaskItemInfo();
-                    convertMenu = new CLS_MENU_FILE().GetMenuOption(dualMode);
+                    convertMenu = new CLS_MENU_FILE().GetMenuOption(startOptionId);
 
                     CurrentIteminfo = new CLS_TaskItemInfo();
                     CurrentIteminfo.ItemTypeId = convertMenu.ItemType;
@@ -1393,11 +1393,11 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                 CLS_ClientConfiguration config;
                 // The SmartTable option type Id is used to find the menu option that
                 // CreateDashBoard created for the dynamic menu.
-                int replace = new CLS_OptionType().GetId("CFDI_SmartTable");
+                int smartTableTypeId = new CLS_OptionType().GetId("CFDI_SmartTable");
                 CLS_MENU_FILE menuFile = new CLS_MENU_FILE();
                 CLS_MenuOptionInfo filter = new CLS_MenuOptionInfo()
                 {
-                    ItemType = replace,
+                    ItemType = smartTableTypeId,
                     ShortDescription = "Menu dinámico de Pólizas",
                     LongDescription = dynamicMenu().ToString()
                 };
