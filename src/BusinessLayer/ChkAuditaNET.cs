@@ -530,7 +530,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
                     CLS_gComproanteSAT_BAL comprobanteSAT = new CLS_gComproanteSAT_BAL();
                     comprobanteSAT.AltergComprobanteENC();
                     saveLog(comprobanteENCAltered, LOG_INFO);
-                    Createironofimagenes();
+                    CreateIndexes();
                     saveLog(CargaImagenesBase, LOG_INFO);
                     CLS_EstatusInvestigacionBAL estatusBAL = new CLS_EstatusInvestigacionBAL();
                     estatusBAL.InstallDefaultValues();
@@ -1203,7 +1203,7 @@ namespace LORVAVEX.MINETRA.Satelites.AuditaNET.Core.BusinessLayer
             return true;
         }
 
-        private void Createironofimagenes()
+        private void CreateIndexes()
         {
             try
             {
