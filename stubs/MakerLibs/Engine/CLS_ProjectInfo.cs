@@ -8,7 +8,7 @@ namespace LORVAVEX.MINETRA.CoreFoundation.CHK_NET.EntityObjects
         public string EbookUser { get; set; }
         public string EstuderPassword { get; set; }
         public string EbookDatabase { get; set; }
-        // Read and set by CLS_Execute's project switch (003 Classes/CLS_Execute.cs) and filled from Projects.sys.
+        // Read and set by CLS_Execute's project switch (src/Classes/CLS_Execute.cs) and filled from Projects.sys.
         public int Id { get; set; }
         public int IdSerial { get; set; }
         public string ConfigurationName { get; set; }
